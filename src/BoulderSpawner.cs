@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// This spawner never spawns anything.
+/// </summary>
+public class BoulderSpawner : Spawner
+{
+	protected override void TrySpawn()
+	{
+	}
+}

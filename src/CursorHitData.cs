@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Both Unity callbacks are empty, so this component has no effect at runtime.
+/// </summary>
+public class CursorHitData : MonoBehaviour
+{
+    // --- Built-in --- //
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component.
+/// </summary>
+public class DepotTrigger : MonoBehaviour
+{
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+#if ENABLE_STEAMWORKS
+using Steamworks;
+#endif
+
+public class FileListItem : ListItem {
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Object that can be handed back to the pool it was taken from.
+/// </summary>
+internal interface IPoolable
+{
+    void ReturnToPool();
+}

@@ -1,0 +1,9 @@
+public enum LoadResultStatus
+{
+	/// <summary>
+	/// OK is zero, so a default status reads as success.
+	/// </summary>
+	OK,
+	NoSaveFileFound,
+	Error
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds only a mesh renderer reference.
+/// </summary>
+public class ManaPipePath : MonoBehaviour
+{
+    public MeshRenderer meshRenderer;
+}

@@ -1,0 +1,8 @@
+public enum NodeEvent
+{
+	/// <summary>
+	/// Zero means no event.
+	/// </summary>
+	None,
+	BecameUnoccupied
+}

@@ -1,0 +1,9 @@
+public enum PathfindState
+{
+	/// <summary>
+	/// Zero means no state.
+	/// </summary>
+	None,
+	Valid,
+	Error
+}

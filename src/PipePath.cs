@@ -1,0 +1,294 @@
+using UnityEngine;
+
+/// <summary>
+/// Pipe segment storing a flag per direction: 1 outlet, 2 inlet, 3 both, 0 none.
+/// </summary>
+public class PipePath : AgentPath
+{
+	public const int pathDirNone = 0;
+
+	public const int pathDirOut = 1;
+
+	public const int pathDirIn = 2;
+
+	public const int pathDirInOut = 3;
+
+	public int[] pathDirs;
+
+	public MeshRenderer meshRenderer;
+
+	public bool isCrossover;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		pathDirs = new int[GameManager.maxPipeDirs];
+		pathRenders = new GameObject[GameManager.maxPipeDirs];
+	}
+
+	public override void GetData(StructureData d)
+	{
+		base.GetData(d);
+		// Directions 4 and 5 are saved only when six pipe directions exist.
+		d.AddInt("dir0", pathDirs[0]);
+		d.AddInt("dir1", pathDirs[1]);
+		d.AddInt("dir2", pathDirs[2]);
+		d.AddInt("dir3", pathDirs[3]);
+		if (GameManager.maxPipeDirs == 6)
+		{
+			d.AddInt("dir4", pathDirs[4]);
+			d.AddInt("dir5", pathDirs[5]);
+		}
+		if (isCrossover)
+		{
+			d.AddBool("isCrossover", b: true);
+		}
+	}
+
+	protected override void LoadFromData(StructureData data)
+	{
+		base.LoadFromData(data);
+		pathDirs[0] = data.IntProperty("dir0");
+		pathDirs[1] = data.IntProperty("dir1");
+		pathDirs[2] = data.IntProperty("dir2");
+		pathDirs[3] = data.IntProperty("dir3");
+		if (GameManager.maxPipeDirs == 6)
+		{
+			pathDirs[4] = data.IntProperty("dir4");
+			pathDirs[5] = data.IntProperty("dir5");
+		}
+		isCrossover = data.BoolProperty("isCrossover");
+	}
+
+	public virtual void AddPipeDir(MoveDir inletDir, MoveDir outletDir)
+	{
+		isCrossover = false;
+		// Straight flow through an overlay pipe becomes a crossover when a pipe already runs
+		// across it.
+		if (block.Position.y >= GridPos.minOverlayLayer && inletDir != MoveDir.None && outletDir != MoveDir.None && inletDir == GridData.InverseMove(outletDir))
+		{
+			MoveDir moveDir = GridData.RotateMoveDir(outletDir);
+			MoveDir moveDir2 = GridData.InverseMove(moveDir);
+			int num = pathDirs[(int)moveDir];
+			int num2 = pathDirs[(int)moveDir2];
+			// Non-directional pipes need only both sides in use; directional ones need opposite
+			// flow on the two sides.
+			if (Structure.IsNonDirectionalPipe(type))
+			{
+				if (num != 0 && num2 != 0)
+				{
+					isCrossover = true;
+				}
+			}
+			else if (IsInverse(num, num2))
+			{
+				isCrossover = true;
+			}
+		}
+		// Written after the check, so the crossing test reads the flags from before this call.
+		if (inletDir != MoveDir.None)
+		{
+			pathDirs[(int)inletDir] = 2;
+		}
+		if (outletDir != MoveDir.None)
+		{
+			pathDirs[(int)outletDir] = 1;
+		}
+	}
+
+	/// <summary>
+	/// True only when exactly two opposite faces are in use.
+	/// </summary>
+	private bool IsStraight()
+	{
+		int num = -1;
+		bool flag = false;
+		for (int i = 0; i < pathDirs.Length; i++)
+		{
+			if (pathDirs[i] != 0)
+			{
+				if (num == -1)
+				{
+					num = GridData.faceDirections[i];
+				}
+				else if (GridData.faceDirections[i] == GridData.Inverse(num))
+				{
+					flag = true;
+				}
+				else
+				{
+					return false;
+				}
+			}
+		}
+		return flag;
+	}
+
+	protected override void ConfigureDisplay()
+	{
+		base.ConfigureDisplay();
+		MaterialManager.AssignToPipeJunction(meshRenderer, block.isOverlay, pathTypeLayer);
+	}
+
+	public override void UpdatePathRenders()
+	{
+		base.UpdatePathRenders();
+		// The junction mesh is hidden for straight pipes, crossovers, and under a transmitter
+		// overlay.
+		bool flag = !IsStraight() && !isCrossover;
+		if (block != null && null != block.overlayStructure && block.overlayStructure is PipeItemTransmitter)
+		{
+			flag = false;
+		}
+		meshRenderer.enabled = flag;
+		ClearPathRenders();
+		for (int i = 0; i < pathDirs.Length; i++)
+		{
+			if (pathDirs[i] != 0)
+			{
+				AddPathRender(i);
+			}
+		}
+		OrientPathRenders();
+	}
+
+	private void AddPathRender(int dir)
+	{
+		GameObject gameObject = Object.Instantiate(PrefabManager.SubPathPrefab(type), base.transform.position, Quaternion.identity);
+		gameObject.transform.SetParent(base.transform, worldPositionStays: true);
+		pathRenders[dir] = gameObject;
+	}
+
+	public override void RemoveFromGame(bool updateMetadata)
+	{
+		if (!GameManager.isClearing)
+		{
+			cachedNavNode?.ClearAutoMovers();
+		}
+		base.RemoveFromGame(updateMetadata);
+	}
+
+	public override MoveDir DefaultMoveDir(NavData originNode)
+	{
+		for (int i = 0; i < pathDirs.Length; i++)
+		{
+			// Bit 1 marks an outlet, so both 1 and 3 match.
+			if ((pathDirs[i] & 1) <= 0)
+			{
+				continue;
+			}
+			NavData navData = originNode.matchingPathNeighbors[i];
+			if (navData != null)
+			{
+				return (MoveDir)i;
+			}
+		}
+		return MoveDir.None;
+	}
+
+	public void OrientPathRenders()
+	{
+		for (int i = 0; i < pathDirs.Length; i++)
+		{
+			if (pathDirs[i] == 0 || !(null != pathRenders[i]))
+			{
+				continue;
+			}
+			int num = pathDirs[i];
+			GameObject obj = pathRenders[i];
+			int dirInt = GridData.faceDirections[i];
+			bool overlay = block.isOverlay;
+			MaterialManager.AssignToPipe(obj.GetComponent<MeshRenderer>(), overlay, pathTypeLayer);
+			if (num == 1)
+			{
+				obj.transform.rotation = CylinderRotation(dirInt);
+			}
+			else
+			{
+				obj.transform.rotation = CylinderRotation(GridData.Inverse(dirInt));
+			}
+			// Faces 8 and 9 use half-length stubs at half the offset.
+			if (dirInt == 8 || dirInt == 9)
+			{
+				obj.transform.localScale = new Vector3(1f, 0.5f, 1f);
+				obj.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.125f;
+			}
+			else
+			{
+				obj.transform.localScale = new Vector3(1f, 1f, 1f);
+				obj.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.25f;
+			}
+			obj.transform.localPosition += new Vector3(0f, 0.25f, 0f);
+		}
+	}
+
+	private Quaternion CylinderRotation(int dirInt)
+	{
+		switch (dirInt)
+		{
+		case 8:
+			return Quaternion.Euler(0f, 0f, 0f);
+		case 9:
+			return Quaternion.Euler(0f, 0f, 180f);
+		case 0:
+			return Quaternion.Euler(90f, 0f, 0f);
+		case 2:
+			return Quaternion.Euler(-90f, 0f, 0f);
+		case 1:
+			return Quaternion.Euler(0f, 0f, -90f);
+		case 3:
+			return Quaternion.Euler(0f, 0f, 90f);
+		default:
+			return Quaternion.identity;
+		}
+	}
+
+	public override bool HasPathFacing(MoveDir outletDir)
+	{
+		return pathDirs[(int)outletDir] != 0;
+	}
+
+	public override bool HasPathOutletFacing(MoveDir dir)
+	{
+		return (pathDirs[(int)dir] & 1) > 0;
+	}
+
+	public override bool HasPathInletFacing(MoveDir inletDir)
+	{
+		return (pathDirs[(int)inletDir] & 2) > 0;
+	}
+
+	public override bool IsLocalPathOutletForMoveDir(MoveDir moveDir, MoveDir outletDir)
+	{
+		// A crossover keeps items going straight: only the outlet matching the move direction
+		// counts.
+		if (isCrossover && moveDir != MoveDir.None && moveDir != outletDir)
+		{
+			return false;
+		}
+		return HasPathOutletFacing(outletDir);
+	}
+
+	public override void ClearPipeDir(MoveDir dir)
+	{
+		// Clearing any direction drops the crossover until AddPipeDir runs again.
+		pathDirs[(int)dir] = 0;
+		isCrossover = false;
+	}
+
+	/// <summary>
+	/// Both orders of one inlet and one outlet count; 3 matches nothing.
+	/// </summary>
+	public static bool IsInverse(int pathDir1, int pathDir2)
+	{
+		if (pathDir1 == 2 && pathDir2 == 1)
+		{
+			return true;
+		}
+		if (pathDir1 == 1 && pathDir2 == 2)
+		{
+			return true;
+		}
+		return false;
+	}
+}

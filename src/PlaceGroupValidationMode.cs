@@ -1,0 +1,8 @@
+public enum PlaceGroupValidationMode
+{
+	/// <summary>
+	/// Zero means no validation.
+	/// </summary>
+	None,
+	Full
+}

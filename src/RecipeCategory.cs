@@ -1,0 +1,13 @@
+public enum RecipeCategory
+{
+	/// <summary>
+	/// DefaultItem is zero and is therefore the default category.
+	/// </summary>
+	DefaultItem,
+	Research,
+	Upgrade,
+	Agent,
+	Utility,
+	ResearchPurchase,
+	Trigger
+}

@@ -1,0 +1,5 @@
+public enum RenderingMaps
+{
+	Standard,
+	Custom
+}

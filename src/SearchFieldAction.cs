@@ -1,0 +1,10 @@
+public enum SearchFieldAction
+{
+	/// <summary>
+	/// Zero means no action.
+	/// </summary>
+	None,
+	Changed,
+	Submitted,
+	Escaped
+}

@@ -1,0 +1,10 @@
+public enum SecondaryHighlightType
+{
+	/// <summary>
+	/// Zero means no highlight.
+	/// </summary>
+	None,
+	LinkPreview,
+	ExistingLinkIndicator,
+	PotentialTargetIndicator
+}

@@ -1,0 +1,9 @@
+public enum SelectionResult
+{
+	/// <summary>
+	/// Zero means no result.
+	/// </summary>
+	None,
+	Valid,
+	Invalid
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Default is 0, so an unset field means Default rather than Off.
+/// </summary>
+public enum TerraformingSetting
+{
+	Default,
+	Off
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no behaviour.
+/// </summary>
+public class TerrainChunk : MonoBehaviour {
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Only one modifier besides None, Hill at 1.
+/// </summary>
+public enum TerrainCostModifier
+{
+	None,
+	Hill
+}

@@ -1,0 +1,352 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Raises, lowers or flattens terrain columns in a square around a position, charges for the height
+/// change, then blends the ring of neighbours so edges meet.
+/// </summary>
+public class TerrainModificationTool
+{
+	private HashSet<GridPos> tempGridPosSet;
+
+	private HashSet<GridPos> finalGridPosSet;
+
+	private HashSet<GridPos> tempClampRangeGridPosSet;
+
+	public Dictionary<GridPos, GridPos> remappingDictionary;
+
+	public Dictionary<ItemConveyor, GridPos> conveyorsToRemap;
+
+	public ItemList currentCost;
+
+	private int totalDiffChange;
+
+	private int clampDirection;
+
+	public int targetY;
+
+	private BlockManager bm => BlockManager.Instance;
+
+	public TerrainModificationTool()
+	{
+		tempGridPosSet = new HashSet<GridPos>();
+		finalGridPosSet = new HashSet<GridPos>();
+		tempClampRangeGridPosSet = new HashSet<GridPos>();
+		currentCost = new ItemList();
+		remappingDictionary = new Dictionary<GridPos, GridPos>(100, new GridPosEqualityComparer());
+		conveyorsToRemap = new Dictionary<ItemConveyor, GridPos>();
+	}
+
+	public void LoadState(GridPos position, float worldHeight, int clampDirection, int radius)
+	{
+		tempGridPosSet.Clear();
+		// Converts world height to a block row; floor means a height between rows targets the
+		// lower row.
+		targetY = Mathf.FloorToInt(worldHeight / (float)GridPos.blockHeight);
+		this.clampDirection = clampDirection;
+		totalDiffChange = 0;
+		for (int i = -radius; i <= radius; i++)
+		{
+			for (int j = -radius; j <= radius; j++)
+			{
+				Coord coord = new Coord(position.x + i, position.z + j);
+				TerrainColumn terrain = bm.GetTerrain(coord.x, coord.z);
+				// A column is skipped if it or any of its eight neighbours is unpurchased or has a
+				// building in the range being changed, because edge smoothing would also touch
+				// those neighbours.
+				if (terrain == null || IsClampRangeObstructed(terrain, targetY) || IsNeighborClampRangeObstructed(coord.x, coord.z, targetY))
+				{
+					continue;
+				}
+				// The stored Y is the column's pre-change base, so the set holds original
+				// positions.
+				tempGridPosSet.Add(new GridPos(coord.x, terrain.globalMinBlockY, coord.z));
+				int value;
+				// Direction 8 only fills up, 9 only cuts down, anything else flattens both ways.
+				if (clampDirection == 8)
+				{
+					value = terrain.AmountToFillToGlobalHeight(worldHeight);
+				}
+				else if (clampDirection == 9)
+				{
+					value = terrain.AmountToClampToGlobalHeight(worldHeight);
+				}
+				else
+				{
+					int num = terrain.AbsDiffFromGlobalHeight(worldHeight);
+					value = num;
+				}
+				// Sum of per-column height change; zero means nothing to do and nothing is
+				// charged.
+				totalDiffChange += value;
+			}
+		}
+	}
+
+	public void CalcCurrentCost()
+	{
+		currentCost.Clear();
+		// Creative mode leaves the cost empty, so the affordability check passes.
+		if (GameManager.Instance.creativeMode)
+		{
+			return;
+		}
+		ItemList itemList;
+		if (clampDirection == 8)
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockUp);
+		}
+		else if (clampDirection == 9)
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockDown);
+		}
+		else
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.FlattenUp);
+		}
+		foreach (KeyValuePair<ItemType, int> item in itemList.items)
+		{
+			// Unit cost per block of height change, e.g. 2 stone times a total change of 5 charges
+			// 10 stone.
+			currentCost.AddItem(item.Key, item.Value * totalDiffChange);
+		}
+	}
+
+	public void ClampOrFillTerrainToWorldHeight(GridPos position, float worldHeight, int clampDirection, int radius)
+	{
+		LoadState(position, worldHeight, clampDirection, radius);
+		CalcCurrentCost();
+		// State is loaded before this check so the cost reflects this exact footprint.
+		if (totalDiffChange == 0)
+		{
+			return;
+		}
+		if (!GameManager.CanPlayerAfford(currentCost))
+		{
+			Menu.ShowTimedMessage(TextDisplay.LabelForInvalidReason(InvalidReason.CanNotAfford));
+			return;
+		}
+		if (!GameManager.Instance.creativeMode)
+		{
+			GameManager.Instance.SubtractFromShared(currentCost);
+		}
+		foreach (GridPos tempGridPos in tempGridPosSet)
+		{
+			TerrainColumn terrain = bm.GetTerrain(tempGridPos.x, tempGridPos.z);
+			if (terrain == null)
+			{
+				Debug.LogWarning("Unable to find terrain column for " + tempGridPos.x + " " + tempGridPos.z);
+				continue;
+			}
+			// Captured before the change so agents resting on the old base can be remapped.
+			int globalMinBlockY = terrain.globalMinBlockY;
+			if (clampDirection == 8)
+			{
+				terrain.FillToGlobalHeight(worldHeight);
+			}
+			else if (clampDirection == 9)
+			{
+				terrain.ClampToGlobalHeight(worldHeight);
+			}
+			else
+			{
+				terrain.SetCornersToGlobalHeight(worldHeight, allCorners: true);
+			}
+			AddAgentRemapping(terrain, globalMinBlockY);
+			terrain.ApplyHeightsToMesh(allCorners: true);
+		}
+		finalGridPosSet.Clear();
+		foreach (GridPos tempGridPos2 in tempGridPosSet)
+		{
+			finalGridPosSet.Add(tempGridPos2);
+			Coord coord = new Coord(position.x - tempGridPos2.x, position.z - tempGridPos2.z);
+			// Only columns on the outer edge of the square need their neighbours blended; inner
+			// neighbours are already in the set.
+			if (Mathf.Abs(coord.x) != radius && Mathf.Abs(coord.z) != radius)
+			{
+				continue;
+			}
+			for (int i = 0; i < 8; i++)
+			{
+				GridPos grid2 = tempGridPos2.Offset(i);
+				TerrainColumn terrain2 = bm.GetTerrain(grid2);
+				if (terrain2 == null)
+				{
+					continue;
+				}
+				int globalMinBlockY2 = terrain2.globalMinBlockY;
+				GridPos item = new GridPos(grid2.x, terrain2.globalMinBlockY, grid2.z);
+				if (!finalGridPosSet.Contains(item))
+				{
+					finalGridPosSet.Add(item);
+				}
+				// Offsets 0 to 3 share a whole side with this column; 4 to 7 share only one
+				// corner.
+				if (i < 4)
+				{
+					if (clampDirection == 8)
+					{
+						terrain2.RaiseHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
+					}
+					else if (clampDirection == 9)
+					{
+						terrain2.LowerHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
+					}
+					else
+					{
+						terrain2.SetHeightForCornersOnSide(GridData.Inverse(i), worldHeight, allCorners: true);
+					}
+					terrain2.ApplyHeightsToMesh(allCorners: true);
+				}
+				else
+				{
+					if (clampDirection == 8)
+					{
+						terrain2.RaiseCorner(GridData.Inverse(i - 4), worldHeight);
+					}
+					else if (clampDirection == 9)
+					{
+						terrain2.LowerCorner(GridData.Inverse(i - 4), worldHeight);
+					}
+					else
+					{
+						terrain2.SetCorner(GridData.Inverse(i - 4), worldHeight, allCorners: true);
+					}
+					terrain2.ApplyHeightsToMesh(allCorners: true);
+				}
+				AddAgentRemapping(terrain2, globalMinBlockY2);
+			}
+		}
+		// Terrain must be applied and metadata flushed before structures are re-tested against the
+		// new heights.
+		TerrainManager.ApplyTerrainModification();
+		bm.ProcessMetadataQueue();
+		foreach (GridPos finalGridPos in finalGridPosSet)
+		{
+			bm.TestRepositionTerrainStructure(finalGridPos);
+		}
+		// Flushed again so repositioned structures register before conveyors look up their nodes.
+		bm.ProcessMetadataQueue();
+		foreach (KeyValuePair<ItemConveyor, GridPos> item2 in conveyorsToRemap)
+		{
+			NavData data = NavManager.Instance.GetData(item2.Value);
+			if (data != null)
+			{
+				// Still on its own node, so only its transform needs refreshing.
+				if (data.occupyingAgent == item2.Key)
+				{
+					item2.Key.MoveToCurrentPositionAndRotation();
+				}
+				else if (null == data.occupyingAgent)
+				{
+					Debug.Log("REPOSITION " + item2.Key.ToString() + " to " + data.ToString());
+					item2.Key.RepositionToNode(data);
+				}
+				else
+				{
+					Debug.LogError("Couldn't reposition, target remap node is occupied by something else!");
+				}
+			}
+			else
+			{
+				Debug.LogError("Couldn't find next nav node after remapping! Agent will have null occupying node");
+			}
+		}
+		// Cleared after every run so remaps from one edit never carry into the next.
+		remappingDictionary.Clear();
+		conveyorsToRemap.Clear();
+	}
+
+	private void AddAgentRemapping(TerrainColumn c, int originalY)
+	{
+		int x = c.coord.x;
+		int num = c.coord.z;
+		int globalMinBlockY = c.globalMinBlockY;
+		GridPos finalPos = new GridPos(x, globalMinBlockY, num);
+		// Every row crossed by the change is queued, so anything standing anywhere in that span
+		// ends on the new base.
+		if (globalMinBlockY > originalY)
+		{
+			for (int i = originalY; i < globalMinBlockY; i++)
+			{
+				QueueOccupyingAgentsForRemap(new GridPos(x, i, num), finalPos);
+			}
+		}
+		else if (globalMinBlockY < originalY)
+		{
+			for (int num2 = originalY; num2 > globalMinBlockY; num2--)
+			{
+				QueueOccupyingAgentsForRemap(new GridPos(x, num2, num), finalPos);
+			}
+		}
+		else if (globalMinBlockY == originalY)
+		{
+			QueueOccupyingAgentsForRemap(new GridPos(x, globalMinBlockY, num), finalPos);
+		}
+	}
+
+	private void QueueOccupyingAgentsForRemap(GridPos originalPos, GridPos finalPos)
+	{
+		// Records the mapping even when no agent is present.
+		remappingDictionary[originalPos] = finalPos;
+		NavData data = NavManager.Instance.GetData(originalPos);
+		if (data != null && null != data.occupyingAgent)
+		{
+			ItemConveyor occupyingAgent = data.occupyingAgent;
+			conveyorsToRemap[occupyingAgent] = finalPos;
+			// The node is freed before moving, so two conveyors remapped to nodes vacated by each
+			// other do not see them as occupied.
+			NavManager.Instance.SetOccupied(occupyingAgent.occupiedNode, null);
+			occupyingAgent.occupiedNode = null;
+		}
+	}
+
+	private bool IsClampRangeObstructed(TerrainColumn c, int targetY)
+	{
+		tempClampRangeGridPosSet.Clear();
+		if (!TerrainManager.HasPurchased(c.coord.x, c.coord.z))
+		{
+			return true;
+		}
+		// The range is inclusive of both ends in either direction.
+		if (targetY >= c.globalMinBlockY)
+		{
+			for (int i = c.globalMinBlockY; i <= targetY; i++)
+			{
+				tempClampRangeGridPosSet.Add(new GridPos(c.coord.x, i, c.coord.z));
+			}
+		}
+		else
+		{
+			for (int num = c.globalMinBlockY; num >= targetY; num--)
+			{
+				tempClampRangeGridPosSet.Add(new GridPos(c.coord.x, num, c.coord.z));
+			}
+		}
+		foreach (GridPos tempClampRangeGridPos in tempClampRangeGridPosSet)
+		{
+			Block block = bm.GetBlock(tempClampRangeGridPos);
+			// Footpaths alone do not block terrain changes; every other path structure does.
+			if (block != null && (null != block.obstructingBuilding || null != block.structure || (null != block.pathStructure && block.pathStructure.type != StructureType.FootPath) || null != block.overlayStructure))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private bool IsNeighborClampRangeObstructed(int centerX, int centerZ, int targetY)
+	{
+		Coord coord = new Coord(centerX, centerZ);
+		for (int i = 0; i < 8; i++)
+		{
+			Coord coord2 = coord.Offset(i);
+			TerrainColumn terrain = bm.GetTerrain(coord2.x, coord2.z);
+			if (terrain != null && IsClampRangeObstructed(terrain, targetY))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+}

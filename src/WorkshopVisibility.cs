@@ -1,0 +1,9 @@
+/// <summary>
+/// Public is 0, the default for an unset field.
+/// </summary>
+public enum WorkshopVisibility
+{
+	Public,
+	Private,
+	FriendsOnly
+}
