@@ -3,49 +3,6 @@ using System.Collections.Generic;
 
 using Debug = UnityEngine.Debug;
 
-public enum CreateGameProperty
-{
-	// Global properties.
-	TerraformingMode,
-    MinecartsUseGravity,
-
-	// Global multipliers.
-	OverallProductionMultiplier,
-	ResearchSpeedMultiplier,
-	ResearchCostMultiplier,
-    HappinessDecayMultiplier,
-	ConsumptionSpeedMultiplier,
-
-	// Created object options.
-	ObjectPropertyHappinessDuration,
-	ObjectPropertyConsumptionTime,
-	ObjectPropertySellMinHouseLevel,
-    ObjectPropertyNaturalResourceInput,
-	ObjectPropertySatisfactionCategory,
-	ObjectPropertySellCategory,
-	ObjectPropertyMaxCount,
-	ObjectPropertyPopulationProvided,
-	ObjectPropertyMaxWorkers,
-    ObjectPropertyWorkerBonus
-}
-
-/// <summary>
-/// Compares the enum by its integer value, so dictionary lookups on this enum need no boxing.
-/// </summary>
-public class CreateGamePropertyComparer : IEqualityComparer<CreateGameProperty>
-{
-	public bool Equals(CreateGameProperty left, CreateGameProperty right)
-	{
-		return left == right;
-	}
-	
-	public int GetHashCode(CreateGameProperty t)
-	{
-		return (int)t;
-	}
-}
-
-
 public class RuleSet
 {
 	[NonSerialized]

@@ -1,0 +1,57 @@
+// Stand-in for the engine's Rect: a 2D rectangle given by position and size.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Rect : IEquatable<Rect>
+	{
+		float m_XMin;
+		float m_YMin;
+		float m_Width;
+		float m_Height;
+
+		public Rect(float x, float y, float width, float height)
+		{
+			m_XMin = x;
+			m_YMin = y;
+			m_Width = width;
+			m_Height = height;
+		}
+
+		public float x { get { return m_XMin; } }
+		public float y { get { return m_YMin; } }
+		public float width { get { return m_Width; } }
+		public float height { get { return m_Height; } }
+		public float xMin { get { return Math.Min(m_XMin, m_XMin + m_Width); } }
+		public float xMax { get { return Math.Max(m_XMin, m_XMin + m_Width); } }
+		public float yMin { get { return Math.Min(m_YMin, m_YMin + m_Height); } }
+		public float yMax { get { return Math.Max(m_YMin, m_YMin + m_Height); } }
+
+		// Inclusive of the minimum edges, exclusive of the maximum ones, as the engine does.
+		public bool Contains(Vector2 point)
+		{
+			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+		}
+
+		public bool Equals(Rect other)
+		{
+			return m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Rect r && Equals(r);
+		}
+
+		public override int GetHashCode()
+		{
+			return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_XMin, m_YMin, m_Width, m_Height);
+		}
+	}
+}

@@ -1,0 +1,65 @@
+// Stand-in for the engine's Vector2: a 2D vector with real vector math.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Vector2 : IEquatable<Vector2>
+	{
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+		}
+
+		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+
+		public float sqrMagnitude { get { return x * x + y * y; } }
+
+		public static float SqrMagnitude(Vector2 v)
+		{
+			return v.sqrMagnitude;
+		}
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
+		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
+		public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
+		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
+		public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
+
+		// The engine compares vectors approximately: equal when the difference is below 1e-5 in length.
+		public static bool operator ==(Vector2 a, Vector2 b)
+		{
+			return (a - b).sqrMagnitude < 1e-10f;
+		}
+
+		public static bool operator !=(Vector2 a, Vector2 b)
+		{
+			return !(a == b);
+		}
+
+		public bool Equals(Vector2 other)
+		{
+			return x.Equals(other.x) && y.Equals(other.y);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Vector2 v && Equals(v);
+		}
+
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() << 2);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
+		}
+	}
+}

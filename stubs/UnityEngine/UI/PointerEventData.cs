@@ -1,0 +1,19 @@
+// Stand-in for the UI toolkit's PointerEventData: the pointer event handed to the handler interfaces.
+namespace UnityEngine.EventSystems
+{
+	public class PointerEventData
+	{
+		public enum InputButton
+		{
+			Left = 0,
+			Right = 1,
+			Middle = 2
+		}
+
+		public PointerEventData(EventSystem eventSystem)
+		{
+		}
+
+		public InputButton button { get; set; } = InputButton.Left;
+	}
+}
