@@ -234,7 +234,7 @@ public class ActionButtonPanel : MenuPanel
 			Debug.LogError("Null building on manual craft button");
 			return;
 		}
-		// Known affordability failures show their label; Success spends and crafts; anything else
+		// Known affordability failures show their label; Valid spends and crafts; anything else
 		// shows a craft error.
 		CraftResult result = GameManager.CanAfford(upgradeButton.recipe, upgradeButton.building);
 		if(result == CraftResult.NotEnoughGold ||
@@ -243,7 +243,7 @@ public class ActionButtonPanel : MenuPanel
 		   result == CraftResult.MissingBuildingItems ||
 		   result == CraftResult.MissingPlayerItems){
 			Menu.ShowTimedMessage(TextDisplay.GetLabel(result));
-		}else if(result == CraftResult.Success){
+		}else if(result == CraftResult.Valid){
 			GameManager.SpendRecipe(upgradeButton.recipe, upgradeButton.building);
 			upgradeButton.building.OnCrafted(RecipeInstance.Create(upgradeButton.recipe));
 		}else{

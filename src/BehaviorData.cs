@@ -38,7 +38,7 @@ public class BehaviorData : PropertyList
             case BehaviorType.HarvestItem: component = HarvestItem.CreateHarvestItem(); break;
             case BehaviorType.MoveToPosition:
                 //All move behaviors should be being made automatically by an adjacency command.
-                if (category == BehaviorCategory.command)
+                if (category == BehaviorCategory.Command)
                     return null;
                 component = MoveToPosition.CreateMoveToPosition();
                 break;

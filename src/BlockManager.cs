@@ -1137,7 +1137,7 @@ public ItemSource CreateItemSource(ItemType resourceItem, GridPos createPos, uin
         b.PerfomCreateFromCursor(type);
 
         // A Base also gets footpaths around its foundation and 3 blocks out on each axis. Each is
-        // placed only where a footpath has no support of its own (SupportState.None), and one more
+        // placed only where a footpath has no support of its own (InvalidReason.None), and one more
         // pass processes them.
         if(b.type == BuildingType.Base)
         {
@@ -1148,7 +1148,7 @@ public ItemSource CreateItemSource(ItemType resourceItem, GridPos createPos, uin
             positions.Add(createPos.Offset(new GridPos(-3, 0,0)));
             foreach (var p in positions)
             {
-                if(BlockValidator.SupportStateForStructure(StructureType.FootPath, p, 0) == SupportState.None)
+                if(BlockValidator.SupportStateForStructure(StructureType.FootPath, p, 0) == InvalidReason.None)
                 {
                     CreateStructure(StructureType.FootPath, p, 0);    
                 }
@@ -1567,7 +1567,7 @@ public ItemSource CreateItemSource(ItemType resourceItem, GridPos createPos, uin
 
         if (pos.y >= GridPos.minOverlayLayer)
         {
-            var connectorType = ConnectorType.In;
+            var connectorType = ConnectorType.Backward;
             if(isFirst)
             {
                 connectorType = ConnectorType.Forward;

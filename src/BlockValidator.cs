@@ -135,7 +135,7 @@ public static class BlockValidator
 	/// </summary>
 	public static InvalidReason CalcFoundationStateForStructure(StructureType type, GroundFillState fill)
 	{
-		if(fill == GroundFillState.Empty)
+		if(fill == GroundFillState.None)
 			return InvalidReason.NeedsSupportBlock;
 		if(fill == GroundFillState.CliffBase && !Structure.HasLateralAnchor(type))
 			return InvalidReason.SteepTerrain;
@@ -297,7 +297,7 @@ public static class BlockValidator
 	{
 		float baseY = pos.y * GridPos.blockHeight;
 		GroundFillData terrainFillData = BlockManager.Instance.TerrainFillStateForPos(pos);
-		if (terrainFillData.fillState == GroundFillState.Empty)
+		if (terrainFillData.fillState == GroundFillState.None)
 		{
 			// The result of this call is discarded, so terrainFillData stays the fill state of
 			// this position.
@@ -355,7 +355,7 @@ public static class BlockValidator
 		//or on a support block. In the case of some structures, they may be
 		//anchored by a non-core terrain structure, which has a side in them or
 		//in the area directly.
-		if(foundationData.fillState == GroundFillState.Empty)
+		if(foundationData.fillState == GroundFillState.None)
 		{
 			Block block = bm.GetBlock(pos.Down);
 			if(block != null && block.data.canSupportBlocksAbove)
@@ -363,7 +363,7 @@ public static class BlockValidator
 				return GroundFillData.FullSupportFill(pos.worldY);
 			}
 			AdditionalStructure structure;
-			if (additionalPlacementData.TryGetValue(pos.Down, out structure) && Structure.FillStateForStructure(structure.structureType) == GroundFillState.Full && Structure.PathTypeForStructureTop(structure.structureType) != PathTypeFlag.None) {
+			if (additionalPlacementData.TryGetValue(pos.Down, out structure) && Structure.FillStateForStructure(structure.structureType) == GroundFillState.Full && Structure.PathTypeForStructureTop(structure.structureType) != NavPathType.None) {
 				//the only structures which auto-generate anchors are
 				//structures which create pathways, which are the types of
 				//structures we use as sub-structures in buildings. The only
@@ -387,7 +387,7 @@ public static class BlockValidator
 			return InvalidReason.Occupied;
 		if (GameManager.onlyPlantOnTerrain)
 		{
-			StructureData stData = Data.GetStructureDefDefault(structureType);
+			ScriptableStructureDef stData = Data.GetStructureDefDefault(structureType);
 			if (stData.requiresTerrainBase)
 			{
 				NavData data = NavManager.Instance.GetData(testPos);
@@ -506,7 +506,7 @@ public static class BlockValidator
 		//use a block cursor i.e. is a menu-placed structure where we can
 		//ensure all block dirs are always pointed properly.
 		if (offsetDir == 9 && !Structure.UsesBlockCursor(type))
-			if (Structure.PathTypeForStructureTop(anchoringStructureType) == PathTypeFlag.None)
+			if (Structure.PathTypeForStructureTop(anchoringStructureType) == NavPathType.None)
 				return false;
 		return true;
 	}

@@ -58,7 +58,7 @@ public class CostIcon : ItemIcon
 
     public void SetAffordableState(bool affordable)
     {
-        SetAffordableState(affordable ? AffordabilityState.Affordable : AffordabilityState.Missing);
+        SetAffordableState(affordable ? AffordabilityState.Affordable : AffordabilityState.NotAffordable);
     }
 
     /// <summary>

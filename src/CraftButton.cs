@@ -315,7 +315,7 @@ public class CraftButton : ListItem
 		{
 			// While running or starved of inputs, only inputs are checked; for blocked, paused or
 			// full states outputs are checked too.
-			if (recipeInstance.productionState == ProductionState.Ok || recipeInstance.productionState == ProductionState.ExternalInputStarved || recipeInstance.productionState == ProductionState.SharedInputStarved || recipeInstance.productionState == ProductionState.InputStarved)
+			if (recipeInstance.productionState == ProductionState.Producing || recipeInstance.productionState == ProductionState.ExternalInputStarved || recipeInstance.productionState == ProductionState.SharedInputStarved || recipeInstance.productionState == ProductionState.InputStarved)
 			{
 				costGrid.UpdateAffordability(sourceBehaviorTarget);
 			}

@@ -91,7 +91,7 @@ public class CreateGameMenu : NestedMenu
     {
         base.LoadPropertyDictionary();
 
-        propertyDictionary[CreateGameProperty.Root] = new List<CreateGameProperty>
+        propertyDictionary[CreateGameProperty.None] = new List<CreateGameProperty>
         {
             CreateGameProperty.Scenario,
             CreateGameProperty.StartingMap,

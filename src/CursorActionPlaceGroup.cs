@@ -232,7 +232,7 @@ public class CursorActionPlaceGroup : CursorAction {
                 Debug.LogError("Tried to paste structure with blocked result");
                 return null;
             }
-        } else if (layerResult != StructureLayerResult.Default) {
+        } else if (layerResult != StructureLayerResult.DefaultValid) {
             Debug.LogError("Tried to paste structure with non-default layer result " + layerResult);
             return null;
         }

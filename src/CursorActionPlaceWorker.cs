@@ -114,7 +114,7 @@ public class CursorActionPlaceWorker : CursorAction {
 				// With no direction set yet, North is the base that the four rotations are tried
 				// from.
 				if ( currDir == (int)MoveDir.None ){
-					currDir = (int)MoveDir.North;
+					currDir = (int)MoveDir.N;
 				}
 				MoveDir currMoveDir = (MoveDir)currDir;
 				

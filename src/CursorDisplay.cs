@@ -123,11 +123,11 @@ public class CursorDisplay : MonoBehaviour
             return;
         }
 
-        // SelectResult action icons
+        // SelectionResult action icons
         if (c.displayedPreviewType == PreviewType.RemoveLogicLink || c.displayedPreviewType == PreviewType.RemoveSensorOffset)
         {
             // With no selection result the icons are cleared rather than showing add or subtract.
-            if (c.displayedSelectionResult != SelectResult.None)
+            if (c.displayedSelectionResult != SelectionResult.None)
                 ShowSingleIcon(IconManager.Instance.mathOperatorSubtract);
             else
                 ClearIcons();
@@ -135,7 +135,7 @@ public class CursorDisplay : MonoBehaviour
         }
         if (c.displayedPreviewType == PreviewType.AddLogicLink || c.displayedPreviewType == PreviewType.SelectSensorOffset)
         {
-            if (c.displayedSelectionResult != SelectResult.None)
+            if (c.displayedSelectionResult != SelectionResult.None)
                 ShowSingleIcon(IconManager.Instance.mathOperatorAdd);
             else
                 ClearIcons();

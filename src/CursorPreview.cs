@@ -145,7 +145,7 @@ public class CursorPreview : MonoBehaviour
     /// </summary>
     public void UpdatePreviewMaterialForOverlayState()
     {
-        if (Menu.Instance.OverlayState() != OverlayState.Normal)
+        if (Menu.Instance.OverlayState() != StructureOverlayLayer.None)
         {
             foreach (KeyValuePair<PreviewMaterialType, Material> entry in previewMaterials)
             {
@@ -881,7 +881,7 @@ public class CursorPreview : MonoBehaviour
 
         CursorAction targetingAction = cursor.TargetingAction();
 
-        if (cursor.primarySelectionResult == SelectionResult.NoData)
+        if (cursor.primarySelectionResult == SelectionResult.None)
         {
             return;
         }
@@ -903,9 +903,9 @@ public class CursorPreview : MonoBehaviour
     }
 
     /// <summary>
-    /// Precedence for a valid selection is overlay first, then water adjacency, then tool. Build
-    /// and Move use green, and other tools use neutral white. Any selection result other than Valid
-    /// is red.
+    /// Precedence for a valid selection is overlay first, then water adjacency, then tool.
+    /// Building (tool None) and Move use green, and other tools use neutral white. Any selection
+    /// result other than Valid is red.
     /// </summary>
     private void UpdatePreviewColorFromValidity()
     {
@@ -926,7 +926,7 @@ public class CursorPreview : MonoBehaviour
             }
             else
             {
-                if (cursor.cursorTool == CursorTool.Build)
+                if (cursor.cursorTool == CursorTool.None)
                 {
                     SetToPreviewMaterial(buildPreview, PreviewMaterialType.Valid);
                 }
@@ -959,7 +959,7 @@ public class CursorPreview : MonoBehaviour
             ShowPreviewPath(previewLine, Color.red);
         }
 
-        if (Menu.Instance.OverlayState() != OverlayState.Normal)
+        if (Menu.Instance.OverlayState() != StructureOverlayLayer.None)
         {
             previewLine.sharedMaterial = previewLineOverlay;
         }

@@ -29,5 +29,8 @@ public enum CursorTool
 	SelectBlock,
 	SelectColumn,
 	PickUpItem,
-	ModifyTerrainHeight
+	ModifyTerrainHeight,
+	// Appended so the codes above stay.
+	BulldozeAll,
+	SelectedForDestroy
 }

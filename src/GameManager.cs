@@ -2426,7 +2426,7 @@ public class GameManager : MonoBehaviour
 
     public void OnLoadResultMiscFile(LoadResult result)
     {
-        if (result.status == LoadResultStatus.Success)
+        if (result.status == LoadResultStatus.OK)
         {
             if (result.fileType == FileType.RuleSet)
             {
@@ -2444,7 +2444,7 @@ public class GameManager : MonoBehaviour
 
     public void OnLoadResultSaveFile(LoadResult result)
     {
-        if (result.status == LoadResultStatus.Success)
+        if (result.status == LoadResultStatus.OK)
         {
             if (!Instance.isRestoredFromAutosave)
             {

@@ -292,7 +292,7 @@ public class GameSaveFileJson : GameSaveFile
 			if (this.startConditions == null)
 			{
 				// also try to use old startState variable, in case this was a very old file
-				if (startState == StartState.Unspecified)
+				if (startState == StartState.None)
 				{
 					startState = StartState.Default;
 				}
@@ -343,7 +343,7 @@ public class GameSaveFileJson : GameSaveFile
 					{
 						ItemType itemType = Item.Deserialized(components[0]);
 						int count;
-						if (itemType != ItemType.Unknown && int.TryParse(components[1], out count))
+						if (itemType != ItemType.None && int.TryParse(components[1], out count))
 						{
 							gm.researchCompleted.AddItem(itemType, count);
 						}
@@ -356,7 +356,7 @@ public class GameSaveFileJson : GameSaveFile
 				else
 				{
 					ItemType itemType = Item.Deserialized(itemString);
-					if (itemType != ItemType.Unknown)
+					if (itemType != ItemType.None)
 					{
 						gm.researchCompleted.AddItem(itemType, 1);
 					}
@@ -436,7 +436,7 @@ public class GameSaveFileJson : GameSaveFile
 			chunk.requiresNavigation = true;
 			TerrainManager.Instance.chunkDataCache[coord] = data;
 			data.RestoreTerrain();
-			chunk.AssignState(shouldBeTemporary ? TerrainDisplayType.TemporaryTerrain : TerrainDisplayType.ClosedSeasonTerrain);
+			chunk.AssignState(shouldBeTemporary ? TerrainDisplayType.PreviewBlank : TerrainDisplayType.Full);
 			if (shouldBeTemporary == false)
 			{
 				data.LoadDetail();

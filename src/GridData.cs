@@ -54,10 +54,10 @@ public class GridData
     {
         float positionHeight = parentBlock.Position.y * GridPos.blockHeight;
         terrainFillData = BlockManager.Instance.TerrainFillStateForPos(position);
-        if (terrainFillData.fillState == GroundFillState.Empty)
+        if (terrainFillData.fillState == GroundFillState.None)
         {
             var downFill = BlockManager.Instance.TerrainFillStateForPos(position.Down);
-            isOnTerrain = downFill.fillState != GroundFillState.Empty;
+            isOnTerrain = downFill.fillState != GroundFillState.None;
         }
         else
         {

@@ -9,7 +9,7 @@ public class ItemIcon : InteractiveMenuElement
 
     public Image itemIcon;
     public ItemType loadedItem;
-    public TooltipType tooltipType = TooltipType.Item;
+    public TooltipType tooltipType = TooltipType.Default;
 
     public virtual void LoadItem(ItemType itemType)
     {
@@ -20,10 +20,10 @@ public class ItemIcon : InteractiveMenuElement
     public override void OnHover()
     {
         base.OnHover();
-        // Only the Item tooltip type shows anything; other values show no tooltip.
+        // Only the Default (item) tooltip type shows anything; other values show no tooltip.
         switch(tooltipType)
         {
-            case TooltipType.Item:
+            case TooltipType.Default:
                 Menu.Instance.itemTooltipPanel.ShowItem(loadedItem);
                 break;
         }

@@ -585,9 +585,9 @@ public class ItemTooltipPanel : MenuPanel
    {
       BuildingType sellBuilding = d.derivedSellBuilding;
 
-      // BuildingType.Any means there is no building to sell at, so neither the header nor the row
+      // BuildingType.None means there is no building to sell at, so neither the header nor the row
       // is added.
-      if (sellBuilding == BuildingType.Any)
+      if (sellBuilding == BuildingType.None)
       {
          // This item cannot be sold
       }

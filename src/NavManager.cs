@@ -830,7 +830,7 @@ public class NavManager : MonoBehaviour {
                             } else {
                                 continue;
                             }
-                        } else if(nd.occupyingAgent.moveState == ItemMoveState.Pause && nd != searchCondition.targetNode) {
+                        } else if(nd.occupyingAgent.moveState == MoveState.Idle && nd != searchCondition.targetNode) {
                             if (logAgentNavigation) {
                                 continue;
                             } else {

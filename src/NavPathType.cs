@@ -17,5 +17,8 @@ public enum NavPathType
 	Unwalkable,
 	OceanSurface,
 	OceanShore,
-	MineShaft
+	MineShaft,
+	// Appended so the codes above stay.
+	BuildingAccess,
+	Custom
 }

@@ -296,7 +296,7 @@ public class PipeItemTransmitter : ManaPipeStructure
 	{
 		base.UpdateDisplay();
 
-		// Overlay connectors show only the circle. Free access shows the arrows only when linked
+		// Overlay connectors show only the circle. InOut access shows the arrows only when linked
 		// to a building. Other access types show the arrows by direction and the circle only when
 		// paired.
 		if ( block.isOverlay )
@@ -305,7 +305,7 @@ public class PipeItemTransmitter : ManaPipeStructure
 			rearConnector.gameObject.SetActive(false);
 			circleConnector.gameObject.SetActive(true);
 		}
-		else if ( AccessType.Free == accessType.value )
+		else if ( AccessType.InOut == accessType.value )
 		{
 			circleConnector.gameObject.SetActive((null != pairedConnector) || !HasBuildingLinks());
 			forwardConnector.gameObject.SetActive(CanReceive() && HasBuildingLinks());

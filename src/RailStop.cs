@@ -158,7 +158,7 @@ public class RailStop : LogicBlockStructure
         int direction;
         BuildingType potentialLinkType;
         AccessType accessType = BlockManager.Instance.DefaultAccessForPos(StructureType.Rail, p, out direction, out potentialLinkType);
-        if (accessType != AccessType.NO_ACCESS)
+        if (accessType != AccessType.InOut)
         {
             StructureType toAssign = StructureType.RailStop;
             // Next to a rail station the stop becomes a TrainStop, everywhere else a plain
@@ -169,10 +169,10 @@ public class RailStop : LogicBlockStructure
             }
 
             
-            ConnectorType overlayType = ConnectorType.RailStopOut;
+            ConnectorType overlayType = ConnectorType.Backward;
             if (accessType == AccessType.In)
             {
-                overlayType = ConnectorType.RailStopIn;
+                overlayType = ConnectorType.Forward;
             }
 
             return new AdditionalStructure(toAssign, p, direction, overlayType);

@@ -9,5 +9,7 @@ public enum RecipeCategory
 	Agent,
 	Utility,
 	ResearchPurchase,
-	Trigger
+	Trigger,
+	// Appended so the codes above stay.
+	Building
 }

@@ -147,7 +147,7 @@ public class RecipeInstance : ScriptableObject {
             if (category == RecipeCategory.Research) {
                 baselineProductionRate *= Crafting.researchSpeedMultiplier;
             }
-            else if (category == RecipeCategory.Production) {
+            else if (category == RecipeCategory.DefaultItem) {
                 baselineProductionRate *= Crafting.globalProductionMultiplier;
             }
         }

@@ -262,7 +262,7 @@ public class RenderManager : MonoBehaviour
         // Get mesh and material from prefab
         MeshRenderer renderer = obj.GetComponentInChildren<MeshRenderer>();
         MeshFilter filter = obj.GetComponentInChildren<MeshFilter>();
-        InstanceRotationMethod method = isDirectionAgnostic ? InstanceRotationMethod.SpecificDirections : InstanceRotationMethod.RandomWind;
+        InstanceRotationMethod method = isDirectionAgnostic ? InstanceRotationMethod.Specified : InstanceRotationMethod.RandomWind;
         if (null != renderer && null != filter)
         {
             // The cast requires the shared material's main texture to be a Texture2D or null; any

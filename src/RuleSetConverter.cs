@@ -47,7 +47,7 @@ public class RuleSetConverter : CustomConverter<RuleSet>
                 var buildingOverride = item.Value;
                 // An override whose own id has no type is given its dictionary key, so the saved
                 // record carries a usable id for the keyed reload.
-                if (buildingOverride.entityId.type == EntityType.Default)
+                if (buildingOverride.entityId.type == EntityType.None)
                 {
                     buildingOverride.entityId = item.Key;
                     Debug.LogWarning("Tried serializing buildingOverride with no entity type");

@@ -1107,7 +1107,7 @@ public class Structure : WorldEntity
 		GridPos pos = block.Position;
 		if (pos.y == BlockManager.Instance.GetTerrainGlobalMinY(pos.x, pos.z)) {
 			TerrainTextureType t = Data.GetStructureDefDefault(type).terrainTextureOverwrite;
-			if (t != TerrainTextureType.None) {
+			if (t != TerrainTextureType.Default) {
 				TerrainManager.ClearDetailFromLayer(1, pos);
 				TerrainManager.SetTerrainTexture(t, pos);
 			}

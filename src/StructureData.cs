@@ -98,7 +98,7 @@ public class StructureData : PropertyList
          var values = (AutoPathType[])Enum.GetValues(typeof(AutoPathType));
          foreach (var pathId in values)
          {
-            if (pathId == AutoPathType.Default)
+            if (pathId == AutoPathType.None)
                continue;
 
             // All paths are tracked individually still in the

@@ -512,20 +512,20 @@ public class TerrainColumn {
         // Tiles are offset by terrainOffset, so the western tile also needs this sample when x
         // lands on its boundary. The same holds for the southern and south-western tiles below.
         if ((coord.x - TerrainManager.terrainOffset) % TerrainManager.terrainSize == 0) {
-            TerrainContainer tcX = tm.TerrainForPos(coord.Offset(GridData.W));
+            TerrainContainer tcX = tm.TerrainForPos(coord.Offset(GridData.dirW));
             if (tcX != null) {
                 tcX.SetWorldPosToHeight(coord.x, coord.z, h, delayed);
             }
         }
         if ((coord.z - TerrainManager.terrainOffset) % TerrainManager.terrainSize == 0) {
-            TerrainContainer tcZ = tm.TerrainForPos(coord.Offset(GridData.S));
+            TerrainContainer tcZ = tm.TerrainForPos(coord.Offset(GridData.dirS));
             if (tcZ != null) {
                 tcZ.SetWorldPosToHeight(coord.x, coord.z, h, delayed);
             }
         }
         if ((coord.x - TerrainManager.terrainOffset) % TerrainManager.terrainSize == 0 &&
             (coord.z - TerrainManager.terrainOffset) % TerrainManager.terrainSize == 0) {
-            TerrainContainer tcC = tm.TerrainForPos(coord.Offset(GridData.S).Offset(GridData.W));
+            TerrainContainer tcC = tm.TerrainForPos(coord.Offset(GridData.dirS).Offset(GridData.dirW));
             if (tcC != null) {
                 tcC.SetWorldPosToHeight(coord.x, coord.z, h, delayed);
             }

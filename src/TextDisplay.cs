@@ -315,11 +315,11 @@ public class TextDisplay {
 	/// </summary>
 	public static string ShortLabelForTool(CursorTool tool) {
 		switch (tool) {
-		case CursorTool.Bulldoze:
+		case CursorTool.RemoveBlockFilter:
 		case CursorTool.SelectedForDestroy:
-		case CursorTool.BulldozeResources:
-		case CursorTool.BulldozeStructures:
-		case CursorTool.Click:
+		case CursorTool.RemoveResource:
+		case CursorTool.RemoveBlock:
+		case CursorTool.Select:
 		case CursorTool.BulldozeAll:
 			return Text ("CursorTool" + tool + "_short");
 		}

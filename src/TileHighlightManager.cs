@@ -13,6 +13,11 @@ public class TileHighlightManager : MonoBehaviour {
         }
     }
 
+    /// <summary>
+    /// Radius that the worker-placement cursor hands to DrawTerrainTiles: the cursor tile alone.
+    /// </summary>
+    public const int MAGENTA = 0;
+
     HashSet<GridPos> staticFlaggedPositions;
     public DynamicPool<PreviewTile> tilePoolStatic;
     public DynamicPool<PreviewTile> tilePool;

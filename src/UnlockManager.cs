@@ -180,7 +180,7 @@ public class UnlockManager
 
     public static BuildObjectAvailability GetFarmingActionAvailability( FarmingAction t )
     {
-        CursorModeFarmingDef def = Crafting.GetCachedFarmingAction( t );
+        FarmingActionDef def = Crafting.GetCachedFarmingAction( t );
         if ( !def.enabled )
         {
             return BuildObjectAvailability.Hidden;

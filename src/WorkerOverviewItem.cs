@@ -38,7 +38,7 @@ public class WorkerOverviewItem : ListButton
         buttonText.text = TextDisplay.LabelForItem( agent.type );
 
         // Check for builtin commands
-        if ( AgentMoveState.Idle == agent.moveState )
+        if ( MoveState.Idle == agent.moveState )
         {
             AddTaskIcon( EntityAlertType.AgentHasNoCommand, IconManager.Instance.agentSleep );
             return;

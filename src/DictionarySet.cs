@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A set of values per key. A key is present only while its set holds a value, so GetList answers
+/// null for a key with nothing in it.
+/// </summary>
+public class DictionarySet<K, V>
+{
+    public Dictionary<K, HashSet<V>> dictionary;
+
+    public DictionarySet(IEqualityComparer<K> comparer)
+    {
+        dictionary = new Dictionary<K, HashSet<V>>(comparer);
+    }
+
+    public DictionarySet(int capacity, IEqualityComparer<K> comparer)
+    {
+        dictionary = new Dictionary<K, HashSet<V>>(capacity, comparer);
+    }
+
+    public void Add(K key, V value)
+    {
+        HashSet<V> set;
+        if (!dictionary.TryGetValue(key, out set))
+        {
+            set = new HashSet<V>();
+            dictionary[key] = set;
+        }
+        set.Add(value);
+    }
+
+    public void Remove(K key, V value)
+    {
+        HashSet<V> set;
+        if (dictionary.TryGetValue(key, out set))
+        {
+            set.Remove(value);
+            if (set.Count == 0)
+            {
+                dictionary.Remove(key);
+            }
+        }
+    }
+
+    public HashSet<V> GetList(K key)
+    {
+        HashSet<V> set;
+        dictionary.TryGetValue(key, out set);
+        return set;
+    }
+
+    public void Clear()
+    {
+        dictionary.Clear();
+    }
+}
