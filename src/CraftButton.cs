@@ -188,7 +188,7 @@ public class CraftButton : ListItem
 		}
 		if (recipeInstance.productionState == ProductionState.SharedInputStarved)
 		{
-			ItemCount[] inputs = recipeInstance.inputs;
+			System.Collections.Generic.List<ItemCount> inputs = recipeInstance.inputs;
 			// Only the first currency input the shared pool cannot cover is flagged; if none is
 			// short, flaggedItemType stays None.
 			foreach (ItemCount itemCount in inputs)
@@ -313,15 +313,15 @@ public class CraftButton : ListItem
 	{
 		if (null != recipeInstance)
 		{
-			// While running or starved of inputs, only inputs are checked; for blocked, paused or
-			// full states outputs are checked too.
+			// While running or starved of inputs, the inputs are checked; for blocked, paused or
+			// full states every icon shows as affordable, but for nearby water and fishing tiles.
 			if (recipeInstance.productionState == ProductionState.Producing || recipeInstance.productionState == ProductionState.ExternalInputStarved || recipeInstance.productionState == ProductionState.SharedInputStarved || recipeInstance.productionState == ProductionState.InputStarved)
 			{
 				costGrid.UpdateAffordability(sourceBehaviorTarget);
 			}
 			else
 			{
-				costGrid.UpdateAffordability(sourceBehaviorTarget, checkOutputs: true);
+				costGrid.UpdateAffordability(sourceBehaviorTarget, targetState: true);
 			}
 		}
 		else if (recipe != null)

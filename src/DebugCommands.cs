@@ -5,6 +5,7 @@ using System.IO;
 using InControl;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Debug = UnityEngine.Debug;
 
 public class DebugCommands : MonoBehaviour {
 

@@ -181,7 +181,7 @@ public class FileMenu : MenuListPanel
 		{
 			if (listItem.buttonText.text == fileName)
 			{
-				listItem.SetSelectionState(current: true);
+				listItem.SetSelectionState(nextState: true);
 			}
 		}
 	}

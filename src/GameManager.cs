@@ -211,7 +211,7 @@ public class GameManager : MonoBehaviour
         crafting = new Crafting();
         this.economyTracker = new EconomyTracker();
 
-        startConditions = new StartConditions();
+        startConditions = new StartConditions(0);
         ruleSet = new RuleSet();
 
         _playerInventory = new ItemList();
@@ -909,7 +909,7 @@ public class GameManager : MonoBehaviour
         // never doubled.
         if (BlockManager.Instance.generateMapWithBaseRegion && BuildingManager.Instance.NumBuildingsOfType(BuildingType.Base) == 0)
         {
-            BlockManager.Instance.CreateBuildingFromCursor(BuildingType.Base, BlockManager.Instance.baseOrigin);
+            BlockManager.Instance.CreateBuildingFromCursor(BuildingType.Base, BlockManager.Instance.baseOrigin, 0);
         }
 
         InitDefaultInventoryHotbar();

@@ -100,7 +100,7 @@ public class GridData
             return;
         }
         if (structureFillData.fillState == GroundFillState.Full && null != structure
-            && Structure.PathTypeForStructureTop(parentBlock.structure.type) != Structure.TerrainSupportPathType.None)
+            && Structure.PathTypeForStructureTop(parentBlock.structure.type) != NavPathType.None)
         {
             canSupportBlocksAbove = true;
             return;

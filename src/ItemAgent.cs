@@ -184,7 +184,7 @@ public class ItemAgent : ItemConveyor
             int arcIndex = 0;
             if (targetTransformStart != null && targetTransformEnd != null)
             {
-                PathPreviewLine pathPreviewLine = GetPreviewLine(arcIndex);
+                PreviewLine pathPreviewLine = GetPreviewLine(arcIndex);
                 pathPreviewLine.SetArc(targetTransformStart.GetTargetingVector(), transform.position, targetTransformEnd.GetTargetingVector());
                 arcIndex++;
             }

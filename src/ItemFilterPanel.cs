@@ -218,7 +218,7 @@ public class ItemFilterPanel : MenuListPanel
 
     public ListItem AddItemIcon(ItemType t)
     {
-        ListItem itemIcon = GetListItem();
+        ListItem itemIcon = (ListItem)GetListItem();
         itemIcon.LoadItem(t);
         itemIcon.defaultHoverText = GameManager.Instance.ruleSet.DerivedNameForEntity(EntityId.FromItem(t));
         // The suffix tells sell and satisfaction categories apart from plain items with the same
@@ -239,7 +239,7 @@ public class ItemFilterPanel : MenuListPanel
 
     public void AddEntityIcon(EntityId id)
     {
-        ListItem itemIcon = GetListItem();
+        ListItem itemIcon = (ListItem)GetListItem();
         itemIcon.iconImage.sprite = IconManager.SpriteForEntity(id);
         itemIcon.loadedObject = id;
         itemIcon.iconImage.enabled = true;

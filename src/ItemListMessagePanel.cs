@@ -27,7 +27,7 @@ public class ItemListMessagePanel : MenuListPanel
 
     public void AddItemIcon(ItemType t)
     {
-        ListItem itemIcon = GetListItem();
+        ListItem itemIcon = (ListItem)GetListItem();
         itemIcon.LoadItem(t);
         itemIcon.defaultHoverText = TextDisplay.GetLabel(t);
     }

@@ -147,7 +147,7 @@ public class LogicStructure
         d.AddFloat("val", currentValue);
         if (isQueuedForSend)
         {
-            d.AddBool("qSend", b: true);
+            d.AddBool("qSend", value: true);
         }
         if (linkedStructures != null && linkedStructures.Count > 0)
         {

@@ -689,7 +689,7 @@ public class NavManager : MonoBehaviour {
 
         // don 't know if this is bestly located here, but we reset flagged nav data here
         if (null != agent) {
-            List<NavData> toResetOnNextSearch = agent.encounteredObstructions;
+            HashSet<NavData> toResetOnNextSearch = agent.encounteredObstructions;
             foreach (NavData obstructionNodeData in toResetOnNextSearch) {
 
                 obstructionNodeData.excludeFromSearch = true;

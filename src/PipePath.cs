@@ -41,7 +41,7 @@ public class PipePath : AgentPath
 		}
 		if (isCrossover)
 		{
-			d.AddBool("isCrossover", b: true);
+			d.AddBool("isCrossover", value: true);
 		}
 	}
 
@@ -67,7 +67,7 @@ public class PipePath : AgentPath
 		// across it.
 		if (block.Position.y >= GridPos.minOverlayLayer && inletDir != MoveDir.None && outletDir != MoveDir.None && inletDir == GridData.InverseMove(outletDir))
 		{
-			MoveDir moveDir = GridData.RotateMoveDir(outletDir);
+			MoveDir moveDir = GridData.RotateMoveDir(outletDir, 1);
 			MoveDir moveDir2 = GridData.InverseMove(moveDir);
 			int num = pathDirs[(int)moveDir];
 			int num2 = pathDirs[(int)moveDir2];
@@ -154,7 +154,7 @@ public class PipePath : AgentPath
 
 	private void AddPathRender(int dir)
 	{
-		GameObject gameObject = Object.Instantiate(PrefabManager.SubPathPrefab(type), base.transform.position, Quaternion.identity);
+		GameObject gameObject = Object.Instantiate(PrefabManager.SubPathPrefab(type, AutoPathType.Straight), base.transform.position, Quaternion.identity);
 		gameObject.transform.SetParent(base.transform, worldPositionStays: true);
 		pathRenders[dir] = gameObject;
 	}

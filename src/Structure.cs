@@ -536,7 +536,7 @@ public class Structure : WorldEntity
 			GridPos pos = block.Position;
 			block.OnComponentRemoved();
 			if (type == StructureType.Chute) {
-                NavAccessPoint accessPoint = NavManager.Instance.GetAccessPoint(pos);
+                AccessPoint accessPoint = NavManager.Instance.GetAccessPoint(pos);
                 if (accessPoint != null) {
                     accessPoint.parentBuilding.CalcEntityAlertState();
                 }
@@ -614,7 +614,7 @@ public class Structure : WorldEntity
 
 	public override void OnDoubleClick() {
 		if (label != null) {
-			Menu.Instance.numberInputPanel.ShowProperty(label.value, label.ChangeValue, shortTextStyling:false, "Label");
+			Menu.Instance.numberInputPanel.ShowProperty(label.value, label.ChangeValue, isNumeric: false, "Label");
 		}
 	}
 

@@ -150,10 +150,10 @@ public class TerrainModificationTool
 			}
 			else
 			{
-				terrain.SetCornersToGlobalHeight(worldHeight, allCorners: true);
+				terrain.SetCornersToGlobalHeight(worldHeight, true);
 			}
 			AddAgentRemapping(terrain, globalMinBlockY);
-			terrain.ApplyHeightsToMesh(allCorners: true);
+			terrain.ApplyHeightsToMesh(true);
 		}
 		finalGridPosSet.Clear();
 		foreach (GridPos tempGridPos2 in tempGridPosSet)
@@ -194,9 +194,9 @@ public class TerrainModificationTool
 					}
 					else
 					{
-						terrain2.SetHeightForCornersOnSide(GridData.Inverse(i), worldHeight, allCorners: true);
+						terrain2.SetHeightForCornersOnSide(GridData.Inverse(i), worldHeight, true);
 					}
-					terrain2.ApplyHeightsToMesh(allCorners: true);
+					terrain2.ApplyHeightsToMesh(true);
 				}
 				else
 				{
@@ -210,9 +210,9 @@ public class TerrainModificationTool
 					}
 					else
 					{
-						terrain2.SetCorner(GridData.Inverse(i - 4), worldHeight, allCorners: true);
+						terrain2.SetCorner(GridData.Inverse(i - 4), worldHeight, true);
 					}
-					terrain2.ApplyHeightsToMesh(allCorners: true);
+					terrain2.ApplyHeightsToMesh(true);
 				}
 				AddAgentRemapping(terrain2, globalMinBlockY2);
 			}

@@ -14,6 +14,12 @@ namespace UnityEngine
 
 		public TerrainData terrainData { get; set; }
 
+		// Heights written with SetHeightsDelayLOD are stored at once here, and no LOD is kept, so
+		// there is nothing left to apply.
+		public void ApplyDelayedHeightmapModification()
+		{
+		}
+
 		public Material materialTemplate { get; set; }
 
 		public float basemapDistance

@@ -1,5 +1,8 @@
-// Stand-in for the engine's Texture and Texture2D: a size; no pixels are held and nothing is uploaded to a graphics device.
+// Stand-in for the engine's Texture and Texture2D: a size and blank (transparent black) pixels; nothing is uploaded to a graphics device.
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -35,6 +38,64 @@ namespace UnityEngine
 			}
 			this.width = width;
 			this.height = height;
+		}
+
+		/// <summary>The texture's blank pixels as a real PNG file (8-bit RGBA).</summary>
+		public byte[] EncodeToPNG()
+		{
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			byte[] header = new byte[13];
+			WriteBigEndian(header, 0, (uint)width);
+			WriteBigEndian(header, 4, (uint)height);
+			header[8] = 8;
+			header[9] = 6;
+			WriteChunk(png, "IHDR", header);
+			MemoryStream compressed = new MemoryStream();
+			using (ZLibStream zlib = new ZLibStream(compressed, CompressionLevel.Optimal, true))
+			{
+				// Each row is a filter byte (0) followed by width * 4 zero bytes.
+				byte[] row = new byte[1 + width * 4];
+				for (int y = 0; y < height; y++)
+				{
+					zlib.Write(row, 0, row.Length);
+				}
+			}
+			WriteChunk(png, "IDAT", compressed.ToArray());
+			WriteChunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		private static void WriteChunk(Stream stream, string type, byte[] data)
+		{
+			byte[] buffer = new byte[8 + data.Length + 4];
+			WriteBigEndian(buffer, 0, (uint)data.Length);
+			Encoding.ASCII.GetBytes(type, 0, 4, buffer, 4);
+			Array.Copy(data, 0, buffer, 8, data.Length);
+			WriteBigEndian(buffer, 8 + data.Length, Crc32(buffer, 4, 4 + data.Length));
+			stream.Write(buffer, 0, buffer.Length);
+		}
+
+		private static void WriteBigEndian(byte[] buffer, int offset, uint value)
+		{
+			buffer[offset] = (byte)(value >> 24);
+			buffer[offset + 1] = (byte)(value >> 16);
+			buffer[offset + 2] = (byte)(value >> 8);
+			buffer[offset + 3] = (byte)value;
+		}
+
+		private static uint Crc32(byte[] buffer, int offset, int count)
+		{
+			uint crc = 0xFFFFFFFF;
+			for (int i = offset; i < offset + count; i++)
+			{
+				crc ^= buffer[i];
+				for (int bit = 0; bit < 8; bit++)
+				{
+					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+				}
+			}
+			return ~crc;
 		}
 	}
 }

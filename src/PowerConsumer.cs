@@ -1,0 +1,28 @@
+/// <summary>
+/// A structure that draws power from a network (conveyor belts and powered rails).
+/// </summary>
+public class PowerConsumer
+{
+	public Structure structure;
+
+	/// <summary>
+	/// Index of the network, as numbered by PowerNetworkManager's last recalculation.
+	/// </summary>
+	public int networkIndex;
+
+	/// <summary>
+	/// The power the structure's type draws (Structure.PowerConsumed).
+	/// </summary>
+	public int powerConsumed;
+
+	/// <summary>
+	/// Whether a producer of its network turned at the last recalculation.
+	/// </summary>
+	public bool isPowered;
+
+	public PowerConsumer(Structure structure, int networkIndex) {
+		this.structure = structure;
+		this.networkIndex = networkIndex;
+		powerConsumed = Structure.PowerConsumed(structure.type);
+	}
+}
