@@ -81,6 +81,17 @@ namespace UnityEngine
 			{
 				EngineLoop.BringAlive(root);
 			}
+			else
+			{
+				// Prefab and scene data is there before the clone comes alive.
+				foreach (KeyValuePair<Component, Component> pair in pairs)
+				{
+					if (pair.Value.owner.isPlaceholder)
+					{
+						Placeholders.Fill(pair.Value);
+					}
+				}
+			}
 			return (Object)map[original];
 		}
 
@@ -96,6 +107,7 @@ namespace UnityEngine
 			{
 				copy.isPlaceholder = true;
 				copy.placeholderDepth = source.placeholderDepth;
+				copy.hiddenWhenAwake = source.hiddenWhenAwake;
 			}
 			map[source] = copy;
 			map[source.transform] = copy.transform;

@@ -147,6 +147,10 @@ namespace UnityEngine
 					}
 				}
 			}
+			foreach (GameObject go in scene)
+			{
+				Placeholders.HideIfAwaited(go);
+			}
 		}
 
 		// A prefab asset carrying those components: never alive itself; Instantiate makes live clones.
@@ -279,6 +283,7 @@ namespace UnityEngine
 					Send(c, "OnEnable");
 				}
 			}
+			Placeholders.HideIfAwaited(go);
 		}
 
 		internal static void Deactivate(Component c, bool stopCoroutines)

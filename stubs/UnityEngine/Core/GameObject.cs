@@ -15,6 +15,7 @@ namespace UnityEngine
 		internal bool pendingScene;
 		// Made by the start scene, CreatePrefab or the placeholder rule (or cloned from one of those).
 		internal bool isPlaceholder;
+		internal bool hiddenWhenAwake;
 		internal int placeholderDepth;
 
 		public GameObject() : this("New Game Object", false)
@@ -76,6 +77,8 @@ namespace UnityEngine
 
 		public void SetActive(bool value)
 		{
+			// Shown or hidden by the game's code: a placeholder part keeps that state.
+			hiddenWhenAwake = false;
 			if (activeSelfFlag == value)
 			{
 				return;
@@ -113,6 +116,11 @@ namespace UnityEngine
 			if (IsAlive)
 			{
 				EngineLoop.Activate(c);
+			}
+			else if (isPlaceholder && !pendingScene)
+			{
+				// Prefab and scene data is there before the object comes alive.
+				Placeholders.Fill(c);
 			}
 			return c;
 		}
@@ -178,7 +186,7 @@ namespace UnityEngine
 			{
 				return null;
 			}
-			return AddComponent(type);
+			return AddComponent(Placeholders.TypeTakenByCaller(type));
 		}
 
 		private static Component FindInChildren(Transform t, Type type, bool includeInactive)
