@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// A set of values per key. A key is present only while its set holds a value, so GetList answers
-/// null for a key with nothing in it.
+/// A set of values per key. A key is present only while its set holds a value; GetList answers an
+/// empty set for a key with nothing in it, so callers can walk it at once.
 /// </summary>
 public class DictionarySet<K, V>
 {
@@ -45,8 +45,7 @@ public class DictionarySet<K, V>
     public HashSet<V> GetList(K key)
     {
         HashSet<V> set;
-        dictionary.TryGetValue(key, out set);
-        return set;
+        return dictionary.TryGetValue(key, out set) ? set : new HashSet<V>();
     }
 
     public void Clear()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,12 +40,40 @@ public class TimeManager : MonoBehaviour
 	{
 		if (GameManager.Instance == null || GameManager.Instance.gameState != GameState.InGame)
 			return;
+		if (!isPaused && !GameManager.isLoading && !GameManager.isClearing)
+		{
+			StepSimulation();
+		}
 		timeSinceAutosave += deltaGameTime;
 		if (autosaveIntervalSeconds > 0f && timeSinceAutosave >= autosaveIntervalSeconds && !FileManager.isSaving)
 		{
 			// A successful save resets the timer; a failed one waits for the next interval.
 			timeSinceAutosave = 0f;
 			FileManager.AutoSave();
+		}
+	}
+
+	/// <summary>
+	/// One step of game time for the parts that have no Update of their own: the logic network
+	/// relays its values, and the movers (rail carts, items on belts and chutes, mana in pipes) move.
+	/// Buildings and workers step in their own Update.
+	/// </summary>
+	static void StepSimulation()
+	{
+		foreach (LogicStructure logic in new List<LogicStructure>(BuildingManager.Instance.logicStructures))
+		{
+			logic.UpdateLogicSimulation();
+		}
+		AgentManager agents = AgentManager.Instance;
+		List<AutoMover> movers = new List<AutoMover>(agents.railCarts);
+		if (agents.physicalMoverPool != null)
+			movers.AddRange(agents.physicalMoverPool);
+		if (agents.manaPipeItemPool != null)
+			movers.AddRange(agents.manaPipeItemPool);
+		foreach (AutoMover mover in movers)
+		{
+			if (mover != null && mover.gameObject.activeInHierarchy)
+				mover.UpdateAutoMoverSimulation();
 		}
 	}
 

@@ -46,6 +46,13 @@ public static class Player
 				field.SetValue(startupManager, EngineLoop.CreatePrefab(name, typeof(StartupManager).Assembly.GetType(name, true)));
 			}
 		}
+		// Missing art: the terrain's splat textures, which TerrainContainer reads one per
+		// TerrainTextureType in that order, are blank.
+		PrefabManager prefabs = startupManager.prefabManagerPrefab.GetComponent<PrefabManager>();
+		foreach (TerrainTextureType textureType in Enum.GetValues(typeof(TerrainTextureType)))
+		{
+			prefabs.terrainSplatTextures.Add(new Texture2D(1, 1, TextureFormat.RGBA32, false));
+		}
 		foreach (Type type in SceneObjects)
 		{
 			GameObject sceneObject = new GameObject();

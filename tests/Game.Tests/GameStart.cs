@@ -15,3 +15,19 @@ internal static class GameStart
 		return startup;
 	}
 }
+
+internal static class NewGame
+{
+	/// <summary>Welcome menu, New game, then the given create function, until the game runs.</summary>
+	public static void Create(MenuFunction createFunction)
+	{
+		GameStart.ToWelcomeMenu();
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.NewGame);
+		Menu.Instance.basicMenu.ExecuteFunction(createFunction);
+		for (int i = 0; i < 600 && GameManager.Instance.gameState != GameState.InGame; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		EngineLoop.Run(10);
+	}
+}

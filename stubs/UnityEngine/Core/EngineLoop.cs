@@ -25,11 +25,17 @@ namespace UnityEngine
 		private static bool buildingScene;
 		private static List<GameObject> sceneObjects = new List<GameObject>();
 		internal static bool quitRequested;
+		// Awaits in the game's code continue on the frame loop, as on the engine's main thread.
+		private static readonly FrameSynchronizationContext mainContext = new FrameSynchronizationContext();
 
-		// One frame: Start for new scripts, Update, coroutines and Invoke timers, LateUpdate,
+		// One frame: Start for new scripts, Update, work posted by awaits, coroutines and Invoke timers, LateUpdate,
 		// end-of-frame coroutines, end-of-frame destruction; then Time advances one step.
 		public static void RunFrame()
 		{
+			if (!(System.Threading.SynchronizationContext.Current is FrameSynchronizationContext))
+			{
+				System.Threading.SynchronizationContext.SetSynchronizationContext(mainContext);
+			}
 			RunStarts();
 			foreach (Component c in scripts.ToArray())
 			{
@@ -38,6 +44,7 @@ namespace UnityEngine
 					Send(c, "Update");
 				}
 			}
+			mainContext.RunPosted();
 			StepCoroutines(false);
 			RunInvokes();
 			foreach (Component c in scripts.ToArray())

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -38,7 +39,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null)
+					if (!IsSerialized(f) || f.GetValue(c) != null || AssignedByCode(f))
 					{
 						continue;
 					}
@@ -51,9 +52,9 @@ namespace UnityEngine
 			}
 		}
 
-		// A placeholder part of the game's own comes alive (Awake, OnEnable) and is then left
-		// inactive, as the game's parts of a scene (panels, markers, effects) sit there until its
-		// code shows them; what it initialises in Awake is ready when the game calls into it.
+		// A placeholder part that the game shows itself comes alive (Awake, OnEnable) and is then
+		// left inactive, as a scene's panels sit there until the code shows them; what it
+		// initialises in Awake is ready when the game calls into it.
 		internal static void HideIfAwaited(GameObject go)
 		{
 			if (go.hiddenWhenAwake && go.IsAlive)
@@ -101,8 +102,139 @@ namespace UnityEngine
 			return asked;
 		}
 
+		// A field that the game's code assigns somewhere holds what the code puts there, not scene
+		// data, so it gets no placeholder. Found by reading the stfld operands of every method of
+		// the field's assembly once.
+		private static readonly Dictionary<Assembly, HashSet<FieldInfo>> assignedFields = new Dictionary<Assembly, HashSet<FieldInfo>>();
+		private static readonly Dictionary<short, OpCode> opCodes = new Dictionary<short, OpCode>();
+
+		private static bool AssignedByCode(FieldInfo field)
+		{
+			Assembly assembly = field.DeclaringType.Assembly;
+			HashSet<FieldInfo> assigned;
+			if (!assignedFields.TryGetValue(assembly, out assigned))
+			{
+				assigned = new HashSet<FieldInfo>();
+				foreach (Type type in assembly.GetTypes())
+				{
+					foreach (MethodBase method in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						CollectStores(method, assigned);
+					}
+					foreach (MethodBase method in type.GetConstructors(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+					{
+						CollectStores(method, assigned);
+					}
+				}
+				assignedFields[assembly] = assigned;
+			}
+			return assigned.Contains(Definition(field));
+		}
+
+		private static FieldInfo Definition(FieldInfo field)
+		{
+			Type declaring = field.DeclaringType;
+			return declaring.IsGenericType && !declaring.IsGenericTypeDefinition
+				? declaring.GetGenericTypeDefinition().GetField(field.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+				: field;
+		}
+
+		private static void CollectStores(MethodBase method, HashSet<FieldInfo> assigned)
+		{
+			byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+			if (il == null)
+			{
+				return;
+			}
+			if (opCodes.Count == 0)
+			{
+				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+				{
+					OpCode code = (OpCode)f.GetValue(null);
+					opCodes[code.Value] = code;
+				}
+			}
+			int at = 0;
+			while (at < il.Length)
+			{
+				short value = il[at] == 0xFE && at + 1 < il.Length ? (short)(0xFE00 | il[at + 1]) : il[at];
+				OpCode code;
+				if (!opCodes.TryGetValue(value, out code))
+				{
+					return;
+				}
+				at += code.Size;
+				if (code == OpCodes.Stfld && at + 4 <= il.Length)
+				{
+					try
+					{
+						FieldInfo stored = method.Module.ResolveField(BitConverter.ToInt32(il, at), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+						assigned.Add(Definition(stored));
+					}
+					catch (ArgumentException)
+					{
+					}
+				}
+				at += OperandSize(code, il, at);
+			}
+		}
+
+		private static int OperandSize(OpCode code, byte[] il, int at)
+		{
+			switch (code.OperandType)
+			{
+				case OperandType.InlineNone:
+					return 0;
+				case OperandType.ShortInlineBrTarget:
+				case OperandType.ShortInlineI:
+				case OperandType.ShortInlineVar:
+					return 1;
+				case OperandType.InlineVar:
+					return 2;
+				case OperandType.InlineI8:
+				case OperandType.InlineR:
+					return 8;
+				case OperandType.InlineSwitch:
+					return 4 + 4 * BitConverter.ToInt32(il, at);
+				default:
+					return 4;
+			}
+		}
+
+		// The concrete component class of that name in the loaded assemblies, if there is one.
+		internal static Type ComponentNamed(string name)
+		{
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = assembly.GetType(name, false);
+				if (type != null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+				{
+					return type;
+				}
+			}
+			return null;
+		}
+
+		// A list of a scene's parts (components) holds a few blank parts, as the code may index the
+		// first of them (four cursor icons); lists of prefabs and art stay empty.
+		private const int PartsInList = 4;
+
+		private static List<object> Parts(Type element, string name, GameObject owner)
+		{
+			List<object> parts = new List<object>();
+			if (typeof(Component).IsAssignableFrom(element) && !element.IsAbstract && !element.IsInterface)
+			{
+				for (int i = 0; i < PartsInList; i++)
+				{
+					parts.Add(Make(element, name + " " + i, owner));
+				}
+			}
+			return parts;
+		}
+
 		// GameObject: a component-less prefab placeholder. Concrete component: a live child carrying it.
-		// Other concrete engine object (Material, Sprite, ...): a blank one. List or array of those: empty.
+		// Other concrete engine object (Material, Sprite, ...): a blank one. List or array of those:
+		// a few blank parts for components, else empty.
 		private static object Make(Type type, string name, GameObject owner)
 		{
 			int depth = owner.placeholderDepth + 1;
@@ -123,9 +255,9 @@ namespace UnityEngine
 				child.isPlaceholder = true;
 				child.placeholderDepth = depth;
 				child.transform.SetParent(owner.transform, false);
-				// Once alive, a part of the game's own is hidden until the game shows it (see
-				// HideIfAwaited); engine parts (texts, images, layout groups) stay shown.
-				child.hiddenWhenAwake = type.Assembly != EngineAssembly;
+				// Once alive, a part that the game shows itself (it has a Show()) is hidden until
+				// the game shows it (see HideIfAwaited); other parts stay shown.
+				child.hiddenWhenAwake = type.GetMethod("Show", Type.EmptyTypes) != null;
 				Component part = child.AddComponent(type);
 				HideIfAwaited(child);
 				return part;
@@ -148,11 +280,22 @@ namespace UnityEngine
 			}
 			if (type.IsArray && type.GetArrayRank() == 1 && typeof(Object).IsAssignableFrom(type.GetElementType()))
 			{
-				return Array.CreateInstance(type.GetElementType(), 0);
+				List<object> parts = Parts(type.GetElementType(), name, owner);
+				Array array = Array.CreateInstance(type.GetElementType(), parts.Count);
+				for (int i = 0; i < parts.Count; i++)
+				{
+					array.SetValue(parts[i], i);
+				}
+				return array;
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0]))
 			{
-				return Activator.CreateInstance(type);
+				System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(type);
+				foreach (object part in Parts(type.GetGenericArguments()[0], name, owner))
+				{
+					list.Add(part);
+				}
+				return list;
 			}
 			return null;
 		}

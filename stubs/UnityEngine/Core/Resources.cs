@@ -18,7 +18,7 @@ namespace UnityEngine
 		}
 
 		// The asset at the path (no extension) below Resources: a TextAsset for a text file; for any
-		// other asked type a blank placeholder of that type (a GameObject: a component-less prefab); null when a text is asked for and no file exists.
+		// other asked type a blank placeholder of that type (a GameObject: a prefab carrying the component named after it, if any); null when a text is asked for and no file exists.
 		public static T Load<T>(string path) where T : Object
 		{
 			string file = FindFile(path);
@@ -115,6 +115,12 @@ namespace UnityEngine
 				}
 				GameObject prefab = new GameObject(name, true);
 				prefab.isPlaceholder = true;
+				// A blank prefab carries the component named after it, where the game has one.
+				Type named = Placeholders.ComponentNamed(name);
+				if (named != null)
+				{
+					prefab.AddComponent(named);
+				}
 				asset = prefab;
 			}
 			else
