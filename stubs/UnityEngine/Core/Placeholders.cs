@@ -22,7 +22,8 @@ namespace UnityEngine
 		}
 
 		// Runs once per component, just before its Awake, when it sits on a placeholder GameObject:
-		// each still-null serialized field declared on the game's classes gets a blank placeholder.
+		// each still-null serialized field declared on the game's classes gets a blank placeholder,
+		// and so does each [SerializeField] part of a toolkit control (an InputField's Text).
 		internal static void Fill(Component c)
 		{
 			if (c.placeholderFilled)
@@ -35,11 +36,12 @@ namespace UnityEngine
 			{
 				return;
 			}
-			for (Type t = c.GetType(); t != null && t.Assembly != EngineAssembly; t = t.BaseType)
+			for (Type t = c.GetType(); t != null; t = t.BaseType)
 			{
+				bool engine = t.Assembly == EngineAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null || AssignedByCode(f))
+					if (!IsSerialized(f) || f.GetValue(c) != null || (engine ? !f.IsDefined(typeof(SerializeField), false) : AssignedByCode(f)))
 					{
 						continue;
 					}
