@@ -8,7 +8,7 @@ public class CreateGameMenu : NestedMenu
     Biome primaryBiome;
     List<Biome> availableBiomes;
     MapSizeType currentMapSize;
-    ResourceConfig currentResourceConfig;
+    public ResourceConfig currentResourceConfig;
 
     // CreateGameProperty checkboxes
     bool autoPositionBase;

@@ -14,8 +14,10 @@ public class ResourceGenMenu : MenuCategoryListPanel
     public override void Show()
     {
         base.Show();
-        // On first show, a copy of the first stored configuration is edited, so the stored entry
+        // The map editor's configuration is edited, which its preview and the created map read;
+        // without one, a copy of the first stored configuration is edited, so the stored entry
         // itself stays unchanged.
+        displayedConfig = Menu.Instance.createGameMenu.currentResourceConfig;
         if (displayedConfig == null)
         {
             displayedConfig = Data.Instance.resourceConfigurations[0].GetCopy();
