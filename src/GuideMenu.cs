@@ -126,7 +126,8 @@ public class GuideMenu : MenuCategoryListPanel
 	}
 
 	/// <summary>
-	/// The entries the player can come across: hidden and disabled ones are left out.
+	/// The entries the player can come across: hidden and disabled ones are left out. Buildings
+	/// are left out only when disabled, since the base is hidden from building once it stands.
 	/// </summary>
 	static IEnumerable<object> EntriesFor(GuideCategory category)
 	{
@@ -142,7 +143,7 @@ public class GuideMenu : MenuCategoryListPanel
 			case GuideCategory.Buildings:
 				foreach (BuildingType t in Crafting.buildingCache.Keys)
 				{
-					if (UnlockManager.GetBuildingAvailability(t) != BuildObjectAvailability.Hidden)
+					if (Building.IsEnabled(t))
 						yield return t;
 				}
 				break;
