@@ -1,0 +1,88 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Job 11: the help guide and the tutorial.</summary>
+public class HelpTests
+{
+	static void CloseLaunchTips()
+	{
+		NotificationPanel tips = Menu.Instance.notificationPanel;
+		for (int i = 0; i < 10 && tips.IsVisible(); i++)
+		{
+			tips.OnAcceptPressed();
+		}
+	}
+
+	[Fact]
+	public void TheTutorialOffersTheNextStepOnceTheCurrentOneIsDoneAndConfirmed()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		CloseLaunchTips();
+		EngineLoop.Run(200);
+		TutorialManager tutorial = TutorialManager.Instance;
+		TutorialPanel panel = Menu.Instance.tutorialPanel;
+		Assert.Equal(TutorialState.BuildHouse, tutorial.currentState);
+		Assert.True(panel.IsVisible());
+		Assert.Equal(TextDisplay.GetLabel(TutorialState.BuildHouse), panel.headerText.text);
+		Assert.True(panel.confirmButton.isDisabled);
+
+		// A lodge is built: the game reports each new building to the tutorial.
+		tutorial.OnCreatedBuilding(BuildingType.Lodge);
+		EngineLoop.Run(5);
+		Assert.True(panel.isReadyToAdvance);
+		Assert.False(panel.confirmButton.isDisabled);
+		EventSystem.Click(panel.confirmButton.gameObject);
+		EngineLoop.Run(120);
+
+		Assert.Equal(TutorialState.CreateWorker, tutorial.currentState);
+		Assert.Equal(TextDisplay.GetLabel(TutorialState.CreateWorker), panel.headerText.text);
+	}
+
+	[Fact]
+	public void TheGuideListsATabsEntriesAndOpensOnTheSelectedBuilding()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		CloseLaunchTips();
+		Menu.Instance.ShowGameMenu();
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Help);
+		EngineLoop.RunFrame();
+		GuideMenu guide = Menu.Instance.guideMenu;
+		Assert.True(guide.IsVisible());
+		ListButton buildings = guide.categoryItemGrid.GetComponentsInChildren<ListButton>().First(c => GuideCategory.Buildings.Equals(c.loadedObject));
+		EventSystem.Click(buildings.gameObject);
+		EngineLoop.RunFrame();
+		ListButton barn = guide.listItemGrid.GetComponentsInChildren<ListButton>().First(b => BuildingType.Barn.Equals(b.loadedObject));
+		EventSystem.Click(barn.gameObject);
+		Assert.Equal(TextDisplay.GetLabel(BuildingType.Barn), guide.entryHeader.text);
+
+		// Help with the base selected opens the guide on the base.
+		Building home = BuildingManager.Instance.buildings.GetList(BuildingType.Base).First();
+		guide.ShowTarget(home);
+		EngineLoop.RunFrame();
+		Assert.Equal(TextDisplay.GetLabel(BuildingType.Base), guide.entryHeader.text);
+		Assert.True(guide.listItemGrid.GetComponentsInChildren<ListButton>().First(b => BuildingType.Base.Equals(b.loadedObject)).isSelected);
+	}
+
+	[Fact]
+	public void TurningTutorialMessagesOffHidesTheTutorial()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		CloseLaunchTips();
+		EngineLoop.Run(200);
+		TutorialPanel panel = Menu.Instance.tutorialPanel;
+		Assert.True(panel.IsVisible());
+		try
+		{
+			Preferences.SetValueForKey(Preferences.PrefInterfaceKeyTutorialMessages, Preferences.PrefGenericOptionOff);
+			EngineLoop.Run(60);
+			Assert.False(panel.IsVisible());
+			Assert.False(TutorialManager.ShouldDisplay());
+		}
+		finally
+		{
+			Preferences.SetValueForKey(Preferences.PrefInterfaceKeyTutorialMessages, Preferences.PrefGenericOptionOn);
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Job 9: the map editor (biomes, resources, rules, edit world, reset map).</summary>
+public class MapEditorTests
+{
+	static CreateGameMenu OpenMapEditor()
+	{
+		GameStart.ToWelcomeMenu();
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.NewGame);
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateAdvanced);
+		EngineLoop.RunFrame();
+		return Menu.Instance.createGameMenu;
+	}
+
+	static void CreateGame(CreateGameMenu create)
+	{
+		create.OnCreatePressed();
+		for (int i = 0; i < 600 && GameManager.Instance.gameState != GameState.InGame; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		EngineLoop.Run(5);
+	}
+
+	static T Row<T>(Component grid, System.Func<T, bool> match) where T : Component
+	{
+		return grid.GetComponentsInChildren<T>().First(match);
+	}
+
+	static Biome PrimaryBiome()
+	{
+		BlockManager blocks = BlockManager.Instance;
+		return blocks.primaryBiomeIndex >= 0 ? blocks.randomlyAvailableBiomes[blocks.primaryBiomeIndex] : blocks.optionalPrimaryBiome;
+	}
+
+	[Fact]
+	public void BiomeAndRuleEditsInTheMapEditorShapeTheCreatedGame()
+	{
+		CreateGameMenu create = OpenMapEditor();
+		create.OnMapEditPressed();
+		EngineLoop.RunFrame();
+		TerrainGenMenu biomes = Menu.Instance.terrainGenMenu;
+		TerrainGenUIFunction noiseRow = Row<TerrainGenUIFunction>(biomes.categoryItemGrid, f => f.displayedFunction is TerrainGenFunctionNoise);
+		EventSystem.Click(noiseRow.gameObject);
+		EngineLoop.RunFrame();
+		TerrainGenUIParameter vScale = Row<TerrainGenUIParameter>(biomes.listItemGrid, p => p.buttonText.text == TextDisplay.Text("VScale"));
+		vScale.slider.value = 800f;
+		vScale.OnSliderChanged();
+		biomes.OnBackPressed();
+		EngineLoop.RunFrame();
+
+		create.OnEditRuleSetPressed(null);
+		EngineLoop.RunFrame();
+		EditRulesMenu rules = Menu.Instance.editRulesMenu;
+		EventSystem.Click(Row<ListButton>(rules.categoryItemGrid, c => CreateGameProperty.RuleSetBuildings.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		EventSystem.Click(Row<ListButton>(rules.listItemGrid, r => r.loadedObject is EntityId id && id.type == EntityType.Building && id.AsBuilding == BuildingType.Lodge).gameObject);
+		rules.OnConfirmPressed();
+		EngineLoop.RunFrame();
+		Assert.True(create.IsVisible());
+		CreateGame(create);
+
+		Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+		TerrainGenFunctionNoise noise = PrimaryBiome().genFunction.functions.OfType<TerrainGenFunctionNoise>().First();
+		Assert.Equal(8f, noise.scaleV);
+		Assert.False(Building.IsEnabled(BuildingType.Lodge));
+		Assert.Equal((int)RuleSetPreset.Custom, GameManager.Instance.ruleSet.id);
+	}
+
+	[Fact]
+	public void ResourceEditsInTheMapEditorReachTheCreatedMap()
+	{
+		CreateGameMenu create = OpenMapEditor();
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.MapEditorResources);
+		EngineLoop.RunFrame();
+		ResourceGenMenu resources = Menu.Instance.resourceGenMenu;
+		EventSystem.Click(Row<ListButton>(resources.categoryItemGrid, c => ItemType.Stone.Equals(c.loadedObject)).gameObject);
+		ListSlider capacity = Row<ListSlider>(resources.listItemGrid, s => s.mainLabel.text == TextDisplay.Text("ResourceCapacity"));
+		capacity.slider.value = 30f;
+		capacity.OnSliderValueChanged();
+		resources.OnBackPresssed();
+		EngineLoop.RunFrame();
+		CreateGame(create);
+
+		Assert.Equal(ResourceGenMenu.ActualCapacityFromSliderCapacity(30), BlockManager.Instance.cachedResourceConfig[ItemType.Stone].capacity);
+	}
+
+	[Fact]
+	public void TheEditorMenuEditsRulesAndWorldAndResetsTheMapFromItsSeed()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		BasicMenu menu = Menu.Instance.basicMenu;
+		Menu.Instance.ShowGameMenu();
+		menu.ExecuteFunction(MenuFunction.Editor);
+		menu.ExecuteFunction(MenuFunction.EditRules);
+		EngineLoop.RunFrame();
+		EditRulesMenu rules = Menu.Instance.editRulesMenu;
+		EventSystem.Click(Row<ListButton>(rules.categoryItemGrid, c => CreateGameProperty.GlobalRules.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		EventSystem.Click(Row<ListButton>(rules.listItemGrid, r => CreateGameProperty.InfiniteMarkets.Equals(r.loadedObject)).gameObject);
+		rules.OnBackPressed();
+		EngineLoop.RunFrame();
+		Assert.True(GameManager.Instance.ruleSet.infiniteMarkets);
+		Assert.Contains(menu.GetComponentsInChildren<BasicMenuListItem>(), b => b.linkedFunction == MenuFunction.ResetMap);
+
+		menu.ExecuteFunction(MenuFunction.EditWorld);
+		Assert.True(GameManager.Instance.worldEditingMode);
+		Assert.All(TerrainManager.Instance.terrainDictionary.Values, t => Assert.Equal(TerrainDisplayType.Full, t.containerState));
+
+		int seed = BlockManager.Instance.randomSeed;
+		menu.ExecuteFunction(MenuFunction.ResetMap);
+		EngineLoop.Run(5);
+		Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+		Assert.Equal(seed, BlockManager.Instance.randomSeed);
+		// The reset map has no base yet: the player places one.
+		Assert.Equal(0, BuildingManager.Instance.NumBuildingsOfType(BuildingType.Base));
+		Assert.NotEqual(BuildObjectAvailability.Hidden, UnlockManager.GetBuildingAvailability(BuildingType.Base));
+	}
+}
