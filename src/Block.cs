@@ -342,12 +342,15 @@ public class Block
 	}
 
 	/// <summary>
-	/// A one-way overlay gives the only direction agents may leave the node in, as an int of
-	/// MoveDir; MoveDir.None otherwise.
+	/// A one-way overlay, else a conveyor belt's facing, gives the only direction agents may leave
+	/// the node in, as an int of MoveDir; MoveDir.None otherwise.
 	/// </summary>
 	public int CalcSpecifiedOneWayDirection() {
 		if (null != overlayStructure && overlayStructure.type == StructureType.OneWay) {
 			return (int)overlayStructure.facingMoveDir;
+		}
+		if (pathStructure is ConveyorBelt) {
+			return (int)pathStructure.facingMoveDir;
 		}
 		return (int)MoveDir.None;
 	}

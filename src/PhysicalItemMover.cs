@@ -43,10 +43,23 @@ public class PhysicalItemMover : AutoMover
 	}
 
 	/// <summary>
-	/// Belts and slopes set the speed before each level move.
+	/// Goods travel only along chutes and belts (or into a building, which TryAddNode handles first).
+	/// </summary>
+	public override bool IsCompatibleWithPotentialNextNode(NavData node)
+	{
+		return base.IsCompatibleWithPotentialNextNode(node) && NavData.IsNavigationCompatible(type, node.navPathType);
+	}
+
+	/// <summary>
+	/// A waiting mover looks for its way on again (as RailCart does); belts and slopes set the
+	/// speed before each level move.
 	/// </summary>
 	protected override void UpdateMove()
 	{
+		if (moveState == MoveState.PendingPath)
+		{
+			RecalcPathFromOccupied();
+		}
 		bool isLevelMove = (int)moveDir >= 0 && (int)moveDir < 4;
 		if (moveState == MoveState.Moving && isLevelMove && null != terrainNode && null != nextPathNode)
 		{

@@ -31,3 +31,27 @@ internal static class NewGame
 		EngineLoop.Run(10);
 	}
 }
+
+/// <summary>A new sandbox game: flat grass at height 0 around the base at the origin.</summary>
+internal static class Sandbox
+{
+	/// <summary>Creates it and closes the launch tip, whose panel pauses game time while shown.</summary>
+	public static void Start()
+	{
+		NewGame.Create(MenuFunction.CreateSandbox);
+		Menu.Instance.notificationPanel.Hide();
+		EngineLoop.RunFrame();
+	}
+
+	/// <summary>Places a structure on the ground at (x, z) as the build cursor does.</summary>
+	public static Structure Place(StructureType type, int x, int z, int facingDir, int pathDir = 0)
+	{
+		StructureLayerResult result;
+		return BlockManager.Instance.CreateStructureFromCursor(type, new GridPos(x, 0, z), facingDir, pathDir, out result);
+	}
+
+	public static NavData Node(int x, int z)
+	{
+		return NavManager.Instance.GetData(new GridPos(x, 0, z));
+	}
+}
