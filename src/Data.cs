@@ -664,9 +664,34 @@ public class Data
 	#region Structures
 
 	/// <summary>
+	/// The prefab of a type that shares another type's class (a powered rail is a Rail).
+	/// </summary>
+	static string PrefabName(StructureType t)
+	{
+		switch (t)
+		{
+			case StructureType.RailPowered:
+			case StructureType.RailMagic:
+				return "Rail";
+			case StructureType.ConveyorBeltCloth:
+			case StructureType.ConveyorBeltMagic:
+				return "ConveyorBelt";
+			case StructureType.TrainStop:
+				return "RailStop";
+			case StructureType.Sorter:
+			case StructureType.Pusher:
+			case StructureType.Blocker:
+			case StructureType.Filter:
+				return "PathLogicStructure";
+			default:
+				return t.ToString();
+		}
+	}
+
+	/// <summary>
 	/// A structure definition with the fields every kind shares: the overlay layer that Structure
-	/// gives the type (None for the ground), the prefab and icon loaded by the type's name
-	/// (Resources/Structures, Resources/Icons/Structures).
+	/// gives the type (None for the ground), the prefab loaded by PrefabName and the icon by the
+	/// type's name (Resources/Structures, Resources/Icons/Structures).
 	/// </summary>
 	ScriptableStructureDef NewStructure(StructureType t, StructureCategory category)
 	{
@@ -684,7 +709,7 @@ public class Data
 		def.navTypeForTop = NavPathType.None;
 		def.waterPermeability = WaterPermeability.FullyPermeable;
 		def.terrainTextureOverwrite = TerrainTextureType.Default;
-		def.prefab = Resources.Load<GameObject>("Structures/" + t);
+		def.prefab = Resources.Load<GameObject>("Structures/" + PrefabName(t));
 		def.icon = Resources.Load<Sprite>("Icons/Structures/" + t);
 		defaultStructureDefs[t] = def;
 		defaultStructureCosts[t] = new ItemList();
