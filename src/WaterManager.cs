@@ -368,7 +368,21 @@ public class WaterManager : MonoBehaviour
 
 		if (TimeManager.isPaused) return;
 
-
+		if (calcFlow)
+		{
+			// Every awake column works out its outflow before any column moves water
+			// (WaterColumn.Flow); columns woken or spilled into meanwhile take part in the second pass.
+			tempList.Clear();
+			tempList.AddRange(waterColumnList.FindAll(c => c.isActive));
+			foreach (WaterColumn c in tempList) c.CalcFlowOut(TimeManager.deltaGameTime);
+			tempList.Clear();
+			tempList.AddRange(waterColumnList.FindAll(c => c.isActive));
+			foreach (WaterColumn c in tempList)
+			{
+				c.Flow();
+				UpdateMeshFromCorners(c);
+			}
+		}
 	}
 
 
