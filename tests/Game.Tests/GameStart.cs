@@ -31,3 +31,72 @@ internal static class NewGame
 		EngineLoop.Run(10);
 	}
 }
+
+/// <summary>Saving and loading through the game's menus, as the player does it.</summary>
+internal static class GameFiles
+{
+	public static string SaveFolder
+	{
+		get { return FileManager.GetPersistentLocalDirectory(FileType.SaveFile); }
+	}
+
+	/// <summary>Removes the saves that earlier tests left in the shared data folder.</summary>
+	public static void ClearSaves()
+	{
+		foreach (string file in System.IO.Directory.GetFiles(SaveFolder))
+		{
+			System.IO.File.Delete(file);
+		}
+	}
+
+	/// <summary>The menu's Save, the name typed into the file menu, then its Save button.</summary>
+	public static void SaveAs(string name)
+	{
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Save);
+		Menu.Instance.fileMenu.fileNameInputField.text = name;
+		Menu.Instance.fileMenu.OnActionButtonPressed();
+	}
+
+	/// <summary>The menu's Load, a click on the file's row, then the Load button, until loaded.</summary>
+	public static void Load(string name)
+	{
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Load);
+		EngineLoop.RunFrame();
+		UnityEngine.EventSystems.EventSystem.Click(Row(name).gameObject);
+		Menu.Instance.fileMenu.OnActionButtonPressed();
+		RunUntil(() => GameManager.loadState == LoadState.Loaded);
+	}
+
+	/// <summary>The file menu's rows in their shown order.</summary>
+	public static string[] RowNames()
+	{
+		return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(
+			Menu.Instance.fileMenu.GetComponentsInChildren<ListButton>(), row => row.buttonText.text));
+	}
+
+	public static ListButton Row(string name)
+	{
+		return System.Linq.Enumerable.First(Menu.Instance.fileMenu.GetComponentsInChildren<ListButton>(), row => row.buttonText.text == name);
+	}
+
+	/// <summary>The basic menu's button for the function (after a frame, so replaced buttons are gone).</summary>
+	public static BasicMenuListItem MenuButton(MenuFunction function)
+	{
+		EngineLoop.RunFrame();
+		return System.Linq.Enumerable.First(Menu.Instance.basicMenu.GetComponentsInChildren<BasicMenuListItem>(), b => b.linkedFunction == function);
+	}
+
+	/// <summary>
+	/// Loads wait on real-time delays whose continuations run on the frame loop, so frames run
+	/// until the result is in (for at most a few seconds).
+	/// </summary>
+	public static void RunUntil(System.Func<bool> done)
+	{
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < 5000)
+		{
+			EngineLoop.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+	}
+}
