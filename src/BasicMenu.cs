@@ -277,6 +277,7 @@ public class BasicMenu : MenuListPanel
 			}
 			case MenuFunction.ReturnToGame:
 			{
+				Hide();
 				CustomCursor.Instance.RevertToSelect();
 				SoundManager.PlayInterfaceSoundEffect(SoundEffectType.CloseMenu);
 				break;

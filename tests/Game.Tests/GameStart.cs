@@ -31,3 +31,23 @@ internal static class NewGame
 		EngineLoop.Run(10);
 	}
 }
+
+internal static class Ground
+{
+	/// <summary>A free walkable node a few tiles from the given point, for sending a worker there.</summary>
+	public static NavData WalkableNear(Vector3 from)
+	{
+		for (int distance = 3; distance < 10; distance++)
+		{
+			foreach (Vector3 step in new[] { Vector3.right, -Vector3.right, Vector3.forward, -Vector3.forward })
+			{
+				NavData node = NavManager.Instance.GetDataNearby(from + step * distance);
+				if (node != null && node.IsPotentiallyWalkable(ItemType.Worker) && !node.isOccupied)
+				{
+					return node;
+				}
+			}
+		}
+		return null;
+	}
+}
