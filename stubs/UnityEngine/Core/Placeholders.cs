@@ -66,40 +66,89 @@ namespace UnityEngine
 
 		// The prefab data that is not written would hold the component that the game's code takes
 		// the result as: when a caller a few frames up casts what it gets (castclass or isinst right
-		// after its call) to a concrete subclass of the asked type, the placeholder gets that subclass.
+		// after its call, maybe after a dup or after storing it in a local and loading it again) to a
+		// concrete subclass of the asked type, the placeholder gets that subclass.
 		internal static Type TypeTakenByCaller(Type asked)
 		{
 			StackFrame[] frames = new StackTrace(2, false).GetFrames();
-			for (int i = 0; i < frames.Length && i < 6; i++)
+			for (int i = 1; i < frames.Length && i < 6; i++)
 			{
 				MethodBase method = frames[i].GetMethod();
+				MethodBase callee = frames[i - 1].GetMethod();
 				int offset = frames[i].GetILOffset();
-				if (method == null || method.Module.Assembly == EngineAssembly || offset == StackFrame.OFFSET_UNKNOWN)
+				if (method == null || callee == null || method.Module.Assembly == EngineAssembly || offset == StackFrame.OFFSET_UNKNOWN)
 				{
 					continue;
 				}
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup.
-				for (int at = offset + 5; il != null && at < il.Length - 4 && at <= offset + 6; at++)
+				// The frame's offset is that of its statement: the call to the callee is found from there.
+				int at = il == null ? -1 : AfterCallTo(method, il, offset, callee.Name);
+				if (at < 0)
 				{
-					if (il[at] != 0x74 && il[at] != 0x75)
+					continue;
+				}
+				if (at < il.Length && il[at] == 0x25)
+				{
+					at++;
+				}
+				else if (at + 1 < il.Length && il[at] >= 0x0A && il[at] <= 0x0D && il[at + 1] == il[at] - 4)
+				{
+					at += 2;
+				}
+				else if (at + 3 < il.Length && il[at] == 0x13 && il[at + 2] == 0x11 && il[at + 1] == il[at + 3])
+				{
+					at += 4;
+				}
+				if (at + 4 >= il.Length || (il[at] != 0x74 && il[at] != 0x75))
+				{
+					continue;
+				}
+				try
+				{
+					Type cast = method.Module.ResolveType(BitConverter.ToInt32(il, at + 1), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+					if (cast != asked && asked.IsAssignableFrom(cast) && !cast.IsAbstract)
 					{
-						continue;
+						return cast;
 					}
+				}
+				catch (ArgumentException)
+				{
+				}
+			}
+			return asked;
+		}
+
+		// The offset just past the first call (call, callvirt) from offset on to a method of that
+		// name, or -1.
+		private static int AfterCallTo(MethodBase method, byte[] il, int offset, string name)
+		{
+			int at = offset;
+			while (at >= 0 && at < il.Length)
+			{
+				short value = il[at] == 0xFE && at + 1 < il.Length ? (short)(0xFE00 | il[at + 1]) : il[at];
+				OpCode code;
+				if (!OpCodeTable().TryGetValue(value, out code))
+				{
+					return -1;
+				}
+				at += code.Size;
+				if ((code == OpCodes.Call || code == OpCodes.Callvirt) && at + 4 <= il.Length)
+				{
 					try
 					{
-						Type cast = method.Module.ResolveType(BitConverter.ToInt32(il, at + 1), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
-						if (cast != asked && asked.IsAssignableFrom(cast) && !cast.IsAbstract)
+						MethodBase target = method.Module.ResolveMethod(BitConverter.ToInt32(il, at), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+						if (target.Name == name)
 						{
-							return cast;
+							return at + 4;
 						}
 					}
 					catch (ArgumentException)
 					{
 					}
 				}
+				at += OperandSize(code, il, at);
 			}
-			return asked;
+			return -1;
 		}
 
 		// A field that the game's code assigns somewhere holds what the code puts there, not scene
@@ -146,20 +195,12 @@ namespace UnityEngine
 			{
 				return;
 			}
-			if (opCodes.Count == 0)
-			{
-				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
-				{
-					OpCode code = (OpCode)f.GetValue(null);
-					opCodes[code.Value] = code;
-				}
-			}
 			int at = 0;
 			while (at < il.Length)
 			{
 				short value = il[at] == 0xFE && at + 1 < il.Length ? (short)(0xFE00 | il[at + 1]) : il[at];
 				OpCode code;
-				if (!opCodes.TryGetValue(value, out code))
+				if (!OpCodeTable().TryGetValue(value, out code))
 				{
 					return;
 				}
@@ -177,6 +218,19 @@ namespace UnityEngine
 				}
 				at += OperandSize(code, il, at);
 			}
+		}
+
+		private static Dictionary<short, OpCode> OpCodeTable()
+		{
+			if (opCodes.Count == 0)
+			{
+				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+				{
+					OpCode code = (OpCode)f.GetValue(null);
+					opCodes[code.Value] = code;
+				}
+			}
+			return opCodes;
 		}
 
 		private static int OperandSize(OpCode code, byte[] il, int at)
