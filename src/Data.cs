@@ -771,12 +771,14 @@ public class Data
 	}
 
 	/// <summary>
-	/// One definition for every StructureType except None, with its cost.
+	/// One definition for every StructureType, with its cost. None, the cursor's structure type
+	/// while it builds none, is compared with the structures it points at; it is never built.
 	/// </summary>
 	void LoadStructures()
 	{
 		defaultStructureDefs = new Dictionary<StructureType, ScriptableStructureDef>(new StructureEqualityComparer());
 		defaultStructureCosts = new Dictionary<StructureType, ItemList>(new StructureEqualityComparer());
+		NewStructure(StructureType.None, StructureCategory.None).enabled = false;
 
 		// Paths for workers
 		PathStructure(StructureType.FootPath, NavPathType.FootPath, StructureEquivalenceLayer.WorkerPaths).isDirectionAgnostic = true;
