@@ -179,14 +179,16 @@ namespace UnityEngine
 			return null;
 		}
 
-		// The placeholder rule: a placeholder asked for a concrete component it lacks gets one.
+		// The placeholder rule: a placeholder asked for a concrete component it lacks gets one, of the
+		// subclass that the caller casts it to, else of the one that the placeholder is named after.
 		private Component AddForPlaceholder(Type type)
 		{
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
 			{
 				return null;
 			}
-			return AddComponent(Placeholders.TypeTakenByCaller(type));
+			Type taken = Placeholders.TypeTakenByCaller(type);
+			return AddComponent(taken != type ? taken : Placeholders.TypeNamedBy(name, type) ?? type);
 		}
 
 		private static Component FindInChildren(Transform t, Type type, bool includeInactive)

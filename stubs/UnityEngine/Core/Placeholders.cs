@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -39,11 +41,13 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null || AssignedByCode(f))
+					if (!IsSerialized(f) || f.GetValue(c) != null)
 					{
 						continue;
 					}
-					object value = Make(f.FieldType, f.Name, owner);
+					// A list that the code fills itself is there all the same, empty, as the
+					// engine's serializer leaves a list without data.
+					object value = AssignedByCode(f) ? EmptyList(f.FieldType) : Make(f.FieldType, f.Name, owner);
 					if (value != null)
 					{
 						f.SetValue(c, value);
@@ -79,13 +83,16 @@ namespace UnityEngine
 					continue;
 				}
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup.
-				for (int at = offset + 5; il != null && at < il.Length - 4 && at <= offset + 6; at++)
+				// The offset given may lie before the call under way, just after an earlier call of
+				// the same statement; a cast of its result follows the first call from there, maybe
+				// after a dup.
+				int at = il == null ? -1 : EndOfCallFrom(il, offset);
+				if (at >= 0 && at < il.Length && il[at] == 0x25)
 				{
-					if (il[at] != 0x74 && il[at] != 0x75)
-					{
-						continue;
-					}
+					at++;
+				}
+				if (at >= 0 && at < il.Length - 4 && (il[at] == 0x74 || il[at] == 0x75))
+				{
 					try
 					{
 						Type cast = method.Module.ResolveType(BitConverter.ToInt32(il, at + 1), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
@@ -100,6 +107,29 @@ namespace UnityEngine
 				}
 			}
 			return asked;
+		}
+
+		// Just past the first call, callvirt or newobj at or after offset; -1 when there is none.
+		private static int EndOfCallFrom(byte[] il, int offset)
+		{
+			LoadOpCodes();
+			int at = offset;
+			while (at < il.Length)
+			{
+				short value = il[at] == 0xFE && at + 1 < il.Length ? (short)(0xFE00 | il[at + 1]) : il[at];
+				OpCode code;
+				if (!opCodes.TryGetValue(value, out code))
+				{
+					return -1;
+				}
+				at += code.Size;
+				at += OperandSize(code, il, at);
+				if (code == OpCodes.Call || code == OpCodes.Callvirt || code == OpCodes.Newobj)
+				{
+					return at;
+				}
+			}
+			return -1;
 		}
 
 		// A field that the game's code assigns somewhere holds what the code puts there, not scene
@@ -146,14 +176,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			if (opCodes.Count == 0)
-			{
-				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
-				{
-					OpCode code = (OpCode)f.GetValue(null);
-					opCodes[code.Value] = code;
-				}
-			}
+			LoadOpCodes();
 			int at = 0;
 			while (at < il.Length)
 			{
@@ -179,6 +202,18 @@ namespace UnityEngine
 			}
 		}
 
+		private static void LoadOpCodes()
+		{
+			if (opCodes.Count == 0)
+			{
+				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+				{
+					OpCode code = (OpCode)f.GetValue(null);
+					opCodes[code.Value] = code;
+				}
+			}
+		}
+
 		private static int OperandSize(OpCode code, byte[] il, int at)
 		{
 			switch (code.OperandType)
@@ -199,6 +234,36 @@ namespace UnityEngine
 				default:
 					return 4;
 			}
+		}
+
+		// The prefab data that is not written would hold the component that the prefab is named
+		// after: a concrete subclass of the asked type whose name is a run of the words of the
+		// placeholder's name (housePrefab carries a House, baseBuilding a Base, railDepot a Depot),
+		// the longest run first; null when none is.
+		private static readonly Dictionary<(string, Type), Type> namedSubclasses = new Dictionary<(string, Type), Type>();
+
+		internal static Type TypeNamedBy(string name, Type asked)
+		{
+			name = name.Replace("(Clone)", "").Trim();
+			Type result;
+			if (namedSubclasses.TryGetValue((name, asked), out result))
+			{
+				return result;
+			}
+			string[] words = Regex.Matches(name, "[A-Z]?[a-z0-9]+|[A-Z]+(?![a-z])").Select(m => char.ToUpperInvariant(m.Value[0]) + m.Value.Substring(1)).ToArray();
+			for (int length = words.Length; length > 0 && result == null; length--)
+			{
+				for (int start = 0; start + length <= words.Length && result == null; start++)
+				{
+					Type named = ComponentNamed(string.Concat(words.Skip(start).Take(length)));
+					if (named != null && named != asked && asked.IsAssignableFrom(named))
+					{
+						result = named;
+					}
+				}
+			}
+			namedSubclasses[(name, asked)] = result;
+			return result;
 		}
 
 		// The concrete component class of that name in the loaded assemblies, if there is one.
@@ -230,6 +295,20 @@ namespace UnityEngine
 				}
 			}
 			return parts;
+		}
+
+		// An empty list or array of engine objects; null for any other type.
+		private static object EmptyList(Type type)
+		{
+			if (type.IsArray && type.GetArrayRank() == 1 && typeof(Object).IsAssignableFrom(type.GetElementType()))
+			{
+				return Array.CreateInstance(type.GetElementType(), 0);
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0]))
+			{
+				return Activator.CreateInstance(type);
+			}
+			return null;
 		}
 
 		// GameObject: a component-less prefab placeholder. Concrete component: a live child carrying it.
