@@ -31,11 +31,10 @@ public static class BlockValidator
 			additionalPlacementData.Clear();
 	}
 
-	static HashSet<WorldEntity> ignoredEntities;
+	static HashSet<WorldEntity> ignoredEntities = new HashSet<WorldEntity>();
 
 	/// <summary>
-	/// Must run before any check that reads ignoredEntities; those checks call Contains on it and
-	/// would fail while it is still null.
+	/// Empties the ignore list, so that moved entities block their old positions again.
 	/// </summary>
 	public static void InitIgnored()
 	{
