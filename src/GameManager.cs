@@ -263,6 +263,9 @@ public class GameManager : MonoBehaviour
         if (isHappinessStale)
             CalcHappinessMetadata();
 
+        if (IsObsoleteResearchFlagged)
+            RemoveObsoleteResearch();
+
         // The steps above also run while paused, so inventory and happiness stay current in menus.
         // Everything below needs game time.
         if (TimeManager.isPaused)
