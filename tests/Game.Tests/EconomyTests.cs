@@ -43,6 +43,23 @@ public class EconomyTests
 	}
 
 	[Fact]
+	public void TheHouseStaysHappyForAMinuteAfterItsLastBread()
+	{
+		(House house, Market market) = HouseWithFoodMarket();
+		BuildingSteps.Deliver(market, ItemType.Bread, 1);
+		BuildingSteps.RunGameSeconds(12f);
+		int happiness = house.currentHappinessProvided;
+		Assert.True(happiness > 0);
+
+		// 20 s of supply, then 40 s of fading happiness (Data.LoadHouseSellData).
+		BuildingSteps.RunGameSeconds(55f);
+		Assert.Equal(happiness, house.currentHappinessProvided);
+		BuildingSteps.RunGameSeconds(10f);
+		Assert.Equal(0, house.currentHappinessProvided);
+		Assert.Equal(0, GameManager.Instance.happinessProvided);
+	}
+
+	[Fact]
 	public void TheHousePanelShowsTheNeedThatBreadMet()
 	{
 		(House house, Market market) = HouseWithFoodMarket();

@@ -44,14 +44,15 @@ public class ProductionTests
 		Assert.Equal(ProductionState.InputStarved, sawPlank.productionState);
 		Assert.Equal(1, mill.inventory.Count(ItemType.Wood));
 
-		BuildingSteps.Deliver(mill, ItemType.Plank, 20);
+		// Its plank slot full, as the debug command "fill output" leaves it.
+		mill.slotInventory.FillDesignatedSlotsToCapacity(SlotType.Output);
 		BuildingSteps.Deliver(mill, ItemType.Wood, 1);
 		BuildingSteps.RunGameSeconds(2f);
 		Assert.Equal(ProductionState.OutputFull, sawPlank.productionState);
 		Assert.Equal(2, mill.inventory.Count(ItemType.Wood));
 
 		// A worker takes the planks away.
-		mill.inventory.RemoveItem(ItemType.Plank, 20);
+		Assert.Equal(20, mill.inventory.RemoveItem(ItemType.Plank, 20));
 		mill.OnInventoryChanged(InventoryChangeMode.Remove);
 		Assert.Equal(ProductionState.Producing, sawPlank.productionState);
 		BuildingSteps.RunGameSeconds(11f);

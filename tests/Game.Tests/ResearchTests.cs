@@ -31,6 +31,7 @@ public class ResearchTests
 		Assert.True(Research.IsCompleted(RecipeType.ResearchWoodworking));
 		Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(BuildingType.Barn));
 		Assert.Equal(TextDisplay.ResearchCompletionMessage(RecipeType.ResearchWoodworking), Menu.Instance.notificationPanel.headerLabel.text);
+		Assert.Contains((object)BuildingType.Barn, Menu.Instance.notificationPanel.GetComponentsInChildren<NotificationItem>().Select(n => n.dynamicIcon.loadedObject));
 
 		BuildingSteps.DismissNotifications();
 		ResearchPanel panel = Menu.Instance.researchPanel;
