@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -41,11 +43,13 @@ namespace UnityEngine
 				bool engine = t.Assembly == EngineAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null || (engine ? !f.IsDefined(typeof(SerializeField), false) : AssignedByCode(f)))
+					if (!IsSerialized(f) || f.GetValue(c) != null || (engine && !f.IsDefined(typeof(SerializeField), false)))
 					{
 						continue;
 					}
-					object value = Make(f.FieldType, f.Name, owner);
+					// A list that the code fills itself is there all the same, empty, as the
+					// engine's serializer leaves a list without data.
+					object value = !engine && AssignedByCode(f) ? EmptyList(f.FieldType) : Make(f.FieldType, f.Name, owner);
 					if (value != null)
 					{
 						f.SetValue(c, value);
@@ -257,6 +261,36 @@ namespace UnityEngine
 			}
 		}
 
+		// The prefab data that is not written would hold the component that the prefab is named
+		// after: a concrete subclass of the asked type whose name is a run of the words of the
+		// placeholder's name (housePrefab carries a House, baseBuilding a Base, railDepot a Depot),
+		// the longest run first; null when none is.
+		private static readonly Dictionary<(string, Type), Type> namedSubclasses = new Dictionary<(string, Type), Type>();
+
+		internal static Type TypeNamedBy(string name, Type asked)
+		{
+			name = name.Replace("(Clone)", "").Trim();
+			Type result;
+			if (namedSubclasses.TryGetValue((name, asked), out result))
+			{
+				return result;
+			}
+			string[] words = Regex.Matches(name, "[A-Z]?[a-z0-9]+|[A-Z]+(?![a-z])").Select(m => char.ToUpperInvariant(m.Value[0]) + m.Value.Substring(1)).ToArray();
+			for (int length = words.Length; length > 0 && result == null; length--)
+			{
+				for (int start = 0; start + length <= words.Length && result == null; start++)
+				{
+					Type named = ComponentNamed(string.Concat(words.Skip(start).Take(length)));
+					if (named != null && named != asked && asked.IsAssignableFrom(named))
+					{
+						result = named;
+					}
+				}
+			}
+			namedSubclasses[(name, asked)] = result;
+			return result;
+		}
+
 		// The concrete component class of that name in the loaded assemblies, if there is one.
 		internal static Type ComponentNamed(string name)
 		{
@@ -286,6 +320,20 @@ namespace UnityEngine
 				}
 			}
 			return parts;
+		}
+
+		// An empty list or array of engine objects; null for any other type.
+		private static object EmptyList(Type type)
+		{
+			if (type.IsArray && type.GetArrayRank() == 1 && typeof(Object).IsAssignableFrom(type.GetElementType()))
+			{
+				return Array.CreateInstance(type.GetElementType(), 0);
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0]))
+			{
+				return Activator.CreateInstance(type);
+			}
+			return null;
 		}
 
 		// GameObject: a component-less prefab placeholder. Concrete component: a live child carrying it.
