@@ -957,11 +957,12 @@ public class Data
 		Cost(StructureType.LogicGate, ItemType.Plank, 1, ItemType.Gear, 1);
 		LogicStructureDef(StructureType.LogicLamp);
 		Cost(StructureType.LogicLamp, ItemType.Plank, 1, ItemType.Coal, 1);
-		LogicStructureDef(StructureType.LogicFunctionSet);
+		// Set, delta and pusher have no class of their own: LogicBlockStructure sets them up by type.
+		LogicStructureDef(StructureType.LogicFunctionSet).prefab = Resources.Load<GameObject>("Structures/LogicBlockStructure");
 		LogicStructureDef(StructureType.LogicFunctionGate);
 		LogicStructureDef(StructureType.LogicFunctionTimer);
-		LogicStructureDef(StructureType.LogicFunctionDelta);
-		LogicStructureDef(StructureType.LogicFunctionPusher);
+		LogicStructureDef(StructureType.LogicFunctionDelta).prefab = Resources.Load<GameObject>("Structures/LogicBlockStructure");
+		LogicStructureDef(StructureType.LogicFunctionPusher).prefab = Resources.Load<GameObject>("Structures/LogicBlockStructure");
 		LogicStructureDef(StructureType.LogicFunctionCounter);
 		LogicStructureDef(StructureType.LogicFunctionMath);
 		LogicStructureDef(StructureType.LogicFunctionNumber);
