@@ -123,10 +123,6 @@ public class AutoMover : ItemConveyor
 	
 	public void UpdateAutoMoverSimulation()
 	{
-		if(moveState == MoveState.PendingPath)
-		{
-			return;
-		}
 		if(parentMover != null)
 		{
 			return;
