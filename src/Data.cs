@@ -846,7 +846,8 @@ public class Data
 		Cost(StructureType.Blocker, ItemType.Plank, 1);
 		OverlayStructure(StructureType.Filter);
 		Cost(StructureType.Filter, ItemType.Plank, 1, ItemType.Gear, 1);
-		OverlayStructure(StructureType.ManaConsumer);
+		// Connectors are named after what they carry; their prefabs carry the transmitter class.
+		OverlayStructure(StructureType.ManaConsumer).prefab = Resources.Load<GameObject>("Structures/ManaConnector");
 		Cost(StructureType.ManaConsumer, ItemType.ManaPipe, 1);
 		OverlayStructure(StructureType.ManaProducer);
 		OverlayStructure(StructureType.ManaDiffuser);
@@ -872,11 +873,11 @@ public class Data
 		Cost(StructureType.AirFilter, ItemType.ManaPipe, 1, ItemType.AirShard, 1);
 		OverlayStructure(StructureType.Resistor);
 		Cost(StructureType.Resistor, ItemType.ManaPipe, 1, ItemType.Stone, 1);
-		OverlayStructure(StructureType.SteamConnector);
+		OverlayStructure(StructureType.SteamConnector).prefab = Resources.Load<GameObject>("Structures/PipeItemTransmitter");
 		Cost(StructureType.SteamConnector, ItemType.SteamPipe, 1);
-		OverlayStructure(StructureType.OmniConnector);
+		OverlayStructure(StructureType.OmniConnector).prefab = Resources.Load<GameObject>("Structures/PipeItemTransmitter");
 		Cost(StructureType.OmniConnector, ItemType.OmniPipe, 1);
-		OverlayStructure(StructureType.WaterConnector);
+		OverlayStructure(StructureType.WaterConnector).prefab = Resources.Load<GameObject>("Structures/PipeItemTransmitter");
 		Cost(StructureType.WaterConnector, ItemType.WaterPipe, 1);
 
 		// Building blocks

@@ -31,3 +31,29 @@ internal static class NewGame
 		EngineLoop.Run(10);
 	}
 }
+
+internal static class InGame
+{
+	/// <summary>A new default game with its start notifications accepted, so game time runs.</summary>
+	public static void Start()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		for (int i = 0; i < 10 && Menu.Instance.notificationPanel.IsVisible(); i++)
+		{
+			Menu.Instance.notificationPanel.OnAcceptPressed();
+		}
+		EngineLoop.RunFrame();
+	}
+
+	/// <summary>Resume last game from the menu, then frames until the load (which waits on real time) is done.</summary>
+	public static void ResumeLastGame()
+	{
+		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
+		System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
+		while ((GameManager.isLoading || wait.ElapsedMilliseconds < 50) && wait.ElapsedMilliseconds < 5000)
+		{
+			EngineLoop.RunFrame();
+			System.Threading.Thread.Sleep(1);
+		}
+	}
+}

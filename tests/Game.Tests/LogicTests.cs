@@ -247,13 +247,7 @@ public class LogicTests
 		EngineLoop.Run(3);
 		Assert.True(FileManager.SaveGameFileAs("logic links", FileType.SaveFile, false));
 
-		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
-		System.Diagnostics.Stopwatch wait = System.Diagnostics.Stopwatch.StartNew();
-		while ((GameManager.isLoading || wait.ElapsedMilliseconds < 50) && wait.ElapsedMilliseconds < 5000)
-		{
-			EngineLoop.RunFrame();
-			System.Threading.Thread.Sleep(1);
-		}
+		InGame.ResumeLastGame();
 		LogicStructure toggleLogic = BlockManager.Instance.GetBlock(togglePos).GetLogicStructure();
 		LogicStructure gateLogic = BlockManager.Instance.GetBlock(gatePos).GetLogicStructure();
 		LogicLamp loadedLamp = (LogicLamp)BlockManager.Instance.GetBlock(lampPos).structure;
@@ -267,16 +261,9 @@ public class LogicTests
 		Assert.False(loadedLamp.logicStructure.currentBoolValue);
 	}
 
-	/// <summary>A new default game, its start notifications accepted, so game time runs.</summary>
 	static void StartGame()
 	{
-		NewGame.Create(MenuFunction.CreateDefault);
-		for (int i = 0; i < 10 && Menu.Instance.notificationPanel.IsVisible(); i++)
-		{
-			Menu.Instance.notificationPanel.OnAcceptPressed();
-		}
-		EngineLoop.RunFrame();
-		Assert.False(TimeManager.isPaused);
+		InGame.Start();
 		used.Clear();
 	}
 
