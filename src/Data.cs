@@ -664,7 +664,8 @@ public class Data
 	#region Structures
 
 	/// <summary>
-	/// The prefab of a type that shares another type's class (a powered rail is a Rail).
+	/// The prefab of a type that shares another type's class (a powered rail is a Rail, a mana
+	/// connector a ManaConnector).
 	/// </summary>
 	static string PrefabName(StructureType t)
 	{
@@ -683,6 +684,18 @@ public class Data
 			case StructureType.Blocker:
 			case StructureType.Filter:
 				return "PathLogicStructure";
+			// Connectors are named after what they carry; their prefabs carry the transmitter class.
+			case StructureType.ManaConsumer:
+				return "ManaConnector";
+			case StructureType.SteamConnector:
+			case StructureType.OmniConnector:
+			case StructureType.WaterConnector:
+				return "PipeItemTransmitter";
+			// Set, delta and pusher have no class of their own: LogicBlockStructure sets them up by type.
+			case StructureType.LogicFunctionSet:
+			case StructureType.LogicFunctionDelta:
+			case StructureType.LogicFunctionPusher:
+				return "LogicBlockStructure";
 			default:
 				return t.ToString();
 		}
