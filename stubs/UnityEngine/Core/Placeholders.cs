@@ -79,6 +79,10 @@ namespace UnityEngine
 					continue;
 				}
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray();
+				if (il != null && i > 0)
+				{
+					offset = CallOffset(method, il, offset, frames[i - 1].GetMethod());
+				}
 				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup.
 				for (int at = offset + 5; il != null && at < il.Length - 4 && at <= offset + 6; at++)
 				{
@@ -100,6 +104,38 @@ namespace UnityEngine
 				}
 			}
 			return asked;
+		}
+
+		// A frame's offset may be the start of its statement rather than its call: the call is the
+		// first one from there to the method of the frame below.
+		private static int CallOffset(MethodBase method, byte[] il, int offset, MethodBase callee)
+		{
+			LoadOpCodes();
+			for (int at = offset; callee != null && at < il.Length;)
+			{
+				short value = il[at] == 0xFE && at + 1 < il.Length ? (short)(0xFE00 | il[at + 1]) : il[at];
+				OpCode code;
+				if (!opCodes.TryGetValue(value, out code))
+				{
+					break;
+				}
+				if ((code == OpCodes.Call || code == OpCodes.Callvirt) && at + 5 <= il.Length)
+				{
+					try
+					{
+						MethodBase called = method.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+						if (called.HasSameMetadataDefinitionAs(callee))
+						{
+							return at;
+						}
+					}
+					catch (ArgumentException)
+					{
+					}
+				}
+				at += code.Size + OperandSize(code, il, at + code.Size);
+			}
+			return offset;
 		}
 
 		// A field that the game's code assigns somewhere holds what the code puts there, not scene
@@ -146,14 +182,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			if (opCodes.Count == 0)
-			{
-				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
-				{
-					OpCode code = (OpCode)f.GetValue(null);
-					opCodes[code.Value] = code;
-				}
-			}
+			LoadOpCodes();
 			int at = 0;
 			while (at < il.Length)
 			{
@@ -176,6 +205,18 @@ namespace UnityEngine
 					}
 				}
 				at += OperandSize(code, il, at);
+			}
+		}
+
+		private static void LoadOpCodes()
+		{
+			if (opCodes.Count == 0)
+			{
+				foreach (FieldInfo f in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+				{
+					OpCode code = (OpCode)f.GetValue(null);
+					opCodes[code.Value] = code;
+				}
 			}
 		}
 
