@@ -66,7 +66,8 @@ namespace UnityEngine
 
 		// The prefab data that is not written would hold the component that the game's code takes
 		// the result as: when a caller a few frames up casts what it gets (castclass or isinst right
-		// after its call) to a concrete subclass of the asked type, the placeholder gets that subclass.
+		// after its call, or castclass once it is stored in a local and loaded again) to a concrete
+		// subclass of the asked type, the placeholder gets that subclass.
 		internal static Type TypeTakenByCaller(Type asked)
 		{
 			StackFrame[] frames = new StackTrace(2, false).GetFrames();
@@ -83,10 +84,13 @@ namespace UnityEngine
 				{
 					offset = CallOffset(method, il, offset, frames[i - 1].GetMethod());
 				}
-				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup.
-				for (int at = offset + 5; il != null && at < il.Length - 4 && at <= offset + 6; at++)
+				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup. After
+				// a store and load of a local only a castclass counts: an isinst there is an "is" test.
+				int stored = StoreAndLoadLength(il, offset + 5);
+				int start = offset + 5 + stored;
+				for (int at = start; il != null && at < il.Length - 4 && at <= start + 1; at++)
 				{
-					if (il[at] != 0x74 && il[at] != 0x75)
+					if (il[at] != 0x74 && (il[at] != 0x75 || stored > 0))
 					{
 						continue;
 					}
@@ -104,6 +108,21 @@ namespace UnityEngine
 				}
 			}
 			return asked;
+		}
+
+		// The length of a store to a local and a load of that local at il[at] (stloc.0-3 ldloc.0-3,
+		// or stloc.s ldloc.s); 0 when there is none.
+		private static int StoreAndLoadLength(byte[] il, int at)
+		{
+			if (il == null || at + 1 >= il.Length)
+			{
+				return 0;
+			}
+			if (il[at] >= 0x0A && il[at] <= 0x0D && il[at + 1] == il[at] - 4)
+			{
+				return 2;
+			}
+			return il[at] == 0x13 && at + 3 < il.Length && il[at + 2] == 0x11 && il[at + 3] == il[at + 1] ? 4 : 0;
 		}
 
 		// A frame's offset may be the start of its statement rather than its call: the call is the
