@@ -323,6 +323,7 @@ public class CustomCursor : MonoBehaviour
 		potentialLinkedPositions = new HashSet<GridPos>(new GridPosEqualityComparer());
 		potentialWaterLinks = new HashSet<GridPos>(new GridPosEqualityComparer());
 		potentialLinkedBuildings = new HashSet<Building>();
+		BlockValidator.InitIgnored();
 
 		selectionTool = new SelectionTool();
 		moveTool = new MoveTool();

@@ -1,0 +1,123 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 12: building structures and buildings from the build menu, paying their cost.</summary>
+public class BuildTests
+{
+	[Fact]
+	public void ChosenBuildingIsPlacedWhereTheCursorPointsAndItsCostPaid()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		int wood = InGame.Held(ItemType.Wood);
+
+		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
+		GridPos target = InGame.AimAtValid(16, 16);
+		GameObject preview = CustomCursor.Instance.cursorPreview.buildPreview;
+		Assert.True(preview.activeSelf);
+		Assert.Equal(target.x, Mathf.RoundToInt(preview.transform.position.x));
+		Assert.Equal(target.z, Mathf.RoundToInt(preview.transform.position.z));
+		InGame.Click();
+
+		Building mill = BlockManager.Instance.GetBlock(target).building;
+		Assert.Equal(BuildingType.LumberMill, mill.type);
+		Assert.Equal(1, BuildingManager.Instance.NumBuildingsOfType(BuildingType.LumberMill));
+		Assert.Equal(wood - 10, InGame.Held(ItemType.Wood));
+	}
+
+	[Fact]
+	public void BuildingThePlayerCannotAffordIsRefused()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		int planks = InGame.Held(ItemType.Plank);
+
+		// A garage takes iron plates, which a new game does not have.
+		InGame.Choose(BuildCategoryType.Building, BuildingType.Garage);
+		GridPos target = InGame.AimAtValid(16, 16);
+		InGame.Click();
+
+		Assert.Null(BlockManager.Instance.GetBlock(target)?.building);
+		Assert.Equal(0, BuildingManager.Instance.NumBuildingsOfType(BuildingType.Garage));
+		Assert.Equal(planks, InGame.Held(ItemType.Plank));
+		Assert.Equal(TextDisplay.LabelForInvalidReason(InvalidReason.CanNotAfford), Menu.Instance.playerMessagePanel.messageLabel.text);
+	}
+
+	[Fact]
+	public void PlacementIsRefusedOnTheBaseAndOutsideThePurchasedLand()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		int wood = InGame.Held(ItemType.Wood);
+		CursorAction action;
+
+		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
+		GridPos basePos = InGame.BasePosition();
+		InGame.AimAt(basePos.x, basePos.z);
+		action = CustomCursor.Instance.primaryAction;
+		Assert.Equal(InvalidReason.BuildingBlocked, action.invalidReason);
+		InGame.Click();
+		GridPos outside = InGame.AimAt(40, 5);
+		Assert.Equal(InvalidReason.TerrainNotPurchasedYet, action.invalidReason);
+		InGame.Click();
+
+		Assert.Equal(0, BuildingManager.Instance.NumBuildingsOfType(BuildingType.LumberMill));
+		Assert.Null(BlockManager.Instance.GetBlock(outside)?.building);
+		Assert.Equal(wood, InGame.Held(ItemType.Wood));
+	}
+
+	[Fact]
+	public void StructuresAreBuiltAndPaidAndADraggedPathLaysEveryPiece()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		CustomCursor cursor = CustomCursor.Instance;
+		int planks = InGame.Held(ItemType.Plank);
+
+		InGame.Choose(BuildCategoryType.BlockStructural, StructureType.WoodWall);
+		GridPos wall = InGame.AimAtValid(16, 16);
+		InGame.Click();
+		Assert.Equal(StructureType.WoodWall, BlockManager.Instance.GetBlock(wall).structure.type);
+		Assert.Equal(planks - 2, InGame.Held(ItemType.Plank));
+
+		InGame.Choose(BuildCategoryType.Path, StructureType.FootPath);
+		GridPos start = InGame.ClearLevelRow(5);
+		Assert.Equal(start, InGame.AimAt(start.x, start.z));
+		cursor.OnActionDown(cursor.primaryAction);
+		EngineLoop.RunFrame();
+		InGame.AimAt(start.x + 4, start.z);
+		Assert.Equal(5, cursor.pathPlannerItems.Count);
+		cursor.OnActionRelease(cursor.primaryAction);
+		EngineLoop.RunFrame();
+
+		for (int x = start.x; x <= start.x + 4; x++)
+		{
+			Assert.Equal(StructureType.FootPath, BlockManager.Instance.GetBlock(x, start.y, start.z).pathStructure.type);
+		}
+	}
+
+	[Fact]
+	public void CopiedGroupIsPastedElsewhereAndPaidAgain()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		CustomCursor cursor = CustomCursor.Instance;
+		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
+		GridPos millPos = InGame.AimAtValid(16, 16);
+		InGame.Click();
+		InGame.Choose(BuildCategoryType.BlockStructural, StructureType.WoodWall);
+		GridPos wallPos = InGame.AimAtValid(millPos.x, millPos.z + 3);
+		InGame.Click();
+		int wood = InGame.Held(ItemType.Wood);
+		int planks = InGame.Held(ItemType.Plank);
+
+		// The two are selected and copied as a group (the copy key with more than one selected).
+		cursor.RevertToSelect();
+		cursor.selectedWorldEntities.AddEntity(BlockManager.Instance.GetBlock(millPos).building);
+		cursor.selectedWorldEntities.AddEntity(BlockManager.Instance.GetBlock(wallPos).structure);
+		cursor.CopyCurrentSelectionWithoutWorkers();
+		Assert.IsType<CursorActionPlaceGroup>(cursor.primaryAction);
+		InGame.AimAtValid(-16, -16, millPos);
+		InGame.Click();
+
+		Assert.Equal(2, BuildingManager.Instance.NumBuildingsOfType(BuildingType.LumberMill));
+		Assert.Equal(2, BuildingManager.Instance.structures.GetList(StructureType.WoodWall).Count);
+		Assert.Equal(wood - 10, InGame.Held(ItemType.Wood));
+		Assert.Equal(planks - 2, InGame.Held(ItemType.Plank));
+	}
+}
