@@ -97,6 +97,7 @@ public class Data
 	public Dictionary<RecipeType, Recipe> defaultRecipeDefs;
 	public Dictionary<StructureType, ScriptableStructureDef> defaultStructureDefs;
 	public Dictionary<StructureType, ItemList> defaultStructureCosts;
+	ScriptableStructureDef blankStructureDef;
 	public Dictionary<CursorTool, CursorToolDef> defaultCursorToolDefs;
 	public Dictionary<FarmingAction, FarmingActionDef> defaultFarmingActionDefs;
 	/// <summary>Definitions of the item conveyors (workers, carts, boats...), keyed by their ItemType.</summary>
@@ -173,9 +174,11 @@ public class Data
 
 	#region Lookups
 
+	/// <summary>The type's definition; None (no structure) has a blank one, in no layer.</summary>
 	public static ScriptableStructureDef GetStructureDefDefault(StructureType t)
 	{
-		return Instance.defaultStructureDefs[t];
+		ScriptableStructureDef def;
+		return Instance.defaultStructureDefs.TryGetValue(t, out def) ? def : Instance.blankStructureDef;
 	}
 
 	public static bool IsBuildingEnabledDefault(BuildingType t)
@@ -777,6 +780,7 @@ public class Data
 	{
 		defaultStructureDefs = new Dictionary<StructureType, ScriptableStructureDef>(new StructureEqualityComparer());
 		defaultStructureCosts = new Dictionary<StructureType, ItemList>(new StructureEqualityComparer());
+		blankStructureDef = ScriptableObject.CreateInstance<ScriptableStructureDef>();
 
 		// Paths for workers
 		PathStructure(StructureType.FootPath, NavPathType.FootPath, StructureEquivalenceLayer.WorkerPaths).isDirectionAgnostic = true;
@@ -1735,6 +1739,14 @@ public class Data
 
 		Show(BuildCategoryType.Resources, BuildingType.Farm, BuildingType.Forester, BuildingType.Mine, BuildingType.Fishery,
 			BuildingType.Pasture, BuildingType.Well, BuildingType.WaterPump, BuildingType.ManaGrower);
+		// The natural resources themselves, placed with the resource tool in the world editor.
+		foreach (NaturalResource r in Enum.GetValues(typeof(NaturalResource)))
+		{
+			if (r != NaturalResource.None)
+			{
+				Show(BuildCategoryType.Resources, EntityId.FromNaturalResource(r));
+			}
+		}
 		Show(BuildCategoryType.Power, BuildingType.SteamPowerPlant, BuildingType.PowerGear, BuildingType.Recharger);
 		Show(BuildCategoryType.Mana, BuildingType.Extractor, BuildingType.Crusher, BuildingType.Infuser, BuildingType.Diffuser,
 			BuildingType.EnchantedForge, BuildingType.Enchanter, BuildingType.Teleporter, BuildingType.Void,
