@@ -101,7 +101,8 @@ public class BuildTests
 		GridPos millPos = InGame.AimAtValid(16, 16);
 		InGame.Click();
 		InGame.Choose(BuildCategoryType.BlockStructural, StructureType.WoodWall);
-		GridPos wallPos = InGame.AimAtValid(millPos.x, millPos.z + 3);
+		// Beside the mill and level with it, so that the pair fits on level ground elsewhere.
+		GridPos wallPos = InGame.AimAtValid(millPos.x, millPos.z + 3, p => p.y == millPos.y);
 		InGame.Click();
 		int wood = InGame.Held(ItemType.Wood);
 		int planks = InGame.Held(ItemType.Plank);
@@ -112,7 +113,7 @@ public class BuildTests
 		cursor.selectedWorldEntities.AddEntity(BlockManager.Instance.GetBlock(wallPos).structure);
 		cursor.CopyCurrentSelectionWithoutWorkers();
 		Assert.IsType<CursorActionPlaceGroup>(cursor.primaryAction);
-		InGame.AimAtValid(-16, -16, millPos);
+		InGame.AimAtValid(-16, -16, p => !p.IsInRadius(millPos, 6));
 		InGame.Click();
 
 		Assert.Equal(2, BuildingManager.Instance.NumBuildingsOfType(BuildingType.LumberMill));

@@ -98,25 +98,23 @@ internal static class InGame
 
 	/// <summary>
 	/// Aims at the nearest cell around (x, z) on the land owned from the start where the primary
-	/// action is valid (the map is random, so trees, rocks or hills may stand in the way), at
-	/// least 6 cells from awayFrom when one is given.
+	/// action is valid (the map is random, so trees, rocks or hills may stand in the way) and that
+	/// the test accepts, if it asks.
 	/// </summary>
-	public static GridPos AimAtValid(int x, int z, GridPos? awayFrom = null)
+	public static GridPos AimAtValid(int x, int z, System.Func<GridPos, bool> accept = null)
 	{
-		System.Func<GridPos, bool> isAway = p => !awayFrom.HasValue || !awayFrom.Value.IsInRadius(p, 6);
 		for (int r = 0; r < 64; r++)
 		{
 			for (int dx = -r; dx <= r; dx++)
 			{
 				for (int dz = -r; dz <= r; dz++)
 				{
-					GridPos cell = new GridPos(x + dx, 0, z + dz);
-					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dz)) != r || !TerrainManager.HasPurchased(cell.x, cell.z) || !isAway(cell))
+					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dz)) != r || !TerrainManager.HasPurchased(x + dx, z + dz))
 					{
 						continue;
 					}
-					GridPos p = AimAt(cell.x, cell.z);
-					if (CustomCursor.Instance.primaryAction.selectionResult == SelectionResult.Valid && isAway(p))
+					GridPos p = AimAt(x + dx, z + dz);
+					if (CustomCursor.Instance.primaryAction.selectionResult == SelectionResult.Valid && (accept == null || accept(p)))
 					{
 						return p;
 					}

@@ -73,11 +73,11 @@ public class RemoveAndMoveTests
 		InGame.AimAt(millPos.x, millPos.z);
 		InGame.Click();
 		Assert.True(CustomCursor.Instance.moveTool.isMovingEntities);
-		GridPos millDrop = InGame.AimAtValid(16, -16, millPos);
+		GridPos millDrop = InGame.AimAtValid(16, -16, p => !p.IsInRadius(millPos, 6));
 		InGame.Click();
 		InGame.AimAt(pathPos.x, pathPos.z);
 		InGame.Click();
-		GridPos pathDrop = InGame.AimAtValid(-16, -16, pathPos);
+		GridPos pathDrop = InGame.AimAtValid(-16, -16, p => !p.IsInRadius(pathPos, 6));
 		InGame.Click();
 
 		Assert.Equal(millDrop, mill.block.Position);
