@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// Cursor action for a CursorTool: selecting (SelectionTool), moving (MoveTool), picking up moving
-/// items, removing (RemoveResourceTool), shaping terrain (TerrainModificationTool) and growing or
-/// cutting grass.
+/// items, removing (RemoveResourceTool), shaping terrain (TerrainModificationTool), adding water
+/// (WaterManager) and growing or cutting grass.
 public class CursorActionTool : CursorAction {
     public CursorTool cursorTool;
 
@@ -121,10 +121,10 @@ public class CursorActionTool : CursorAction {
             }
             return target.conveyor is PhysicalItemMover ? InvalidReason.None : InvalidReason.TargetNotCompatibleWithAction;
         }
-        if (IsTerrainTool || IsGrassTool) {
+        if (IsTerrainTool || IsGrassTool || cursorTool == CursorTool.Water) {
             return base.TargetActionResult(target);
         }
-        // The camera, water and paint tools do nothing with a target.
+        // The camera and paint tools do nothing with a target.
         return target.isAssigned ? InvalidReason.TargetNotCompatibleWithAction : InvalidReason.Ignore;
     }
 
@@ -171,6 +171,8 @@ public class CursorActionTool : CursorAction {
             float height = TargetHeight(out clampDirection);
             CursorAction.c.terrainModificationTool.ClampOrFillTerrainToWorldHeight(actionPos, height, clampDirection, CursorAction.c.cursorToolRadius);
             SoundManager.PlaySoundEffect(SoundEffectType.TerrainDig);
+        } else if (cursorTool == CursorTool.Water) {
+            WaterManager.Instance.AddWater(actionPos);
         } else if (IsGrassTool) {
             SetGrass(cursorTool == CursorTool.GrowGrass ? 1f : 0f);
             if (!GameManager.Instance.creativeMode) {
