@@ -1775,6 +1775,14 @@ public class Data
 
 		Show(BuildCategoryType.Resources, BuildingType.Farm, BuildingType.Forester, BuildingType.Mine, BuildingType.Fishery,
 			BuildingType.Pasture, BuildingType.Well, BuildingType.WaterPump, BuildingType.ManaGrower);
+		// The natural resources themselves, placed with the resource tool in the world editor.
+		foreach (NaturalResource r in Enum.GetValues(typeof(NaturalResource)))
+		{
+			if (r != NaturalResource.None)
+			{
+				Show(BuildCategoryType.Resources, EntityId.FromNaturalResource(r));
+			}
+		}
 		Show(BuildCategoryType.Power, BuildingType.SteamPowerPlant, BuildingType.PowerGear, BuildingType.Recharger);
 		Show(BuildCategoryType.Mana, BuildingType.Extractor, BuildingType.Crusher, BuildingType.Infuser, BuildingType.Diffuser,
 			BuildingType.EnchantedForge, BuildingType.Enchanter, BuildingType.Teleporter, BuildingType.Void,

@@ -93,6 +93,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
+				bool stored = false;
 				if (at < il.Length && il[at] == 0x25)
 				{
 					at++;
@@ -100,12 +101,16 @@ namespace UnityEngine
 				else if (at + 1 < il.Length && il[at] >= 0x0A && il[at] <= 0x0D && il[at + 1] == il[at] - 4)
 				{
 					at += 2;
+					stored = true;
 				}
 				else if (at + 3 < il.Length && il[at] == 0x13 && il[at + 2] == 0x11 && il[at + 1] == il[at + 3])
 				{
 					at += 4;
+					stored = true;
 				}
-				if (at + 4 >= il.Length || (il[at] != 0x74 && il[at] != 0x75))
+				// After a store and load of a local only a castclass counts: an isinst there is an
+				// "is" test of what the variable holds.
+				if (at + 4 >= il.Length || (il[at] != 0x74 && (il[at] != 0x75 || stored)))
 				{
 					continue;
 				}
