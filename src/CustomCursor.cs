@@ -324,6 +324,7 @@ public class CustomCursor : MonoBehaviour
 		potentialWaterLinks = new HashSet<GridPos>(new GridPosEqualityComparer());
 		potentialLinkedBuildings = new HashSet<Building>();
 
+		BlockValidator.InitIgnored();
 		selectionTool = new SelectionTool();
 		moveTool = new MoveTool();
 		placeResourceTool = new PlaceResourceTool();
@@ -539,7 +540,9 @@ public class CustomCursor : MonoBehaviour
 				foreach (Block block in blockColumn)
 				{
 					GridPos blockPos = block.Position;
-					if (block.isOverlay || (hasIgnoredPosition && blockPos.Equals(ignoredPosition)))
+					// An agent stands in front of what lies in its own cell.
+					if (block.isOverlay || (hasIgnoredPosition && blockPos.Equals(ignoredPosition))
+						|| (null != agentHit && null != agentHit.occupiedNode && blockPos.Equals(agentHit.occupiedNode.position)))
 					{
 						continue;
 					}

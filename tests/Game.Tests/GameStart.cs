@@ -31,3 +31,100 @@ internal static class NewGame
 		EngineLoop.Run(10);
 	}
 }
+
+/// <summary>
+/// The player's hand in a running game. The headless mouse rests at the screen centre, so the view
+/// is moved to put what the player points at under it; clicks go to the handlers that the
+/// buttons reach (UserInput's press and release calls).
+/// </summary>
+internal static class Play
+{
+	/// <summary>Accepts the notices that hold the game paused (a new game opens with some).</summary>
+	public static void AcceptNotices()
+	{
+		for (int i = 0; i < 20 && Menu.Instance.notificationPanel.IsVisible(); i++)
+		{
+			Menu.Instance.notificationPanel.OnAcceptPressed();
+		}
+	}
+
+	public static GridPos BasePosition()
+	{
+		foreach (Building b in BuildingManager.Instance.buildings.GetList(BuildingType.Base))
+		{
+			return b.block.Position;
+		}
+		return default(GridPos);
+	}
+
+	public static void PointAt(Vector3 world)
+	{
+		CameraManager.Instance.transform.position = world;
+		EngineLoop.Run(2);
+	}
+
+	public static void PointAt(GridPos cell)
+	{
+		PointAt(new Vector3(cell.x, BlockManager.Instance.GetTerrain(cell.x, cell.z).globalMax, cell.z));
+	}
+
+	public static void Click()
+	{
+		CustomCursor c = CustomCursor.Instance;
+		c.OnActionDown(c.primaryAction);
+		c.OnActionRelease(c.primaryAction);
+		EngineLoop.Run(1);
+	}
+
+	public static void RightClick()
+	{
+		CustomCursor c = CustomCursor.Instance;
+		c.OnActionDown(c.secondaryAction);
+		c.OnActionRelease(c.secondaryAction);
+		EngineLoop.Run(1);
+	}
+
+	/// <summary>Points at cells in rings from the given radius out until the cursor's action is valid.</summary>
+	public static GridPos FindValidCell(GridPos around, int fromRadius)
+	{
+		for (int r = fromRadius; r < fromRadius + 8; r++)
+		{
+			for (int dx = -r; dx <= r; dx++)
+			{
+				for (int dz = -r; dz <= r; dz++)
+				{
+					if (System.Math.Max(System.Math.Abs(dx), System.Math.Abs(dz)) != r)
+					{
+						continue;
+					}
+					PointAt(new GridPos(around.x + dx, 0, around.z + dz));
+					if (CustomCursor.Instance.primaryAction.selectionResult == SelectionResult.Valid)
+					{
+						return CustomCursor.Instance.highlightedActionPos;
+					}
+				}
+			}
+		}
+		throw new System.InvalidOperationException("No valid cell around " + around);
+	}
+
+	/// <summary>Puts the object on the cursor and clicks it into the first valid cell found.</summary>
+	public static GridPos Place(object buildObject, GridPos around, int fromRadius)
+	{
+		CustomCursor.Instance.TrySetCursor(buildObject);
+		GridPos cell = FindValidCell(around, fromRadius);
+		Click();
+		AcceptNotices();
+		return cell;
+	}
+
+	/// <summary>Runs frames until the condition holds or the frames are used up.</summary>
+	public static bool RunUntil(System.Func<bool> condition, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !condition(); i += 10)
+		{
+			EngineLoop.Run(10);
+		}
+		return condition();
+	}
+}

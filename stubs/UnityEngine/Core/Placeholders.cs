@@ -66,7 +66,7 @@ namespace UnityEngine
 
 		// The prefab data that is not written would hold the component that the game's code takes
 		// the result as: when a caller a few frames up casts what it gets (castclass or isinst right
-		// after its call) to a concrete subclass of the asked type, the placeholder gets that subclass.
+		// after its call, or after it is kept in a local) to a concrete subclass of the asked type, the placeholder gets that subclass.
 		internal static Type TypeTakenByCaller(Type asked)
 		{
 			StackFrame[] frames = new StackTrace(2, false).GetFrames();
@@ -79,8 +79,18 @@ namespace UnityEngine
 					continue;
 				}
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-				// The call at offset takes 5 bytes; a cast of its result follows, maybe after a dup.
-				for (int at = offset + 5; il != null && at < il.Length - 4 && at <= offset + 6; at++)
+				// The call takes 5 bytes; a cast of its result follows, maybe after a dup or after the
+				// result is stored in a local and loaded back.
+				int next = CallTo(method, il, offset, i > 0 ? frames[i - 1].GetMethod() : null) + 5;
+				if (il != null && next + 4 < il.Length && il[next] == 0x13 && il[next + 2] == 0x11 && il[next + 1] == il[next + 3])
+				{
+					next += 4;
+				}
+				else if (il != null && next + 1 < il.Length && il[next] >= 0x0A && il[next] <= 0x0D && il[next + 1] == il[next] - 4)
+				{
+					next += 2;
+				}
+				for (int at = next; il != null && at < il.Length - 4 && at <= next + 1; at++)
 				{
 					if (il[at] != 0x74 && il[at] != 0x75)
 					{
@@ -100,6 +110,31 @@ namespace UnityEngine
 				}
 			}
 			return asked;
+		}
+
+		// A frame's offset may lie where the call's arguments are loaded: the call is the first one
+		// after it to the method of the frame below (offset itself when none is found).
+		private static int CallTo(MethodBase method, byte[] il, int offset, MethodBase callee)
+		{
+			for (int at = offset; callee != null && il != null && at < il.Length - 4 && at < offset + 24; at++)
+			{
+				if (il[at] != 0x28 && il[at] != 0x6F)
+				{
+					continue;
+				}
+				try
+				{
+					MethodBase called = method.Module.ResolveMethod(BitConverter.ToInt32(il, at + 1), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+					if (called.Module == callee.Module && called.MetadataToken == callee.MetadataToken)
+					{
+						return at;
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return offset;
 		}
 
 		// A field that the game's code assigns somewhere holds what the code puts there, not scene
