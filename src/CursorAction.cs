@@ -186,10 +186,10 @@ public class CursorAction {
         return PreviewActionResult.Invalid;
     }
 
-    /// Raycasts accept the terrain (0) and the layers 8 and 12 by default; the midair (9),
+    /// Raycasts accept the terrain (0), buildings (9) and the layers 8 and 12 by default; the
     /// resource (10) and axis-lock or perch (13, 14) layers only for the actions that use them.
     public virtual bool AllowLayerRaycasts (int testLayer) {
-        return testLayer == 0 || testLayer == 8 || testLayer == 12;
+        return testLayer == 0 || testLayer == 8 || testLayer == 9 || testLayer == 12;
     }
 
     /// Turns the cursor a quarter turn, counter-clockwise when reversed.

@@ -533,6 +533,11 @@ public class CustomCursor : MonoBehaviour
 			Vector3 p = origin + direction * distance;
 			int x = Mathf.RoundToInt(p.x);
 			int z = Mathf.RoundToInt(p.z);
+			// An agent stands in front of what lies in its own column.
+			if (null != agentHit && null != agentHit.occupiedNode && x == agentHit.occupiedNode.position.x && z == agentHit.occupiedNode.position.z)
+			{
+				continue;
+			}
 
 			BlockColumn blockColumn = bm.GetBlockColumn(x, z);
 			if (null != blockColumn)
@@ -540,9 +545,7 @@ public class CustomCursor : MonoBehaviour
 				foreach (Block block in blockColumn)
 				{
 					GridPos blockPos = block.Position;
-					// An agent stands in front of what lies in its own cell.
-					if (block.isOverlay || (hasIgnoredPosition && blockPos.Equals(ignoredPosition))
-						|| (null != agentHit && null != agentHit.occupiedNode && blockPos.Equals(agentHit.occupiedNode.position)))
+					if (block.isOverlay || (hasIgnoredPosition && blockPos.Equals(ignoredPosition)))
 					{
 						continue;
 					}

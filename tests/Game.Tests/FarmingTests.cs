@@ -38,10 +38,7 @@ public class FarmingTests
 		Assert.Equal(0, GameManager.Instance.sharedInventory.Count(ItemType.GrainSeeds) + GameManager.Instance.sharedInventory.Count(ItemType.Water) + GameManager.Instance.sharedInventory.Count(ItemType.Fertilizer));
 		Assert.True(Play.RunUntil(crop.IsGrown, 2400));
 
-		CustomCursor.Instance.Escape(false);
-		ItemAgent worker = AgentManager.Instance.agents.OrderBy(a => (a.transform.position - tile.WorldVector).magnitude).First();
-		Play.PointAt(worker.transform.position);
-		Play.Click();
+		Play.Select(AgentManager.Instance.agents.OrderBy(a => (a.transform.position - tile.WorldVector).magnitude).First());
 		Play.PointAt(tile);
 		Play.RightClick();
 

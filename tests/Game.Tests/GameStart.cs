@@ -84,6 +84,22 @@ internal static class Play
 		EngineLoop.Run(1);
 	}
 
+	/// <summary>Clicks the agent with the select tool, turning the view until nothing stands in front of it.</summary>
+	public static void Select(ItemAgent agent)
+	{
+		CustomCursor.Instance.RevertToSelect();
+		for (int turn = 0; turn < 4; turn++)
+		{
+			CameraManager.Instance.playerRotation = turn * 90f;
+			PointAt(agent.transform.position);
+			if (CustomCursor.Instance.highlightedTarget.agent == agent)
+			{
+				break;
+			}
+		}
+		Click();
+	}
+
 	/// <summary>Points at cells in rings from the given radius out until the cursor's action is valid.</summary>
 	public static GridPos FindValidCell(GridPos around, int fromRadius)
 	{
