@@ -103,7 +103,7 @@ internal static class Play
 	/// <summary>Points at cells in rings from the given radius out until the cursor's action is valid.</summary>
 	public static GridPos FindValidCell(GridPos around, int fromRadius)
 	{
-		for (int r = fromRadius; r < fromRadius + 8; r++)
+		for (int r = fromRadius; r < fromRadius + 12; r++)
 		{
 			for (int dx = -r; dx <= r; dx++)
 			{

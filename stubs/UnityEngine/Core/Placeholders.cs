@@ -39,8 +39,17 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null || AssignedByCode(f))
+					if (!IsSerialized(f) || f.GetValue(c) != null)
 					{
+						continue;
+					}
+					if (AssignedByCode(f))
+					{
+						// Until the code puts its own there, a list holds what the prefab saved: an empty one.
+						if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+						{
+							f.SetValue(c, Activator.CreateInstance(f.FieldType));
+						}
 						continue;
 					}
 					object value = Make(f.FieldType, f.Name, owner);
@@ -66,7 +75,8 @@ namespace UnityEngine
 
 		// The prefab data that is not written would hold the component that the game's code takes
 		// the result as: when a caller a few frames up casts what it gets (castclass or isinst right
-		// after its call, or after it is kept in a local) to a concrete subclass of the asked type, the placeholder gets that subclass.
+		// after its call, or after it is kept in a local) to a concrete subclass of the asked type,
+		// the placeholder gets that subclass.
 		internal static Type TypeTakenByCaller(Type asked)
 		{
 			StackFrame[] frames = new StackTrace(2, false).GetFrames();
