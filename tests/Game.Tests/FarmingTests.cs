@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Job 15: farming actions plant crops on their planting structures; grown crops are harvested.</summary>
@@ -44,5 +45,83 @@ public class FarmingTests
 
 		Assert.True(Play.RunUntil(() => GameManager.Instance.sharedInventory.Count(ItemType.Grain) > 0, 1800));
 		Assert.Equal(0, crop.inventory.Count());
+	}
+
+	[Fact]
+	public void AreaPlantingChargesEachFarmTileItPlantsAndPlantsNothingWhenUnaffordable()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		Research.SetCompleted(ItemType.KnowledgeFarming);
+		GridPos farm = Play.Place(BuildingType.Farm, Play.BasePosition(), 5);
+		GridPos first = Play.Place(StructureType.FarmTile, farm, 3);
+		GridPos second = Play.Place(StructureType.FarmTile, first, 1);
+		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 1)));
+
+		CustomCursor c = CustomCursor.Instance;
+		c.TrySetCursor(FarmingAction.PlaceGrain);
+		c.ModifyToolSize(1);
+		Play.PointAt(first);
+		Assert.Equal(2, c.primaryAction.totalBuildCost.Count(ItemType.GrainSeeds));
+		Play.Click();
+		Assert.Null(BlockManager.Instance.GetBlock(first).itemSource);
+		Assert.Null(BlockManager.Instance.GetBlock(second).itemSource);
+
+		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 2)));
+		EngineLoop.RunFrame();
+		Play.Click();
+		Assert.Equal(ItemType.Grain, BlockManager.Instance.GetBlock(first).itemSource.item);
+		Assert.Equal(ItemType.Grain, BlockManager.Instance.GetBlock(second).itemSource.item);
+		Assert.Equal(1, GameManager.Instance.sharedInventory.Count(ItemType.GrainSeeds));
+		// Planted cells are no longer charged, nor planted again.
+		Play.PointAt(first);
+		Assert.Equal(0, c.primaryAction.totalBuildCost.Count(ItemType.GrainSeeds));
+		Assert.Equal(InvalidReason.Occupied, FarmingActionTool.FarmingResult(FarmingAction.PlaceGrain, first));
+	}
+
+	[Fact]
+	public void EachCropNeedsItsOwnPlantingStructureAndTendingFillsATileOnce()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		Research.SetCompleted(ItemType.KnowledgeFarming);
+		Research.SetCompleted(ItemType.KnowledgeForestry);
+		GridPos farm = Play.Place(BuildingType.Farm, Play.BasePosition(), 5);
+		GridPos tile = Play.Place(StructureType.FarmTile, farm, 3);
+		GridPos bare = Play.FindValidCell(tile, 1);
+
+		Assert.Equal(InvalidReason.RequiresFarmTile, FarmingActionTool.FarmingResult(FarmingAction.PlaceGrain, bare));
+		Assert.Equal(InvalidReason.RequiresFarmTile, FarmingActionTool.FarmingResult(FarmingAction.ApplyWater, bare));
+		Assert.Equal(InvalidReason.RequiresTreePlanter, FarmingActionTool.FarmingResult(FarmingAction.PlaceWood, tile));
+		Assert.Equal(InvalidReason.None, FarmingActionTool.FarmingResult(FarmingAction.ApplyWater, tile));
+
+		GameManager.Instance.AddToShared(Items((ItemType.Water, 2)));
+		CustomCursor.Instance.TrySetCursor(FarmingAction.ApplyWater);
+		Play.PointAt(tile);
+		Play.Click();
+		Assert.Equal(InvalidReason.AlreadyFull, FarmingActionTool.FarmingResult(FarmingAction.ApplyWater, tile));
+		Play.Click();
+		Assert.Equal(1, GameManager.Instance.sharedInventory.Count(ItemType.Water));
+	}
+
+	[Fact]
+	public void TreeSeedsPlantedOnATreePlanterGrowForTheForesterBeside()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		Research.SetCompleted(ItemType.KnowledgeForestry);
+		GridPos foresterPos = Play.Place(BuildingType.Forester, Play.BasePosition(), 5);
+		GridPos planter = Play.Place(StructureType.TreePlanter, foresterPos, 2);
+		GameManager.Instance.AddToShared(Items((ItemType.TreeSeeds, 1)));
+
+		CustomCursor.Instance.TrySetCursor(FarmingAction.PlaceWood);
+		Play.PointAt(planter);
+		Play.Click();
+
+		ItemSource tree = BlockManager.Instance.GetBlock(planter).itemSource;
+		Assert.Equal(ItemType.Wood, tree.item);
+		Assert.True(tree.growSpeed > 0f);
+		Assert.Equal(0, GameManager.Instance.sharedInventory.Count(ItemType.TreeSeeds));
+		Assert.Contains(tree, BlockManager.Instance.GetBlock(foresterPos).building.linkedItemSources.childEntities);
 	}
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 /// <summary>Job 24: selecting and inspecting, copying and pasting groups, and the hotbar.</summary>
@@ -47,5 +48,59 @@ public class SelectionTests
 		Assert.Equal(4, BuildingManager.Instance.NumBuildingsOfType(BuildingType.Stockpile));
 		Assert.Equal(BuildingType.Stockpile, BlockManager.Instance.GetBlock(pasted.Offset(first.Minus(anchor))).building.type);
 		Assert.Equal(wood - 2 * 5, GameManager.Instance.sharedInventory.Count(ItemType.Wood));
+	}
+
+	[Fact]
+	public void SelectionPanelShowsTheSelectedWorkerOrResourceWithItsItemsAndHidesOnBareGround()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		SelectionPanel panel = Menu.Instance.selectionPanel;
+		ItemAgent worker = AgentManager.Instance.agents.First();
+		worker.inventory.AddItem(ItemType.Stone, 3);
+		Play.Select(worker);
+		Assert.True(panel.IsShowing(worker));
+		Assert.Contains(panel.GetComponentsInChildren<InventoryGridItem>(), row => row.loadedItem == ItemType.Stone && row.countLabel.text.StartsWith("3/"));
+
+		ItemSource tree = BlockManager.Instance.blocks.Values.Select(b => b.itemSource)
+			.First(s => null != s && s.item == ItemType.Wood && s.IsGrown() && !s.block.isOverlay);
+		Play.PointAt(tree.block.Position);
+		Play.Click();
+		Assert.True(panel.IsShowing(tree));
+		Assert.Contains(panel.GetComponentsInChildren<InventoryGridItem>(), row => row.loadedItem == ItemType.Wood);
+
+		GridPos basePos = Play.BasePosition();
+		for (int d = 2; d < 12 && CustomCursor.Instance.highlightedTarget.IsTargetingPrimaryHighlightObject(); d++)
+		{
+			Play.PointAt(new GridPos(basePos.x + d, 0, basePos.z + d));
+		}
+		Play.Click();
+		Assert.False(panel.IsVisible());
+		Assert.False(CustomCursor.Instance.selectedWorldEntities.isAssigned);
+	}
+
+	[Fact]
+	public void HotbarSlotKeepsTheCursorObjectAndTogglesItOnTheCursor()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		CustomCursor c = CustomCursor.Instance;
+		HotbarPanel hotbar = Menu.Instance.hotbarPanel;
+		// Shift with a number key: the cursor's object goes into the slot and the hotbar's record.
+		c.TrySetCursor(BuildingType.Stockpile);
+		hotbar.SetHotbarNum(3, c.primaryAction.Value());
+		hotbar.StoreHotbarNum(3);
+		c.RevertToSelect();
+		Assert.Equal(BuildingType.Stockpile, hotbar.activeConfigRecord.items[3]);
+
+		hotbar.ActivateHotbarNum(3);
+		Assert.Equal(BuildingType.Stockpile, c.cursorBuildingType);
+		hotbar.ActivateHotbarNum(3);
+		Assert.Equal(CursorTool.Select, c.cursorTool);
+
+		// A slot holding what is still locked leaves the cursor selecting.
+		hotbar.SetHotbarNum(4, BuildingType.Market);
+		hotbar.ActivateHotbarNum(4);
+		Assert.Equal(CursorTool.Select, c.cursorTool);
 	}
 }

@@ -37,4 +37,88 @@ public class WorkerTests
 		Assert.True(Play.RunUntil(() => stockpile.inventory.Count(ItemType.Wood) > 0, 1800));
 		Assert.True(tree.inventory.Count() < woodOnTree);
 	}
+
+	[Fact]
+	public void WorkerButtonsAssignWithinTheBuildingsMaximumAndCountInThePopulation()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		GridPos millPos = Play.Place(BuildingType.LumberMill, Play.BasePosition(), 5);
+		Building mill = BlockManager.Instance.GetBlock(millPos).building;
+		CustomCursor.Instance.RevertToSelect();
+		Play.PointAt(millPos);
+		Play.Click();
+		WorkerAssignmentButton button = Menu.Instance.actionButtonPanel.GetComponentInChildren<WorkerAssignmentButton>();
+		int population = GameManager.Instance.populationCurrent;
+		int max = Crafting.GetCachedBuildingDef(BuildingType.LumberMill).maxWorkerCount;
+
+		for (int i = 0; i <= max; i++)
+		{
+			button.OnAddButtonPressed();
+		}
+		Assert.Equal(max, mill.workersAssigned);
+		Assert.Equal(population + max, GameManager.Instance.populationCurrent);
+		Assert.False(button.addButton.interactable);
+		button.OnRemoveButtonPressed();
+		Assert.Equal(max - 1, mill.workersAssigned);
+		Assert.True(button.addButton.interactable);
+	}
+
+	[Fact]
+	public void WorkersAreNotPlacedOnOccupiedCellsNorBeyondThePopulation()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		CustomCursor c = CustomCursor.Instance;
+		ItemAgent other = AgentManager.Instance.agents.First();
+		c.TrySetCursor(ItemType.Worker);
+		Play.PointAt(other.transform.position);
+		Assert.Equal(InvalidReason.Occupied, c.primaryAction.invalidReason);
+		ItemSource tree = NearestGrown(ItemType.Wood, Play.BasePosition());
+		Assert.Equal(InvalidReason.Occupied, c.primaryAction.TileActionResult(tree.block.Position));
+
+		GameManager gm = GameManager.Instance;
+		while (gm.populationCurrent < gm.populationMax)
+		{
+			Play.Place(ItemType.Worker, Play.BasePosition(), 2);
+		}
+		int agents = AgentManager.Instance.agents.Count;
+		c.TrySetCursor(ItemType.Worker);
+		Play.FindValidCell(Play.BasePosition(), 2);
+		Play.Click();
+		Assert.Equal(agents, AgentManager.Instance.agents.Count);
+		Assert.Equal(gm.populationMax, gm.populationCurrent);
+	}
+
+	[Fact]
+	public void CommandedWorkerWalksToACellAndDeliversWhatItCarriesToABuilding()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		GridPos stockpilePos = Play.Place(BuildingType.Stockpile, Play.BasePosition(), 5);
+		Building stockpile = BlockManager.Instance.GetBlock(stockpilePos).building;
+		ItemAgent worker = AgentManager.Instance.agents.First();
+		worker.inventory.AddItem(ItemType.Stone, 3);
+		Play.Select(worker);
+
+		GridPos start = worker.occupiedNode.position;
+		for (int d = 2; d < 8; d++)
+		{
+			Play.PointAt(new GridPos(start.x - d, start.y, start.z + 1));
+			if (CustomCursor.Instance.TargetingAction().derivedPreviewType == PreviewType.Move)
+			{
+				break;
+			}
+		}
+		GridPos cell = CustomCursor.Instance.highlightedActionPos;
+		Assert.Equal(PreviewType.Move, CustomCursor.Instance.TargetingAction().derivedPreviewType);
+		Play.RightClick();
+		Assert.True(Play.RunUntil(() => worker.occupiedNode.position.Equals(cell), 600));
+
+		Play.PointAt(stockpilePos);
+		Assert.Equal(PreviewType.ItemDropoff, CustomCursor.Instance.TargetingAction().derivedPreviewType);
+		Play.RightClick();
+		Assert.True(Play.RunUntil(() => stockpile.inventory.Count(ItemType.Stone) == 3, 1200));
+		Assert.Equal(0, worker.inventory.Count());
+	}
 }

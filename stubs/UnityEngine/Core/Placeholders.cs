@@ -89,9 +89,10 @@ namespace UnityEngine
 					continue;
 				}
 				byte[] il = method.GetMethodBody()?.GetILAsByteArray();
-				// The call takes 5 bytes; a cast of its result follows, maybe after a dup or after the
-				// result is stored in a local and loaded back.
+				// The call takes 5 bytes; a cast of its result follows, maybe after a dup, or a castclass
+				// (not a type test) after the result is stored in a local and loaded back.
 				int next = CallTo(method, il, offset, i > 0 ? frames[i - 1].GetMethod() : null) + 5;
+				int stored = next;
 				if (il != null && next + 4 < il.Length && il[next] == 0x13 && il[next + 2] == 0x11 && il[next + 1] == il[next + 3])
 				{
 					next += 4;
@@ -102,7 +103,7 @@ namespace UnityEngine
 				}
 				for (int at = next; il != null && at < il.Length - 4 && at <= next + 1; at++)
 				{
-					if (il[at] != 0x74 && il[at] != 0x75)
+					if (il[at] != 0x74 && (il[at] != 0x75 || next != stored))
 					{
 						continue;
 					}
