@@ -34,7 +34,13 @@ public class WorkerTests
 		Play.PointAt(stockpilePos);
 		c.OnActionRelease(c.secondaryAction);
 
-		Assert.True(Play.RunUntil(() => stockpile.inventory.Count(ItemType.Wood) > 0, 1800));
+		bool walked = false;
+		Assert.True(Play.RunUntil(() =>
+		{
+			walked |= !worker.occupiedNode.position.Equals(placed);
+			return stockpile.inventory.Count(ItemType.Wood) > 0;
+		}, 1800));
+		Assert.True(walked);
 		Assert.True(tree.inventory.Count() < woodOnTree);
 	}
 
