@@ -324,7 +324,6 @@ public class CustomCursor : MonoBehaviour
 		potentialWaterLinks = new HashSet<GridPos>(new GridPosEqualityComparer());
 		potentialLinkedBuildings = new HashSet<Building>();
 		BlockValidator.InitIgnored();
-
 		selectionTool = new SelectionTool();
 		moveTool = new MoveTool();
 		placeResourceTool = new PlaceResourceTool();
@@ -533,6 +532,11 @@ public class CustomCursor : MonoBehaviour
 			Vector3 p = origin + direction * distance;
 			int x = Mathf.RoundToInt(p.x);
 			int z = Mathf.RoundToInt(p.z);
+			// An agent stands in front of what lies in its own column.
+			if (null != agentHit && null != agentHit.occupiedNode && x == agentHit.occupiedNode.position.x && z == agentHit.occupiedNode.position.z)
+			{
+				continue;
+			}
 
 			BlockColumn blockColumn = bm.GetBlockColumn(x, z);
 			if (null != blockColumn)
