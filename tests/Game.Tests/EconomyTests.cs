@@ -15,7 +15,7 @@ public class EconomyTests
 	static (House, Market) HouseWithFoodMarket()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		House house = (House)BuildingSteps.Place(BuildingType.Lodge, BlockManager.Instance.baseOrigin);
 		Market market = (Market)BuildingSteps.Place(BuildingType.Market, house.block.Position, 4);
 		BuildingSteps.PickRecipe(market, RecipeType.SellFoodMarketGoods);
@@ -83,7 +83,7 @@ public class EconomyTests
 	public void TheBaseLevelsUpForEachLevelsGoldUntilTheNextIsTooDear()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		Building baseBuilding = GameManager.Instance.baseToDisplay;
 		int slots = baseBuilding.slotInventory.itemSlotList.itemSlots.Count;
 		Assert.Equal(100, Gold);
@@ -91,7 +91,7 @@ public class EconomyTests
 		UpgradeButton upgrade = UpgradeButtonOf(baseBuilding);
 		Assert.Equal(new[] { new ItemCount(ItemType.Gold, 50) }, upgrade.recipe.cachedInput);
 		EventSystem.Click(upgrade.gameObject);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 
 		Assert.Equal(1, GameManager.Instance.baseLevel);
 		Assert.Equal(50, Gold);
@@ -116,7 +116,7 @@ public class EconomyTests
 	public void VictoryStopsGameTimeUntilItsButtonIsPressed()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 
 		GameManager.Instance.DeclareVictory();
 		EngineLoop.RunFrame();
@@ -133,7 +133,7 @@ public class EconomyTests
 	public void TheEconomyPanelListsTheSellableGoodsWithTheirPrice()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 
 		Menu.Instance.economyPanel.Toggle();
 

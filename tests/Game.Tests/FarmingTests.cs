@@ -22,7 +22,7 @@ public class FarmingTests
 		Play.AcceptNotices();
 		Research.SetCompleted(ItemType.KnowledgeFarming);
 		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 1), (ItemType.Water, 1), (ItemType.Fertilizer, 1)));
-		GridPos basePos = Play.BasePosition();
+		GridPos basePos = InGame.BasePosition();
 		GridPos farm = Play.Place(BuildingType.Farm, basePos, 5);
 		// The tile lies across the base from the farm, out of the farm's own reach.
 		GridPos tile = Play.Place(StructureType.FarmTile, new GridPos(2 * basePos.x - farm.x, 0, 2 * basePos.z - farm.z), 0);
@@ -53,7 +53,7 @@ public class FarmingTests
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
 		Research.SetCompleted(ItemType.KnowledgeFarming);
-		GridPos farm = Play.Place(BuildingType.Farm, Play.BasePosition(), 5);
+		GridPos farm = Play.Place(BuildingType.Farm, InGame.BasePosition(), 5);
 		GridPos first = Play.Place(StructureType.FarmTile, farm, 3);
 		GridPos second = Play.Place(StructureType.FarmTile, first, 1);
 		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 1)));
@@ -86,7 +86,7 @@ public class FarmingTests
 		Play.AcceptNotices();
 		Research.SetCompleted(ItemType.KnowledgeFarming);
 		Research.SetCompleted(ItemType.KnowledgeForestry);
-		GridPos farm = Play.Place(BuildingType.Farm, Play.BasePosition(), 5);
+		GridPos farm = Play.Place(BuildingType.Farm, InGame.BasePosition(), 5);
 		GridPos tile = Play.Place(StructureType.FarmTile, farm, 3);
 		GridPos bare = Play.FindValidCell(tile, 1);
 
@@ -110,7 +110,7 @@ public class FarmingTests
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
 		Research.SetCompleted(ItemType.KnowledgeForestry);
-		GridPos foresterPos = Play.Place(BuildingType.Forester, Play.BasePosition(), 5);
+		GridPos foresterPos = Play.Place(BuildingType.Forester, InGame.BasePosition(), 5);
 		GridPos planter = Play.Place(StructureType.TreePlanter, foresterPos, 2);
 		GameManager.Instance.AddToShared(Items((ItemType.TreeSeeds, 1)));
 

@@ -150,16 +150,6 @@ internal static class Ground
 /// <summary>In a game: placing buildings and working their panels as the player does.</summary>
 internal static class BuildingSteps
 {
-	/// <summary>Accepts every notification that the game put up (they pause game time).</summary>
-	public static void DismissNotifications()
-	{
-		NotificationPanel panel = Menu.Instance.notificationPanel;
-		for (int i = 0; i < 10 && panel.IsVisible(); i++)
-		{
-			panel.OnAcceptPressed();
-		}
-	}
-
 	/// <summary>
 	/// Places the building where the validator allows it, as the build cursor does: on the nearest
 	/// ring of spots around near (from minDistance blocks out on either axis), those straight out
@@ -179,7 +169,7 @@ internal static class BuildingSteps
 					if (BlockValidator.CalcValidityBuilding(type, p, 0) == InvalidReason.None)
 					{
 						Building b = BlockManager.Instance.CreateBuildingFromCursor(type, p, 0);
-						DismissNotifications();
+						Play.AcceptNotices();
 						return b;
 					}
 				}
@@ -226,10 +216,7 @@ internal static class InGame
 	public static void Start()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		for (int i = 0; i < 10 && Menu.Instance.notificationPanel.IsVisible(); i++)
-		{
-			Menu.Instance.notificationPanel.OnAcceptPressed();
-		}
+		Play.AcceptNotices();
 		EngineLoop.RunFrame();
 	}
 
@@ -402,15 +389,6 @@ internal static class Play
 		{
 			Menu.Instance.notificationPanel.OnAcceptPressed();
 		}
-	}
-
-	public static GridPos BasePosition()
-	{
-		foreach (Building b in BuildingManager.Instance.buildings.GetList(BuildingType.Base))
-		{
-			return b.block.Position;
-		}
-		return default(GridPos);
 	}
 
 	public static void PointAt(Vector3 world)

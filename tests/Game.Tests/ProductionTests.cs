@@ -12,7 +12,7 @@ public class ProductionTests
 	static Building NewGameWith(BuildingType type)
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		return BuildingSteps.Place(type, BlockManager.Instance.baseOrigin);
 	}
 
@@ -115,7 +115,7 @@ public class ProductionTests
 	public void AnOptionPickedInTheFilterConfigPanelIsAssigned()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		GridPos near = BlockManager.Instance.baseOrigin;
 		GridPos pos = Enumerable.Range(3, 8).Select(dx => new GridPos(near.x + dx, near.y, near.z))
 			.First(p => BlockValidator.CalcValidityStructure(p, StructureType.RailStop, 0, 0, true) == InvalidReason.None);

@@ -11,7 +11,7 @@ public class ResearchTests
 	static Building SchoolResearchingWoodwork()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		Building school = BuildingSteps.Place(BuildingType.School, BlockManager.Instance.baseOrigin);
 		BuildingSteps.PickRecipe(school, RecipeType.ResearchWoodworking);
 		return school;
@@ -33,7 +33,7 @@ public class ResearchTests
 		Assert.Equal(TextDisplay.ResearchCompletionMessage(RecipeType.ResearchWoodworking), Menu.Instance.notificationPanel.headerLabel.text);
 		Assert.Contains((object)BuildingType.Barn, Menu.Instance.notificationPanel.GetComponentsInChildren<NotificationItem>().Select(n => n.dynamicIcon.loadedObject));
 
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		ResearchPanel panel = Menu.Instance.researchPanel;
 		panel.Toggle();
 		Assert.Contains(ItemType.KnowledgeWoodwork, panel.completedResearchGroup.GetComponentsInChildren<ResearchItemIcon>().Select(i => i.loadedItem));
@@ -52,7 +52,7 @@ public class ResearchTests
 		Assert.Empty(school.currentlyAssignedRecipes);
 		Assert.Equal(5, school.inventory.Count(ItemType.FilterSchoolKnowledge));
 
-		BuildingSteps.DismissNotifications();
+		Play.AcceptNotices();
 		BuildingSteps.PickRecipe(school, RecipeType.ResearchStone);
 		UnityEngine.EngineLoop.RunFrame();
 		RecipeSelectItem woodwork = Menu.Instance.recipeSelectPanel.GetComponentsInChildren<RecipeSelectItem>().Single(i => i.recipe.type == RecipeType.ResearchWoodworking);

@@ -26,7 +26,7 @@ public class SelectionTests
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
-		GridPos basePos = Play.BasePosition();
+		GridPos basePos = InGame.BasePosition();
 		GridPos first = Play.Place(BuildingType.Stockpile, new GridPos(basePos.x + 5, 0, basePos.z), 0);
 		GridPos second = PlaceBeside(BuildingType.Stockpile, first);
 		int wood = GameManager.Instance.sharedInventory.Count(ItemType.Wood);
@@ -69,7 +69,7 @@ public class SelectionTests
 		Assert.True(panel.IsShowing(tree));
 		Assert.Contains(panel.GetComponentsInChildren<InventoryGridItem>(), row => row.loadedItem == ItemType.Wood);
 
-		GridPos basePos = Play.BasePosition();
+		GridPos basePos = InGame.BasePosition();
 		for (int d = 2; d < 12 && CustomCursor.Instance.highlightedTarget.IsTargetingPrimaryHighlightObject(); d++)
 		{
 			Play.PointAt(new GridPos(basePos.x + d, 0, basePos.z + d));

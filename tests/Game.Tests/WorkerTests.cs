@@ -18,7 +18,7 @@ public class WorkerTests
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
-		ItemSource tree = NearestGrown(ItemType.Wood, Play.BasePosition());
+		ItemSource tree = NearestGrown(ItemType.Wood, InGame.BasePosition());
 		int woodOnTree = tree.inventory.Count();
 		GridPos stockpilePos = Play.Place(BuildingType.Stockpile, tree.block.Position, 3);
 		Building stockpile = BlockManager.Instance.GetBlock(stockpilePos).building;
@@ -49,7 +49,7 @@ public class WorkerTests
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
-		GridPos millPos = Play.Place(BuildingType.LumberMill, Play.BasePosition(), 5);
+		GridPos millPos = Play.Place(BuildingType.LumberMill, InGame.BasePosition(), 5);
 		Building mill = BlockManager.Instance.GetBlock(millPos).building;
 		CustomCursor.Instance.RevertToSelect();
 		Play.PointAt(millPos);
@@ -80,17 +80,17 @@ public class WorkerTests
 		c.TrySetCursor(ItemType.Worker);
 		Play.PointAt(other.transform.position);
 		Assert.Equal(InvalidReason.Occupied, c.primaryAction.invalidReason);
-		ItemSource tree = NearestGrown(ItemType.Wood, Play.BasePosition());
+		ItemSource tree = NearestGrown(ItemType.Wood, InGame.BasePosition());
 		Assert.Equal(InvalidReason.Occupied, c.primaryAction.TileActionResult(tree.block.Position));
 
 		GameManager gm = GameManager.Instance;
 		while (gm.populationCurrent < gm.populationMax)
 		{
-			Play.Place(ItemType.Worker, Play.BasePosition(), 2);
+			Play.Place(ItemType.Worker, InGame.BasePosition(), 2);
 		}
 		int agents = AgentManager.Instance.agents.Count;
 		c.TrySetCursor(ItemType.Worker);
-		Play.FindValidCell(Play.BasePosition(), 2);
+		Play.FindValidCell(InGame.BasePosition(), 2);
 		Play.Click();
 		Assert.Equal(agents, AgentManager.Instance.agents.Count);
 		Assert.Equal(gm.populationMax, gm.populationCurrent);
@@ -101,7 +101,7 @@ public class WorkerTests
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		Play.AcceptNotices();
-		GridPos stockpilePos = Play.Place(BuildingType.Stockpile, Play.BasePosition(), 5);
+		GridPos stockpilePos = Play.Place(BuildingType.Stockpile, InGame.BasePosition(), 5);
 		Building stockpile = BlockManager.Instance.GetBlock(stockpilePos).building;
 		ItemAgent worker = AgentManager.Instance.agents.First();
 		worker.inventory.AddItem(ItemType.Stone, 3);
