@@ -104,13 +104,13 @@ public class OptionsTests
 
 		GameStart.ToWelcomeMenu();
 		actions = CustomCursor.Instance.userInput.gameActionSet;
-		Assert.True(actions.Help.HasBinding(pressed));
+		Assert.True(actions.Help.Bindings.Contains(pressed));
 		ClickMenu(MenuFunction.Options);
 		ClickMenu(MenuFunction.Controls);
 		Menu.Instance.controlsMenu.OnResetButtonPressed();
-		Assert.False(actions.Help.HasBinding(pressed));
+		Assert.False(actions.Help.Bindings.Contains(pressed));
 		GameStart.ToWelcomeMenu();
-		Assert.False(CustomCursor.Instance.userInput.gameActionSet.Help.HasBinding(pressed));
+		Assert.False(CustomCursor.Instance.userInput.gameActionSet.Help.Bindings.Contains(pressed));
 	}
 
 	[Fact]

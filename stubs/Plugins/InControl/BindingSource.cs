@@ -1,19 +1,9 @@
 // Stand-in for InControl's BindingSource: one control bound to an action, with readable names and value equality.
 namespace InControl
 {
-	public enum BindingSourceType
-	{
-		KeyBindingSource,
-		MouseBindingSource
-	}
-
 	public abstract class BindingSource
 	{
 		public abstract string Name { get; }
-
-		public abstract string DeviceName { get; }
-
-		public abstract BindingSourceType BindingSourceType { get; }
 
 		// The text form that PlayerActionSet.Save writes and Load reads back.
 		internal abstract string SaveToken { get; }

@@ -15,16 +15,6 @@ namespace InControl
 			get { return Control.Name; }
 		}
 
-		public override string DeviceName
-		{
-			get { return "Keyboard"; }
-		}
-
-		public override BindingSourceType BindingSourceType
-		{
-			get { return BindingSourceType.KeyBindingSource; }
-		}
-
 		internal override string SaveToken
 		{
 			get { return "Key:" + string.Join("+", Control.Keys); }

@@ -35,16 +35,6 @@ namespace InControl
 			}
 		}
 
-		public override string DeviceName
-		{
-			get { return "Mouse"; }
-		}
-
-		public override BindingSourceType BindingSourceType
-		{
-			get { return BindingSourceType.MouseBindingSource; }
-		}
-
 		internal override string SaveToken
 		{
 			get { return "Mouse:" + Control; }

@@ -83,16 +83,6 @@ namespace InControl
 			return true;
 		}
 
-		public bool RemoveBinding(BindingSource binding)
-		{
-			return bindings.Remove(binding);
-		}
-
-		public bool HasBinding(BindingSource binding)
-		{
-			return bindings.Contains(binding);
-		}
-
 		public void ClearBindings()
 		{
 			bindings.Clear();
