@@ -27,7 +27,7 @@ public class BuildMenu : MenuCategoryListPanel
 
 	/// <summary>
 	/// Rebuilds the category column from the categories that have an entry to show, and reselects
-	/// the last category (or the first one).
+	/// the last category (or the first one). Recipes and items are listed by category but not built.
 	/// </summary>
 	void LoadCategories()
 	{
@@ -37,7 +37,7 @@ public class BuildMenu : MenuCategoryListPanel
 		bool isSelectedCategoryShown = false;
 		foreach (BuildCategoryType category in Enum.GetValues(typeof(BuildCategoryType)))
 		{
-			if (category == BuildCategoryType.None || !HasVisibleEntry(category))
+			if (category == BuildCategoryType.None || category == BuildCategoryType.Recipe || category == BuildCategoryType.Item || !HasVisibleEntry(category))
 			{
 				continue;
 			}

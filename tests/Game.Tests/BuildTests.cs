@@ -10,7 +10,13 @@ public class BuildTests
 		NewGame.Create(MenuFunction.CreateDefault);
 		int wood = InGame.Held(ItemType.Wood);
 
+		// Opening the build menu logs no error (errors go to standard error).
+		System.IO.TextWriter stderr = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
 		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
+		System.Console.SetError(stderr);
+		Assert.Equal("", log.ToString());
 		GridPos target = InGame.AimAtValid(16, 16);
 		GameObject preview = CustomCursor.Instance.cursorPreview.buildPreview;
 		Assert.True(preview.activeSelf);
