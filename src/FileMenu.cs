@@ -526,11 +526,13 @@ public class FileMenu : MenuListPanel
 			{
 				if (FileManager.SaveGameFileAs(fileNameInputField.text, currentFileType, false))
 				{
-					// When a menu function is queued, returning to the root lets it run; otherwise
-					// only this panel closes.
+					// When a menu function is queued, it runs after returning to the root (which
+					// clears it); otherwise only this panel closes.
 					if (Menu.Instance.basicMenu.queuedMenuFunction != 0)
 					{
+						MenuFunction queued = Menu.Instance.basicMenu.queuedMenuFunction;
 						Menu.BackToRoot();
+						Menu.Instance.basicMenu.ExecuteFunction(queued);
 					}
 					else
 					{

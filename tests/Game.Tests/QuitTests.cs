@@ -31,7 +31,7 @@ public class QuitTests
 	}
 
 	[Fact]
-	public void SavingFromTheQuitPromptLetsTheNextQuitGoStraightToTheWelcomeMenu()
+	public void SavingFromTheQuitPromptSavesThenQuitsToTheWelcomeMenu()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		Menu.Instance.ShowGameMenu();
@@ -40,10 +40,11 @@ public class QuitTests
 		EventSystem.Click(GameFiles.MenuButton(MenuFunction.Save).gameObject);
 		Menu.Instance.fileMenu.fileNameInputField.text = "Farewell";
 		Menu.Instance.fileMenu.OnActionButtonPressed();
-		Assert.True(File.Exists(Path.Combine(GameFiles.SaveFolder, "Farewell.sav")));
-		Assert.Equal(MenuFunction.None, Menu.Instance.basicMenu.queuedMenuFunction);
 
-		EventSystem.Click(GameFiles.MenuButton(MenuFunction.Quit).gameObject);
+		Assert.True(File.Exists(Path.Combine(GameFiles.SaveFolder, "Farewell.sav")));
 		Assert.Equal(GameState.LaunchMenus, GameManager.Instance.gameState);
+		Assert.NotNull(GameFiles.MenuButton(MenuFunction.NewGame));
+		// The quit is used up: a later save from the game menu only closes the panel.
+		Assert.Equal(MenuFunction.None, Menu.Instance.basicMenu.queuedMenuFunction);
 	}
 }
