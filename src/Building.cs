@@ -1545,7 +1545,8 @@ public class Building : BehaviorTarget
 				continue;
 			}
 			if (r.recipeTemplate.externallyRequiredResources.Contains(t) || IsGatheredOutput(r, t)) {
-				addedItems |= inventory.AddItem(t, TakeGatheredItems(t, count), SlotFilter.ExcludeInput) > 0;
+				int room = inventory.RemainingItemCapacity(t, SlotFilter.ExcludeInput);
+				addedItems |= inventory.AddItem(t, TakeGatheredItems(t, Mathf.Min(count, room)), SlotFilter.ExcludeInput) > 0;
 				continue;
 			}
 			if (t == ItemType.UtilitySellToHouses) {

@@ -124,4 +124,54 @@ public class FarmingTests
 		Assert.Equal(0, GameManager.Instance.sharedInventory.Count(ItemType.TreeSeeds));
 		Assert.Contains(tree, BlockManager.Instance.GetBlock(foresterPos).building.linkedItemSources.childEntities);
 	}
+
+	/// <summary>
+	/// A Farm with a planted, watered and fertilized grain crop on a tile in its reach. The crop's
+	/// yield is drawn at random when it is planted, so the draw is seeded to be the same every run.
+	/// </summary>
+	static (Building farm, ItemSource crop) FarmWithPlantedGrain()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		Research.SetCompleted(ItemType.KnowledgeFarming);
+		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 1), (ItemType.Water, 1), (ItemType.Fertilizer, 1)));
+		GridPos farmPos = Play.Place(BuildingType.Farm, InGame.BasePosition(), 5);
+		GridPos tile = Play.Place(StructureType.FarmTile, farmPos, 2);
+		Random.InitState(1);
+		foreach (FarmingAction action in new[] { FarmingAction.PlaceGrain, FarmingAction.ApplyWater, FarmingAction.ApplyFertilizer })
+		{
+			CustomCursor.Instance.TrySetCursor(action);
+			Play.PointAt(tile);
+			Play.Click();
+		}
+		return (BlockManager.Instance.GetBlock(farmPos).building, BlockManager.Instance.GetBlock(tile).itemSource);
+	}
+
+	[Fact]
+	public void AFarmHarvestsAGrownLinkedTileIntoItsOwnInventoryOverGameTime()
+	{
+		(Building farm, ItemSource crop) = FarmWithPlantedGrain();
+		Assert.Contains(crop, farm.linkedItemSources.childEntities);
+		Assert.Equal(RecipeType.FarmGrain, farm.currentlyAssignedRecipes.Single().type);
+
+		Assert.True(Play.RunUntil(crop.IsGrown, 2400));
+		int grown = crop.inventory.Count();
+		Assert.True(Play.RunUntil(() => farm.inventory.Count(ItemType.Grain) > 0, 2400));
+		Assert.Equal(grown, crop.inventory.Count() + farm.inventory.Count(ItemType.Grain));
+	}
+
+	[Fact]
+	public void AFarmTakesFromItsTileOnlyTheGrainThatItsOutputSlotHasRoomFor()
+	{
+		(Building farm, ItemSource crop) = FarmWithPlantedGrain();
+		int room = farm.inventory.RemainingItemCapacity(ItemType.Grain, SlotFilter.ExcludeInput);
+		BuildingSteps.Deliver(farm, ItemType.Grain, room - 1);
+
+		Assert.True(Play.RunUntil(crop.IsGrown, 2400));
+		int grown = crop.inventory.Count();
+		Assert.True(grown > 1);
+		Assert.True(Play.RunUntil(() => farm.inventory.RemainingItemCapacity(ItemType.Grain, SlotFilter.ExcludeInput) == 0, 2400));
+		Assert.Equal(grown - 1, crop.inventory.Count());
+		Assert.Equal(ProductionState.OutputFull, farm.currentlyAssignedRecipes.Single().productionState);
+	}
 }
