@@ -411,8 +411,9 @@ public abstract class Inventory
 	}
 
 	/// <summary>
-	/// Deposits up to count items into the slots that take them, Output slots excluded, and
-	/// returns how many went in. The metadata is left for the caller to recalculate once.
+	/// Deposits up to count items, as many as there is room for, into the slots that take them,
+	/// Output slots excluded, and returns how many went in. The metadata is left for the caller to
+	/// recalculate once.
 	/// </summary>
 	public int TryDepositIntoPreferredSlot(ItemType type, int count)
 	{
@@ -420,7 +421,7 @@ public abstract class Inventory
 		{
 			return 0;
 		}
-		return AddToSlots(type, count, SlotFilter.ExcludeOutput);
+		return AddToSlots(type, System.Math.Min(count, RemainingItemCapacity(type, SlotFilter.ExcludeOutput)), SlotFilter.ExcludeOutput);
 	}
 
 	/// <summary>

@@ -127,4 +127,41 @@ public class WorkerTests
 		Assert.True(Play.RunUntil(() => stockpile.inventory.Count(ItemType.Stone) == 3, 1200));
 		Assert.Equal(0, worker.inventory.Count());
 	}
+
+	[Fact]
+	public void AWorkerAtAFullBaseWaitsWithoutAnErrorAndDeliversWhatFitsOnceThereIsRoom()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		GridPos basePos = InGame.BasePosition();
+		Building baseBuilding = BlockManager.Instance.GetBlock(basePos).building;
+		BuildingSteps.Deliver(baseBuilding, ItemType.Wood, baseBuilding.inventory.RemainingItemCapacity(ItemType.Wood, SlotFilter.None));
+		ItemAgent worker = AgentManager.Instance.agents.First();
+		worker.inventory.AddItem(ItemType.Wood, 3);
+		Play.Select(worker);
+		Play.PointAt(basePos);
+		Assert.Equal(PreviewType.ItemDropoff, CustomCursor.Instance.TargetingAction().derivedPreviewType);
+
+		System.IO.TextWriter errorOutput = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
+		try
+		{
+			Play.RightClick();
+			UnityEngine.EngineLoop.Run(600);
+			Assert.Equal(3, worker.inventory.Count(ItemType.Wood));
+
+			baseBuilding.inventory.RemoveItem(ItemType.Wood, 2);
+			baseBuilding.OnInventoryChanged(InventoryChangeMode.Remove);
+			Assert.True(Play.RunUntil(() => worker.inventory.Count(ItemType.Wood) == 1, 600));
+			UnityEngine.EngineLoop.Run(60);
+		}
+		finally
+		{
+			System.Console.SetError(errorOutput);
+		}
+		Assert.Equal(1, worker.inventory.Count(ItemType.Wood));
+		Assert.Equal(0, baseBuilding.inventory.RemainingItemCapacity(ItemType.Wood, SlotFilter.None));
+		Assert.DoesNotContain("Unexpected error", log.ToString());
+	}
 }
