@@ -53,6 +53,9 @@ public class TimeManager : MonoBehaviour
 		}
 	}
 
+	static readonly List<LogicStructure> logicStep = new List<LogicStructure>();
+	static readonly List<AutoMover> movers = new List<AutoMover>();
+
 	/// <summary>
 	/// One step of game time for the parts that have no Update of their own: the logic network
 	/// relays its values, and the movers (rail carts, items on belts and chutes, mana in pipes) move.
@@ -60,12 +63,16 @@ public class TimeManager : MonoBehaviour
 	/// </summary>
 	static void StepSimulation()
 	{
-		foreach (LogicStructure logic in new List<LogicStructure>(BuildingManager.Instance.logicStructures))
+		// Copies, as a step may add or remove logic blocks and movers; kept to spare a list a frame.
+		logicStep.Clear();
+		logicStep.AddRange(BuildingManager.Instance.logicStructures);
+		foreach (LogicStructure logic in logicStep)
 		{
 			logic.UpdateLogicSimulation();
 		}
 		AgentManager agents = AgentManager.Instance;
-		List<AutoMover> movers = new List<AutoMover>(agents.railCarts);
+		movers.Clear();
+		movers.AddRange(agents.railCarts);
 		if (agents.physicalMoverPool != null)
 			movers.AddRange(agents.physicalMoverPool);
 		if (agents.manaPipeItemPool != null)
