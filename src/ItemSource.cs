@@ -592,10 +592,15 @@ public class ItemSource : BehaviorTarget
 	#region Capacity
 
 	/// <summary>
-	/// How many items a grown source of the item holds, at random within its kind's range:
-	/// crops 3-6, trees 4-8, ores 20-40, fish 10-20, anything else 5-10.
+	/// How many items a grown source of the item holds, at random from half the map's configured
+	/// capacity up to all of it; without a configured one, within its kind's range: crops 3-6,
+	/// trees 4-8, ores 20-40, fish 10-20, anything else 5-10.
 	/// </summary>
 	public static int GetRandomCapacity(ItemType resourceItem) {
+		ResourceGenData genData;
+		if (BlockManager.Instance.cachedResourceConfig.TryGetValue(resourceItem, out genData)) {
+			return Random.Range(genData.capacity / 2, genData.capacity + 1);
+		}
 		if (resourceItem == ItemType.Fish) {
 			return Random.Range(10, 21);
 		}

@@ -85,7 +85,15 @@ public class MapEditorTests
 		EngineLoop.RunFrame();
 		CreateGame(create);
 
-		Assert.Equal(ResourceGenMenu.ActualCapacityFromSliderCapacity(30), BlockManager.Instance.cachedResourceConfig[ItemType.Stone].capacity);
+		// Step 30 is a capacity of 800: every Stone deposit holds half of it up to all of it.
+		ItemSource[] stone = StoneDeposits();
+		Assert.NotEmpty(stone);
+		Assert.All(stone, s => Assert.InRange(s.singleItemInventory.singleItemSlot.itemCapacity, 400, 800));
+	}
+
+	static ItemSource[] StoneDeposits()
+	{
+		return BlockManager.Instance.blocks.Values.Select(b => b.itemSource).Where(s => s != null && s.item == ItemType.Stone).ToArray();
 	}
 
 	[Fact]
