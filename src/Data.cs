@@ -1864,6 +1864,8 @@ public class Data
 		(ItemType.Potato, 20, 0.82f, 6f),
 		(ItemType.Tomato, 20, 0.82f, 6f),
 		(ItemType.Cotton, 20, 0.82f, 6f),
+		(ItemType.DragonFruit, 20, 0.82f, 6f),
+		(ItemType.CactusFruit, 20, 0.82f, 6f),
 	};
 
 	/// <summary>

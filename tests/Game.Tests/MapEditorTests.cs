@@ -97,6 +97,35 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void CustomGameResourcesListEveryNaturalResourceAndItsSlidersShapeTheMap()
+	{
+		CreateGameMenu create = OpenMapEditor();
+		EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => CreateGameProperty.StartingMap.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		EventSystem.Click(create.listItemGrid.GetComponentInChildren<EmbeddedButton>().embeddedButtonElement.gameObject);
+		EngineLoop.RunFrame();
+		System.IO.TextWriter stderr = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
+		EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => CreateGameProperty.Resources.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		System.Console.SetError(stderr);
+		Assert.Equal("", log.ToString());
+		ListSliderResourceConfig[] rows = create.listItemGrid.GetComponentsInChildren<ListSliderResourceConfig>();
+		Assert.Equal(Crafting.naturalResources.Where(t => t != ItemType.Water), rows.Select(r => (ItemType)r.loadedObject));
+
+		// A Stone spread of 0% leaves the map without Stone.
+		ListSliderResourceConfig stoneRow = rows.First(r => ItemType.Stone.Equals(r.loadedObject));
+		stoneRow.slider.value = 0f;
+		stoneRow.OnSliderValueChanged();
+		// The preview rebuilds over frames; the created map keeps its resources.
+		EngineLoop.Run(30);
+		CreateGame(create);
+
+		Assert.Empty(StoneDeposits());
+	}
+
+	[Fact]
 	public void TheEditorMenuEditsRulesAndWorldAndResetsTheMapFromItsSeed()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
