@@ -57,8 +57,7 @@ public class BiomeSaveFile
         if (finalJson == null)
             return;
 
-        FileManager.FolderForType(FileType.Biome);
-        var extension = FileManager.ExtensionForType(FileType.Biome);
+        FileManager.SaveFileContentsAs(biome.genFunction.displayName, FileType.Biome, Platform.Instance.GetFileSource(), finalJson);
     }
 
     // Attempts to process and deserialize a string from a file into a BiomeSaveFile data structure.

@@ -68,6 +68,12 @@ public class MapEditorTests
 		Assert.Equal(8f, noise.scaleV);
 		Assert.False(Building.IsEnabled(BuildingType.Lodge));
 		Assert.Equal((int)RuleSetPreset.Custom, GameManager.Instance.ruleSet.id);
+
+		Menu.Instance.debugInput.gameObject.SetActive(true);
+		Menu.Instance.debugInput.text = "export biome";
+		Menu.Instance.OnEnteredDebugCommand();
+		string exported = System.IO.Path.Combine(Application.persistentDataPath, "Biomes", PrimaryBiome().genFunction.displayName + ".json");
+		Assert.Equal(8f, BiomeSaveFile.TryProcessContents(System.IO.File.ReadAllText(exported)).rootStack.functions.OfType<TerrainGenFunctionNoise>().First().scaleV);
 	}
 
 	[Fact]
