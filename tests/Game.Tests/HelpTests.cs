@@ -26,6 +26,7 @@ public class HelpTests
 		Assert.Equal(TutorialState.BuildHouse, tutorial.currentState);
 		Assert.True(panel.IsVisible());
 		Assert.Equal(TextDisplay.GetLabel(TutorialState.BuildHouse), panel.headerText.text);
+		Assert.DoesNotContain("Tutorial", panel.headerText.text + panel.instructionText.text);
 		Assert.True(panel.confirmButton.isDisabled);
 
 		// A lodge is built: the game reports each new building to the tutorial.
@@ -38,6 +39,12 @@ public class HelpTests
 
 		Assert.Equal(TutorialState.CreateWorker, tutorial.currentState);
 		Assert.Equal(TextDisplay.GetLabel(TutorialState.CreateWorker), panel.headerText.text);
+
+		// The step "Open the build menu" leads to entries named after natural resources.
+		BuildMenu build = Menu.Instance.buildMenu;
+		build.Show();
+		EventSystem.Click(build.GetComponentsInChildren<ListButton>().First(c => BuildCategoryType.Farming.Equals(c.loadedObject)).gameObject);
+		Assert.DoesNotContain(build.GetComponentsInChildren<ListButton>(), b => b.buttonText.text.Contains("ResourceLabel"));
 	}
 
 	[Fact]
@@ -63,6 +70,10 @@ public class HelpTests
 		EngineLoop.RunFrame();
 		Assert.Equal(TextDisplay.GetLabel(BuildingType.Base), guide.entryHeader.text);
 		Assert.True(guide.listItemGrid.GetComponentsInChildren<ListButton>().First(b => BuildingType.Base.Equals(b.loadedObject)).isSelected);
+
+		EventSystem.Click(guide.categoryItemGrid.GetComponentsInChildren<ListButton>().First(c => GuideCategory.ProTips.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		Assert.DoesNotContain(guide.listItemGrid.GetComponentsInChildren<ListButton>(), b => b.buttonText.text.StartsWith("ProTip"));
 	}
 
 	[Fact]
