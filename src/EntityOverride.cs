@@ -210,9 +210,7 @@ public class EntityOverride
 	}
 
 	/// <summary>
-	/// Builds sprite from iconTextureBytes. The engine decodes the bytes into the texture
-	/// (ImageConversion.LoadImage); the headless stand-in has no image decoder and keeps the
-	/// texture blank.
+	/// Builds sprite from iconTextureBytes, decoded into a texture of the image's own size.
 	/// </summary>
 	public void LoadIconSpriteFromTextureBytes()
 	{
@@ -223,6 +221,7 @@ public class EntityOverride
 			return;
 		}
 		Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+		texture.LoadImage(iconTextureBytes);
 		sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 	}
 }

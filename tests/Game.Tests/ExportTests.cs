@@ -55,6 +55,8 @@ public class ExportTests
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
 		GameManager.Instance.ruleSet.infiniteMarkets = true;
+		EntityId plank = EntityId.FromItem(ItemType.Plank);
+		GameManager.Instance.ruleSet.SetEntityRule(plank, CreateGameProperty.ObjectPropertyIcon, new Texture2D(24, 16, TextureFormat.RGBA32, false).EncodeToPNG());
 		FileMenu files = OpenSaveMenu();
 		files.OnFileTypeButtonPressed();
 		LabelButton ruleSetType = Menu.Instance.cursorPopupMenu.GetComponentsInChildren<LabelButton>().First(b => FileType.RuleSet.Equals(b.loadedObject));
@@ -65,8 +67,12 @@ public class ExportTests
 
 		Assert.EndsWith(".json", file);
 		GameManager.Instance.ruleSet.infiniteMarkets = false;
+		GameManager.Instance.ruleSet.Reset(plank);
 		Assert.Equal(LoadResultStatus.OK, FileManager.TryPushToGameState(FileType.RuleSet, File.ReadAllText(file), LoadFlags.Full));
+		GameManager.Instance.OnLoadResultMiscFile(new LoadResult(LoadResultStatus.OK, null, FileSource.LocalFiles, FileType.RuleSet));
 		Assert.True(GameManager.Instance.ruleSet.infiniteMarkets);
+		Texture2D icon = Crafting.cachedItemDefs[ItemType.Plank].sprite.texture;
+		Assert.Equal((24, 16), (icon.width, icon.height));
 	}
 
 	[Fact]

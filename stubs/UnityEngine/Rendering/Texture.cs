@@ -1,4 +1,4 @@
-// Stand-in for the engine's Texture and Texture2D: a size and blank (transparent black) pixels; nothing is uploaded to a graphics device.
+// Stand-in for the engine's Texture and Texture2D: a size and blank (transparent black) pixels, or the bytes of a loaded PNG; nothing is uploaded to a graphics device.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -24,6 +24,9 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
+		// The PNG file given to LoadImage, kept in place of decoded pixels.
+		private byte[] loadedPng;
+
 		// The blank placeholder for missing art: size 0 by 0.
 		private Texture2D()
 		{
@@ -40,9 +43,13 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		/// <summary>The texture's blank pixels as a real PNG file (8-bit RGBA).</summary>
+		/// <summary>The PNG file given to LoadImage, else the texture's blank pixels as a real PNG file (8-bit RGBA).</summary>
 		public byte[] EncodeToPNG()
 		{
+			if (loadedPng != null)
+			{
+				return (byte[])loadedPng.Clone();
+			}
 			MemoryStream png = new MemoryStream();
 			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
 			byte[] header = new byte[13];
@@ -64,6 +71,24 @@ namespace UnityEngine
 			WriteChunk(png, "IDAT", compressed.ToArray());
 			WriteChunk(png, "IEND", new byte[0]);
 			return png.ToArray();
+		}
+
+		/// <summary>Takes the size from a PNG file's header and keeps the file; false (texture unchanged) for other data.</summary>
+		public bool LoadImage(byte[] data)
+		{
+			if (data.Length < 24 || data[0] != 137 || Encoding.ASCII.GetString(data, 1, 3) != "PNG" || ReadBigEndian(data, 16) <= 0 || ReadBigEndian(data, 20) <= 0)
+			{
+				return false;
+			}
+			width = ReadBigEndian(data, 16);
+			height = ReadBigEndian(data, 20);
+			loadedPng = (byte[])data.Clone();
+			return true;
+		}
+
+		private static int ReadBigEndian(byte[] buffer, int offset)
+		{
+			return (buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3];
 		}
 
 		private static void WriteChunk(Stream stream, string type, byte[] data)
