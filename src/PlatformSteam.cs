@@ -7,19 +7,15 @@ using UnityEngine;
 
 /// <summary>
 /// The store platform: files saved by the game go to a folder that the store's cloud keeps in
-/// step, and shared (workshop) files are listed, downloaded and uploaded through the store
-/// client. Init fails when the client does not start, and StartupManager then falls back to
-/// PlatformStandalone.
+/// step; shared (workshop) files are not handled (see the Workshop region). Init fails when the
+/// client does not start, and StartupManager then falls back to PlatformStandalone.
 /// </summary>
 public class PlatformSteam : Platform
 {
-	private bool isClientRunning;
-
 	public override bool Init()
 	{
-		isClientRunning = SteamAPI.Init();
-		IsReady = isClientRunning;
-		return isClientRunning;
+		IsReady = SteamAPI.Init();
+		return IsReady;
 	}
 
 	public override FileSource GetFileSource()
@@ -101,6 +97,9 @@ public class PlatformSteam : Platform
 
 	#region Workshop
 
+	// The store's workshop service is not rebuilt here: nothing is listed, downloaded or uploaded,
+	// and each call below logs a warning that its action is unavailable.
+
 	/// <summary>
 	/// Where files are put together before they are uploaded.
 	/// </summary>
@@ -122,16 +121,15 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Workshop work goes through the store client's workshop calls; without a running client
-	/// there are none to make, so nothing is listed, downloaded or uploaded, and the log says so.
+	/// Logs a warning that the workshop action is unavailable.
 	/// </summary>
 	private void LogWorkshopUnavailable(string action)
 	{
-		Debug.LogWarning("Workshop " + action + " unavailable: " + (isClientRunning && SteamAPI.IsSteamRunning() ? "no workshop calls in this client" : "the store client is not running"));
+		Debug.LogWarning("Workshop " + action + " unavailable");
 	}
 
 	/// <summary>
-	/// Adds the subscribed shared files of the type to targetList, then calls del.
+	/// Lists no subscribed shared files: leaves targetList as it is and calls del.
 	/// </summary>
 	public void GetSubscribedFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
 	{
@@ -140,7 +138,7 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Adds the shared files of the type that this user made to targetList, then calls del.
+	/// Lists none of this user's shared files: leaves targetList as it is and calls del.
 	/// </summary>
 	public void GetMyFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
 	{
@@ -149,8 +147,7 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Subscribes to the shared file and waits up to timeoutSeconds for its download into
-	/// workshopDirectory; false when it could not be had.
+	/// Downloads nothing and answers false: the shared file could not be had.
 	/// </summary>
 	public async Task<bool> SubscribeDownloadAsync(FileMetadata file, Action<float> onProgress, int timeoutSeconds)
 	{
@@ -160,8 +157,8 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Fetches the title, description, address and type of the shared file for the
-	/// GetExternalFile* answers, then calls onDownloaded.
+	/// Fetches nothing about the shared file, so the GetExternalFile* answers stay Platform's (no
+	/// file known); calls onDownloaded.
 	/// </summary>
 	public void DownloadFileInfo(string fileId, FileManager.OnCompleted onDownloaded = null)
 	{
@@ -170,8 +167,7 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Uploads a new version of the shared file; onCompleted gets its id once it is done. When
-	/// nothing can be uploaded the upload message is closed and onCompleted is not called.
+	/// Uploads nothing: closes the upload message, and onCompleted is not called.
 	/// </summary>
 	public void UpdateFile(string fileId, string contentPath, string thumbnailPath, string title, string description, WorkshopVisibility visibility, Action<string> onCompleted)
 	{
@@ -180,8 +176,7 @@ public class PlatformSteam : Platform
 	}
 
 	/// <summary>
-	/// Creates a new shared file and uploads it; onCompleted gets its id once it is done. When
-	/// nothing can be uploaded the upload message is closed and onCompleted is not called.
+	/// Creates and uploads nothing: closes the upload message, and onCompleted is not called.
 	/// </summary>
 	public void SubmitToWorkshop(string contentPath, string thumbnailPath, string title, string description, WorkshopVisibility visibility, FileType fileType, Action<string> onCompleted)
 	{
