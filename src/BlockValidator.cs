@@ -31,10 +31,11 @@ public static class BlockValidator
 			additionalPlacementData.Clear();
 	}
 
-	static HashSet<WorldEntity> ignoredEntities = new HashSet<WorldEntity>();
+	static HashSet<WorldEntity> ignoredEntities;
 
 	/// <summary>
-	/// Empties the ignore list, so that moved entities block their old positions again.
+	/// Must run before any check that reads ignoredEntities; those checks call Contains on it and
+	/// would fail while it is still null.
 	/// </summary>
 	public static void InitIgnored()
 	{
