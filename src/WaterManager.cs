@@ -372,15 +372,27 @@ public class WaterManager : MonoBehaviour
 		{
 			// Every awake column works out its outflow before any column moves water
 			// (WaterColumn.Flow); columns woken or spilled into meanwhile take part in the second pass.
+			// CalcFlowOut adds the columns it spills into to waterColumnList, so the first pass walks
+			// a copy.
 			tempList.Clear();
-			tempList.AddRange(waterColumnList.FindAll(c => c.isActive));
-			foreach (WaterColumn c in tempList) c.CalcFlowOut(TimeManager.deltaGameTime);
-			tempList.Clear();
-			tempList.AddRange(waterColumnList.FindAll(c => c.isActive));
+			foreach (WaterColumn c in waterColumnList)
+			{
+				if (c.isActive)
+				{
+					tempList.Add(c);
+				}
+			}
 			foreach (WaterColumn c in tempList)
 			{
-				c.Flow();
-				UpdateMeshFromCorners(c);
+				c.CalcFlowOut(TimeManager.deltaGameTime);
+			}
+			foreach (WaterColumn c in waterColumnList)
+			{
+				if (c.isActive)
+				{
+					c.Flow();
+					UpdateMeshFromCorners(c);
+				}
 			}
 		}
 	}
