@@ -679,6 +679,20 @@ public class Data
 				return "ConveyorBelt";
 			case StructureType.TrainStop:
 				return "RailStop";
+			// Bridges are foot paths; the water pipe has the steam pipe's class and the omni pipe the mana pipe's.
+			case StructureType.Bridge:
+			case StructureType.WoodBridge:
+			case StructureType.StoneBridge:
+				return "FootPath";
+			case StructureType.WaterPipe:
+				return "SteamPipe";
+			case StructureType.OmniPipe:
+				return "ManaPipe";
+			// The chute loader and the road ramps are neither chutes nor roads: their prefabs carry the plain Structure.
+			case StructureType.ChuteLoader:
+			case StructureType.RoadRamp:
+			case StructureType.RoadRampHalf:
+				return "Structure";
 			case StructureType.Sorter:
 			case StructureType.Pusher:
 			case StructureType.Blocker:
@@ -1573,7 +1587,7 @@ public class Data
 		NewMarket(BuildingType.SpecialtyGoods, ItemType.FilterMarketSpecialtyGoods, Items(ItemType.StoneSlab, 20, ItemType.GoldIngot, 5),
 			RecipeType.SellSpecialtyGoods, RecipeType.BuySpecialtyGoods, RecipeType.UpgradeSpecialtyGoods);
 		NewMarket(BuildingType.FancyFoods, ItemType.FilterCategorySpecialtyGourmet, Items(ItemType.Plank, 20, ItemType.StoneSlab, 20),
-			RecipeType.SellFoodMarketGoods, RecipeType.UpgradeFancyFoodMarket);
+			RecipeType.SellSpecialtyGoods, RecipeType.UpgradeFancyFoodMarket);
 	}
 
 	/// <summary>Research of magic topics is done at the magic school, the rest at the school.</summary>
@@ -1807,7 +1821,11 @@ public class Data
 
 		foreach (CursorTool t in defaultCursorToolDefs.Keys)
 		{
-			Show(BuildCategoryType.Tools, new EntityId((int)t, EntityType.CursorTool));
+			// Nothing carries out the camera and paint tools when they are chosen from the menu.
+			if (t != CursorTool.CameraLook && t != CursorTool.PaintTerrain)
+			{
+				Show(BuildCategoryType.Tools, new EntityId((int)t, EntityType.CursorTool));
+			}
 		}
 		foreach (ItemType t in defaultAgentDefinitions.Keys)
 		{

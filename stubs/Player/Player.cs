@@ -53,6 +53,11 @@ public static class Player
 		{
 			prefabs.terrainSplatTextures.Add(new Texture2D(1, 1, TextureFormat.RGBA32, false));
 		}
+		// Every market's prefab carries a Market, as the one named market does.
+		foreach (GameObject market in new[] { prefabs.generalGoodsStore, prefabs.hospital, prefabs.specialtyGoodsStore, prefabs.fancyFoods })
+		{
+			market.AddComponent<Market>();
+		}
 		foreach (Type type in SceneObjects)
 		{
 			GameObject sceneObject = new GameObject();

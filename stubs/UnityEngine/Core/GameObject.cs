@@ -150,7 +150,7 @@ namespace UnityEngine
 			Component c = FindInChildren(transformComponent, typeof(T), includeInactive);
 			if (c == null && isPlaceholder)
 			{
-				c = AddForPlaceholder(typeof(T));
+				c = AddForPlaceholder(typeof(T), true);
 			}
 			return (T)(object)c;
 		}
@@ -181,14 +181,24 @@ namespace UnityEngine
 
 		// The placeholder rule: a placeholder asked for a concrete component it lacks gets one, of the
 		// subclass that the caller casts it to, else of the one that the placeholder is named after.
-		private Component AddForPlaceholder(Type type)
+		// Asked among its children, it gets the component on a new blank child part, as prefabs keep
+		// their visuals (meshes, lights, the part that previews copy) below their root.
+		private Component AddForPlaceholder(Type type, bool inChild = false)
 		{
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
 			{
 				return null;
 			}
 			Type taken = Placeholders.TypeTakenByCaller(type);
-			return AddComponent(taken != type ? taken : Placeholders.TypeNamedBy(name, type) ?? type);
+			GameObject holder = this;
+			if (inChild)
+			{
+				holder = new GameObject(type.Name, isAsset);
+				holder.isPlaceholder = true;
+				holder.placeholderDepth = placeholderDepth + 1;
+				holder.transform.SetParent(transform, false);
+			}
+			return holder.AddComponent(taken != type ? taken : Placeholders.TypeNamedBy(name, type) ?? type);
 		}
 
 		private static Component FindInChildren(Transform t, Type type, bool includeInactive)
