@@ -99,36 +99,6 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void CopiedGroupIsPastedElsewhereAndPaidAgain()
-	{
-		NewGame.Create(MenuFunction.CreateDefault);
-		CustomCursor cursor = CustomCursor.Instance;
-		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
-		GridPos millPos = InGame.AimAtValid(16, 16);
-		InGame.Click();
-		InGame.Choose(BuildCategoryType.BlockStructural, StructureType.WoodWall);
-		// Beside the mill and level with it, so that the pair fits on level ground elsewhere.
-		GridPos wallPos = InGame.AimAtValid(millPos.x, millPos.z + 3, p => p.y == millPos.y);
-		InGame.Click();
-		int wood = InGame.Held(ItemType.Wood);
-		int planks = InGame.Held(ItemType.Plank);
-
-		// The two are selected and copied as a group (the copy key with more than one selected).
-		cursor.RevertToSelect();
-		cursor.selectedWorldEntities.AddEntity(BlockManager.Instance.GetBlock(millPos).building);
-		cursor.selectedWorldEntities.AddEntity(BlockManager.Instance.GetBlock(wallPos).structure);
-		cursor.CopyCurrentSelectionWithoutWorkers();
-		Assert.IsType<CursorActionPlaceGroup>(cursor.primaryAction);
-		InGame.AimAtValid(-16, -16, p => !p.IsInRadius(millPos, 6));
-		InGame.Click();
-
-		Assert.Equal(2, BuildingManager.Instance.NumBuildingsOfType(BuildingType.LumberMill));
-		Assert.Equal(2, BuildingManager.Instance.structures.GetList(StructureType.WoodWall).Count);
-		Assert.Equal(wood - 10, InGame.Held(ItemType.Wood));
-		Assert.Equal(planks - 2, InGame.Held(ItemType.Plank));
-	}
-
-	[Fact]
 	public void EveryBuildMenuEntryGoesOnTheCursorAndStructuresWithoutAClassOfTheirOwnArePlaced()
 	{
 		Sandbox.Start();

@@ -31,7 +31,7 @@ public class FarmingTests
 		{
 			CustomCursor.Instance.TrySetCursor(action);
 			Play.PointAt(tile);
-			Play.Click();
+			InGame.Click();
 		}
 		ItemSource crop = BlockManager.Instance.GetBlock(tile).itemSource;
 		Assert.Equal(ItemType.Grain, crop.item);
@@ -63,13 +63,13 @@ public class FarmingTests
 		c.ModifyToolSize(1);
 		Play.PointAt(first);
 		Assert.Equal(2, c.primaryAction.totalBuildCost.Count(ItemType.GrainSeeds));
-		Play.Click();
+		InGame.Click();
 		Assert.Null(BlockManager.Instance.GetBlock(first).itemSource);
 		Assert.Null(BlockManager.Instance.GetBlock(second).itemSource);
 
 		GameManager.Instance.AddToShared(Items((ItemType.GrainSeeds, 2)));
 		EngineLoop.RunFrame();
-		Play.Click();
+		InGame.Click();
 		Assert.Equal(ItemType.Grain, BlockManager.Instance.GetBlock(first).itemSource.item);
 		Assert.Equal(ItemType.Grain, BlockManager.Instance.GetBlock(second).itemSource.item);
 		Assert.Equal(1, GameManager.Instance.sharedInventory.Count(ItemType.GrainSeeds));
@@ -98,9 +98,9 @@ public class FarmingTests
 		GameManager.Instance.AddToShared(Items((ItemType.Water, 2)));
 		CustomCursor.Instance.TrySetCursor(FarmingAction.ApplyWater);
 		Play.PointAt(tile);
-		Play.Click();
+		InGame.Click();
 		Assert.Equal(InvalidReason.AlreadyFull, FarmingActionTool.FarmingResult(FarmingAction.ApplyWater, tile));
-		Play.Click();
+		InGame.Click();
 		Assert.Equal(1, GameManager.Instance.sharedInventory.Count(ItemType.Water));
 	}
 
@@ -116,7 +116,7 @@ public class FarmingTests
 
 		CustomCursor.Instance.TrySetCursor(FarmingAction.PlaceWood);
 		Play.PointAt(planter);
-		Play.Click();
+		InGame.Click();
 
 		ItemSource tree = BlockManager.Instance.GetBlock(planter).itemSource;
 		Assert.Equal(ItemType.Wood, tree.item);
@@ -142,7 +142,7 @@ public class FarmingTests
 		{
 			CustomCursor.Instance.TrySetCursor(action);
 			Play.PointAt(tile);
-			Play.Click();
+			InGame.Click();
 		}
 		return (BlockManager.Instance.GetBlock(farmPos).building, BlockManager.Instance.GetBlock(tile).itemSource);
 	}

@@ -90,7 +90,7 @@ internal static class GameFiles
 		EngineLoop.RunFrame();
 		UnityEngine.EventSystems.EventSystem.Click(Row(name).gameObject);
 		Menu.Instance.fileMenu.OnActionButtonPressed();
-		RunUntil(() => GameManager.loadState == LoadState.Loaded);
+		Play.RunUntil(() => GameManager.loadState == LoadState.Loaded, 5000);
 	}
 
 	/// <summary>The file menu's rows in their shown order.</summary>
@@ -110,20 +110,6 @@ internal static class GameFiles
 	{
 		EngineLoop.RunFrame();
 		return System.Linq.Enumerable.First(Menu.Instance.basicMenu.GetComponentsInChildren<BasicMenuListItem>(), b => b.linkedFunction == function);
-	}
-
-	/// <summary>
-	/// Loads wait on real-time delays whose continuations run on the frame loop, so frames run
-	/// until the result is in (for at most a few seconds).
-	/// </summary>
-	public static void RunUntil(System.Func<bool> done)
-	{
-		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 5000)
-		{
-			EngineLoop.RunFrame();
-			System.Threading.Thread.Sleep(1);
-		}
 	}
 }
 
@@ -402,14 +388,6 @@ internal static class Play
 		PointAt(new Vector3(cell.x, BlockManager.Instance.GetTerrain(cell.x, cell.z).globalMax, cell.z));
 	}
 
-	public static void Click()
-	{
-		CustomCursor c = CustomCursor.Instance;
-		c.OnActionDown(c.primaryAction);
-		c.OnActionRelease(c.primaryAction);
-		EngineLoop.Run(1);
-	}
-
 	public static void RightClick()
 	{
 		CustomCursor c = CustomCursor.Instance;
@@ -431,7 +409,7 @@ internal static class Play
 				break;
 			}
 		}
-		Click();
+		InGame.Click();
 	}
 
 	/// <summary>Points at cells in rings from the given radius out until the cursor's action is valid.</summary>
@@ -463,17 +441,24 @@ internal static class Play
 	{
 		CustomCursor.Instance.TrySetCursor(buildObject);
 		GridPos cell = FindValidCell(around, fromRadius);
-		Click();
+		InGame.Click();
 		AcceptNotices();
 		return cell;
 	}
 
-	/// <summary>Runs frames until the condition holds or the frames are used up.</summary>
+	/// <summary>
+	/// Runs frames until the condition holds or the frames are used up. Every tenth frame yields a
+	/// moment of real time: loads wait on real-time delays whose continuations run on the frame loop.
+	/// </summary>
 	public static bool RunUntil(System.Func<bool> condition, int maxFrames)
 	{
-		for (int i = 0; i < maxFrames && !condition(); i += 10)
+		for (int i = 0; i < maxFrames && !condition(); i++)
 		{
-			EngineLoop.Run(10);
+			EngineLoop.RunFrame();
+			if (i % 10 == 9)
+			{
+				System.Threading.Thread.Sleep(1);
+			}
 		}
 		return condition();
 	}

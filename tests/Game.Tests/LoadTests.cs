@@ -88,7 +88,7 @@ public class LoadTests
 		EngineLoop.RunFrame();
 		EventSystem.Click(GameFiles.Row("Broken").gameObject);
 		Menu.Instance.fileMenu.OnActionButtonPressed();
-		GameFiles.RunUntil(() => message.IsVisible() && message.messageLabel.text.StartsWith("Error"));
+		Play.RunUntil(() => message.IsVisible() && message.messageLabel.text.StartsWith("Error"), 5000);
 
 		Assert.Equal("Error loading game - please send output_log to developer", message.messageLabel.text);
 		Assert.NotNull(GameManager.Instance.loadErrorMessage);

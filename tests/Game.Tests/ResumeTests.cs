@@ -18,7 +18,7 @@ public class ResumeTests
 		BasicMenuListItem resume = GameFiles.MenuButton(MenuFunction.ResumeLastGame);
 		Assert.False(resume.isDisabled);
 		EventSystem.Click(resume.gameObject);
-		GameFiles.RunUntil(() => GameManager.loadState == LoadState.Loaded);
+		Play.RunUntil(() => GameManager.loadState == LoadState.Loaded, 5000);
 
 		Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
 		Assert.Equal("Meadow", GameManager.Instance.currentFileName);
@@ -35,7 +35,7 @@ public class ResumeTests
 		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Quit);
 
 		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
-		GameFiles.RunUntil(() => GameManager.loadState == LoadState.Loaded);
+		Play.RunUntil(() => GameManager.loadState == LoadState.Loaded, 5000);
 
 		Assert.True(GameManager.Instance.isRestoredFromAutosave);
 		Assert.Equal("Meadow", GameManager.Instance.currentFileName);
@@ -52,7 +52,7 @@ public class ResumeTests
 
 		Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
 		ModalMessagePanel message = Menu.Instance.modalMessagePanel;
-		GameFiles.RunUntil(() => message.IsVisible() && message.messageLabel.text == "No save file found");
+		Play.RunUntil(() => message.IsVisible() && message.messageLabel.text == "No save file found", 5000);
 		Assert.Equal("No save file found", message.messageLabel.text);
 
 		EventSystem.Click(message.GetComponentInChildren<BasicMenuListItem>().gameObject);

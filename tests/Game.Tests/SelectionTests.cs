@@ -14,7 +14,7 @@ public class SelectionTests
 			if (CustomCursor.Instance.primaryAction.selectionResult == SelectionResult.Valid)
 			{
 				GridPos cell = CustomCursor.Instance.highlightedActionPos;
-				Play.Click();
+				InGame.Click();
 				return cell;
 			}
 		}
@@ -43,7 +43,7 @@ public class SelectionTests
 		GridPos anchor = c.selectedWorldEntities.GetBase();
 		c.CopyCurrentSelectionWithoutWorkers();
 		GridPos pasted = Play.FindValidCell(first, 3);
-		Play.Click();
+		InGame.Click();
 
 		Assert.Equal(4, BuildingManager.Instance.NumBuildingsOfType(BuildingType.Stockpile));
 		Assert.Equal(BuildingType.Stockpile, BlockManager.Instance.GetBlock(pasted.Offset(first.Minus(anchor))).building.type);
@@ -65,7 +65,7 @@ public class SelectionTests
 		ItemSource tree = BlockManager.Instance.blocks.Values.Select(b => b.itemSource)
 			.First(s => null != s && s.item == ItemType.Wood && s.IsGrown() && !s.block.isOverlay);
 		Play.PointAt(tree.block.Position);
-		Play.Click();
+		InGame.Click();
 		Assert.True(panel.IsShowing(tree));
 		Assert.Contains(panel.GetComponentsInChildren<InventoryGridItem>(), row => row.loadedItem == ItemType.Wood);
 
@@ -74,7 +74,7 @@ public class SelectionTests
 		{
 			Play.PointAt(new GridPos(basePos.x + d, 0, basePos.z + d));
 		}
-		Play.Click();
+		InGame.Click();
 		Assert.False(panel.IsVisible());
 		Assert.False(CustomCursor.Instance.selectedWorldEntities.isAssigned);
 	}

@@ -53,7 +53,7 @@ public class WorkerTests
 		Building mill = BlockManager.Instance.GetBlock(millPos).building;
 		CustomCursor.Instance.RevertToSelect();
 		Play.PointAt(millPos);
-		Play.Click();
+		InGame.Click();
 		WorkerAssignmentButton button = Menu.Instance.actionButtonPanel.GetComponentInChildren<WorkerAssignmentButton>();
 		int population = GameManager.Instance.populationCurrent;
 		int max = Crafting.GetCachedBuildingDef(BuildingType.LumberMill).maxWorkerCount;
@@ -91,7 +91,7 @@ public class WorkerTests
 		int agents = AgentManager.Instance.agents.Count;
 		c.TrySetCursor(ItemType.Worker);
 		Play.FindValidCell(InGame.BasePosition(), 2);
-		Play.Click();
+		InGame.Click();
 		Assert.Equal(agents, AgentManager.Instance.agents.Count);
 		Assert.Equal(gm.populationMax, gm.populationCurrent);
 	}
