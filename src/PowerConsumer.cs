@@ -6,11 +6,6 @@ public class PowerConsumer
 	public Structure structure;
 
 	/// <summary>
-	/// Index of the network, as numbered by PowerNetworkManager's last recalculation.
-	/// </summary>
-	public int networkIndex;
-
-	/// <summary>
 	/// The power the structure's type draws (Structure.PowerConsumed).
 	/// </summary>
 	public int powerConsumed;
@@ -20,9 +15,8 @@ public class PowerConsumer
 	/// </summary>
 	public bool isPowered;
 
-	public PowerConsumer(Structure structure, int networkIndex) {
+	public PowerConsumer(Structure structure) {
 		this.structure = structure;
-		this.networkIndex = networkIndex;
 		powerConsumed = Structure.PowerConsumed(structure.type);
 	}
 }

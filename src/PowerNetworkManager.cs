@@ -10,15 +10,9 @@ using UnityEngine;
 public class PowerNetworkManager : MonoBehaviour
 {
 	private static PowerNetworkManager instance;
-	public static PowerNetworkManager Instance {
-		get {
-			return instance;
-		}
-	}
 
 	public List<PowerProducer> producers;
 	public List<PowerConsumer> consumers;
-	public int numNetworks;
 
 	private void Awake() {
 		instance = this;
@@ -29,7 +23,6 @@ public class PowerNetworkManager : MonoBehaviour
 	public void Clear() {
 		producers.Clear();
 		consumers.Clear();
-		numNetworks = 0;
 	}
 
 	public static void RecalcAllPowerNetworks() {
@@ -51,7 +44,6 @@ public class PowerNetworkManager : MonoBehaviour
 	/// joins one network only.
 	/// </summary>
 	private void BuildNetwork(Structure firstConduit, HashSet<Structure> assigned) {
-		int networkIndex = numNetworks++;
 		int firstProducer = producers.Count;
 		int firstConsumer = consumers.Count;
 		Queue<Structure> open = new Queue<Structure>();
@@ -64,9 +56,9 @@ public class PowerNetworkManager : MonoBehaviour
 				if (b == null) {
 					continue;
 				}
-				TryAddToNetwork(b.structure, firstConduit.type, networkIndex, assigned, open);
-				TryAddToNetwork(b.pathStructure, firstConduit.type, networkIndex, assigned, open);
-				TryAddToNetwork(b.overlayStructure, firstConduit.type, networkIndex, assigned, open);
+				TryAddToNetwork(b.structure, firstConduit.type, assigned, open);
+				TryAddToNetwork(b.pathStructure, firstConduit.type, assigned, open);
+				TryAddToNetwork(b.overlayStructure, firstConduit.type, assigned, open);
 			}
 		}
 		bool isPowered = false;
@@ -81,7 +73,7 @@ public class PowerNetworkManager : MonoBehaviour
 		}
 	}
 
-	private void TryAddToNetwork(Structure s, StructureType conduitType, int networkIndex, HashSet<Structure> assigned, Queue<Structure> open) {
+	private void TryAddToNetwork(Structure s, StructureType conduitType, HashSet<Structure> assigned, Queue<Structure> open) {
 		if (s == null || assigned.Contains(s)) {
 			return;
 		}
@@ -90,10 +82,10 @@ public class PowerNetworkManager : MonoBehaviour
 			open.Enqueue(s);
 		} else if (s.IsPowerProducerForConduitType(conduitType)) {
 			assigned.Add(s);
-			producers.Add(new PowerProducer(s, networkIndex));
+			producers.Add(new PowerProducer(s));
 		} else if (Structure.PowerConsumed(s.type) > 0) {
 			assigned.Add(s);
-			consumers.Add(new PowerConsumer(s, networkIndex));
+			consumers.Add(new PowerConsumer(s));
 		}
 	}
 }

@@ -5,14 +5,8 @@ public class PowerProducer
 {
 	public Structure structure;
 
-	/// <summary>
-	/// Index of the network, as numbered by PowerNetworkManager's last recalculation.
-	/// </summary>
-	public int networkIndex;
-
-	public PowerProducer(Structure structure, int networkIndex) {
+	public PowerProducer(Structure structure) {
 		this.structure = structure;
-		this.networkIndex = networkIndex;
 	}
 
 	/// <summary>
