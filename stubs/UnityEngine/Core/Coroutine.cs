@@ -1,4 +1,4 @@
-// Stand-in for the engine's coroutine types: Coroutine (a running routine, stepped by EngineLoop), YieldInstruction, WaitForSeconds and WaitForEndOfFrame.
+// Stand-in for the engine's coroutine types: Coroutine (a running routine, stepped by EngineLoop) and YieldInstruction.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -8,27 +8,11 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-
-		public WaitForSeconds(float seconds)
-		{
-			this.seconds = seconds;
-		}
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal enum Wait
 		{
 			NextFrame,
-			Until,
-			EndOfFrame,
 			Routine
 		}
 
@@ -37,7 +21,6 @@ namespace UnityEngine
 		// The running enumerator on top; a yielded IEnumerator is pushed and runs to its end first.
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal Wait wait;
-		internal float resumeTime;
 		internal Coroutine awaited;
 		internal int lastStepFrame = -1;
 		internal bool done;

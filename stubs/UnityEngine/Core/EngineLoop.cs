@@ -1,4 +1,4 @@
-// Stand-in for the engine's player loop (stand-in only API): the frame loop, lifecycle messages by method name, coroutines, Invoke timers, end-of-frame destruction, and start-scene building.
+// Stand-in for the engine's player loop (stand-in only API): the frame loop, lifecycle messages by method name, coroutines, end-of-frame destruction, and start-scene building.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,18 +8,10 @@ namespace UnityEngine
 {
 	public static class EngineLoop
 	{
-		private struct PendingInvoke
-		{
-			public MonoBehaviour owner;
-			public string method;
-			public float due;
-		}
-
 		private static readonly List<GameObject> gameObjects = new List<GameObject>();
 		// Awoken scripts in the order they came alive: the order of Start, Update and LateUpdate.
 		private static readonly List<Component> scripts = new List<Component>();
 		private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		private static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
 		private static readonly List<Object> destroys = new List<Object>();
 		private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
 		private static bool buildingScene;
@@ -28,8 +20,8 @@ namespace UnityEngine
 		// Awaits in the game's code continue on the frame loop, as on the engine's main thread.
 		private static readonly FrameSynchronizationContext mainContext = new FrameSynchronizationContext();
 
-		// One frame: Start for new scripts, Update, work posted by awaits, coroutines and Invoke timers, LateUpdate,
-		// end-of-frame coroutines, end-of-frame destruction; then Time advances one step.
+		// One frame: Start for new scripts, Update, work posted by awaits, coroutines, LateUpdate,
+		// end-of-frame destruction; then Time advances one step.
 		public static void RunFrame()
 		{
 			if (!(System.Threading.SynchronizationContext.Current is FrameSynchronizationContext))
@@ -45,8 +37,7 @@ namespace UnityEngine
 				}
 			}
 			mainContext.RunPosted();
-			StepCoroutines(false);
-			RunInvokes();
+			StepCoroutines();
 			foreach (Component c in scripts.ToArray())
 			{
 				if (c.started && Ready(c))
@@ -54,7 +45,6 @@ namespace UnityEngine
 					Send(c, "LateUpdate");
 				}
 			}
-			StepCoroutines(true);
 			ProcessDestroys();
 			gameObjects.RemoveAll(g => g.destroyed);
 			scripts.RemoveAll(c => c.destroyed);
@@ -86,7 +76,6 @@ namespace UnityEngine
 			gameObjects.Clear();
 			scripts.Clear();
 			coroutines.Clear();
-			invokes.Clear();
 			destroys.Clear();
 			buildingScene = false;
 			sceneObjects = new List<GameObject>();
@@ -505,8 +494,8 @@ namespace UnityEngine
 			}
 		}
 
-		// Resumes waiting coroutines: the Update phase, or the end-of-frame phase.
-		private static void StepCoroutines(bool endOfFrame)
+		// Resumes waiting coroutines.
+		private static void StepCoroutines()
 		{
 			foreach (Coroutine co in coroutines.ToArray())
 			{
@@ -519,21 +508,11 @@ namespace UnityEngine
 					co.done = true;
 					continue;
 				}
-				if (endOfFrame)
-				{
-					if (co.wait == Coroutine.Wait.EndOfFrame)
-					{
-						Step(co);
-					}
-					continue;
-				}
 				if (co.lastStepFrame == Time.frameCount)
 				{
 					continue;
 				}
-				if (co.wait == Coroutine.Wait.NextFrame
-					|| (co.wait == Coroutine.Wait.Until && Time.time >= co.resumeTime)
-					|| (co.wait == Coroutine.Wait.Routine && co.awaited.done))
+				if (co.wait == Coroutine.Wait.NextFrame || (co.wait == Coroutine.Wait.Routine && co.awaited.done))
 				{
 					Step(co);
 				}
@@ -573,20 +552,8 @@ namespace UnityEngine
 					continue;
 				}
 				object yielded = top.Current;
-				WaitForSeconds seconds = yielded as WaitForSeconds;
 				Coroutine other = yielded as Coroutine;
 				IEnumerator nested = yielded as IEnumerator;
-				if (seconds != null)
-				{
-					co.wait = Coroutine.Wait.Until;
-					co.resumeTime = Time.time + seconds.seconds;
-					return;
-				}
-				if (yielded is WaitForEndOfFrame)
-				{
-					co.wait = Coroutine.Wait.EndOfFrame;
-					return;
-				}
 				if (other != null)
 				{
 					if (other.done)
@@ -604,40 +571,6 @@ namespace UnityEngine
 				}
 				co.wait = Coroutine.Wait.NextFrame;
 				return;
-			}
-		}
-
-		// ---- Invoke ----
-
-		internal static void ScheduleInvoke(MonoBehaviour owner, string method, float delay)
-		{
-			if (FindMessage(owner.GetType(), method) == null)
-			{
-				Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + method + " couldn't be called.");
-				return;
-			}
-			PendingInvoke p;
-			p.owner = owner;
-			p.method = method;
-			p.due = Time.time + Math.Max(0f, delay);
-			invokes.Add(p);
-		}
-
-		private static void RunInvokes()
-		{
-			float now = Time.time;
-			List<PendingInvoke> due = invokes.FindAll(p => p.due <= now);
-			if (due.Count == 0)
-			{
-				return;
-			}
-			invokes.RemoveAll(p => p.due <= now);
-			foreach (PendingInvoke p in due)
-			{
-				if (!p.owner.destroyed)
-				{
-					Send(p.owner, p.method);
-				}
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the engine's MonoBehaviour: the base of game scripts, with coroutines and delayed Invoke run by EngineLoop.
+// Stand-in for the engine's MonoBehaviour: the base of game scripts, with coroutines run by EngineLoop.
 using System.Collections;
 using System.Reflection;
 
@@ -6,11 +6,6 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		public Coroutine StartCoroutine(IEnumerator routine)
-		{
-			return EngineLoop.StartCoroutine(this, routine, null);
-		}
-
 		// Starts the IEnumerator-returning method of that name (private ones too); StopCoroutine(name) stops it.
 		public Coroutine StartCoroutine(string methodName)
 		{
@@ -37,12 +32,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName)
 		{
 			EngineLoop.StopCoroutines(this, methodName);
-		}
-
-		// Calls the method of that name (private ones too) once time seconds of game time have passed.
-		public void Invoke(string methodName, float time)
-		{
-			EngineLoop.ScheduleInvoke(this, methodName, time);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Time: a fixed step of 1/60 s per frame, scaled by timeScale, advanced by EngineLoop.
 using System;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
@@ -8,9 +7,7 @@ namespace UnityEngine
 	{
 		private const float Step = 1f / 60f;
 		private static float scale = 1f;
-		private static float gameTime;
 		private static int frames;
-		private static readonly Stopwatch clock = Stopwatch.StartNew();
 
 		public static float deltaTime
 		{
@@ -20,12 +17,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime
 		{
 			get { return Step; }
-		}
-
-		// Game time at the start of the current frame.
-		public static float time
-		{
-			get { return gameTime; }
 		}
 
 		public static float timeScale
@@ -39,21 +30,14 @@ namespace UnityEngine
 			get { return frames; }
 		}
 
-		public static float realtimeSinceStartup
-		{
-			get { return (float)clock.Elapsed.TotalSeconds; }
-		}
-
 		internal static void Advance()
 		{
-			gameTime += deltaTime;
 			frames++;
 		}
 
 		internal static void Reset()
 		{
 			scale = 1f;
-			gameTime = 0f;
 			frames = 0;
 		}
 	}
