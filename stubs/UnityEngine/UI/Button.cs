@@ -1,24 +1,7 @@
-// Stand-in for the UI toolkit's Button: raises onClick on a left click while active and interactable.
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-
+// Stand-in for the UI toolkit's Button: a Selectable; what a click on it calls is scene data, not written.
 namespace UnityEngine.UI
 {
-	public class Button : Selectable, IPointerClickHandler
+	public class Button : Selectable
 	{
-		[System.Serializable]
-		public class ButtonClickedEvent : UnityEvent
-		{
-		}
-
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-		public void OnPointerClick(PointerEventData eventData)
-		{
-			if (AcceptsClick(eventData))
-			{
-				onClick.Invoke();
-			}
-		}
 	}
 }

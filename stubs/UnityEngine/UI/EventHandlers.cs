@@ -1,4 +1,4 @@
-// Stand-in for the UI toolkit's handler interfaces; EventSystem.Click and Hover call the pointer ones.
+// Stand-in for the UI toolkit's handler interfaces; EventSystem.Click calls the pointer ones.
 namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler
@@ -32,21 +32,17 @@ namespace UnityEngine.EventSystems
 
 	public interface IBeginDragHandler : IEventSystemHandler
 	{
-		void OnBeginDrag(PointerEventData eventData);
 	}
 
 	public interface IDragHandler : IEventSystemHandler
 	{
-		void OnDrag(PointerEventData eventData);
 	}
 
 	public interface IEndDragHandler : IEventSystemHandler
 	{
-		void OnEndDrag(PointerEventData eventData);
 	}
 
 	public interface IDropHandler : IEventSystemHandler
 	{
-		void OnDrop(PointerEventData eventData);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the UI toolkit's EventSystem: current system, selection, and a pointer moved only by Click/Hover.
+// Stand-in for the UI toolkit's EventSystem: current system, selection, and a pointer moved only by Click.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -30,7 +30,7 @@ namespace UnityEngine.EventSystems
 			systems.Remove(this);
 		}
 
-		// True while the pointer given through Hover or Click is over a live, active object.
+		// True while the pointer given through Click is over a live, active object.
 		public bool IsPointerOverGameObject()
 		{
 			return pointerOver != null && pointerOver.activeInHierarchy;
@@ -81,26 +81,6 @@ namespace UnityEngine.EventSystems
 			if (press != null && press == clickHandler)
 			{
 				Send<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data));
-			}
-		}
-
-		// Moves the pointer onto target: exit for the objects it leaves, enter for those it enters.
-		public static void Hover(GameObject target)
-		{
-			EventSystem system = current;
-			if (system != null && target != null)
-			{
-				system.MovePointer(target);
-			}
-		}
-
-		// Moves the pointer off target (and off its children) onto nothing.
-		public static void Unhover(GameObject target)
-		{
-			EventSystem system = current;
-			if (system != null && target != null && Chain(system.pointerOver).Contains(target))
-			{
-				system.MovePointer(null);
 			}
 		}
 

@@ -12,22 +12,6 @@ namespace UnityEngine.Events
 	{
 		private readonly List<UnityAction> listeners = new List<UnityAction>();
 
-		public void AddListener(UnityAction call)
-		{
-			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction call)
-		{
-			listeners.RemoveAll(l => l == call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
-		}
-
-		// Listeners added or removed by a listener take effect from the next Invoke.
 		public void Invoke()
 		{
 			foreach (UnityAction call in listeners.ToArray())
@@ -45,16 +29,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call)
 		{
 			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			listeners.RemoveAll(l => l == call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
 		}
 
 		public void Invoke(T0 arg0)
