@@ -23,7 +23,6 @@ namespace UnityEngine
 		private sealed class FieldPlan
 		{
 			public FieldInfo field;
-			public bool engine;
 		}
 
 		private static readonly Dictionary<Type, FieldPlan[]> plans = new Dictionary<Type, FieldPlan[]>();
@@ -153,7 +152,7 @@ namespace UnityEngine
 						: Placeholders.IsSerialized(f) && Copyable(f.FieldType, false);
 					if (take)
 					{
-						list.Add(new FieldPlan { field = f, engine = engine });
+						list.Add(new FieldPlan { field = f });
 					}
 				}
 			}

@@ -35,16 +35,6 @@ namespace UnityEngine
 			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
 		}
 
-		public static bool operator ==(Bounds a, Bounds b)
-		{
-			return a.m_Center == b.m_Center && a.m_Extents == b.m_Extents;
-		}
-
-		public static bool operator !=(Bounds a, Bounds b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Bounds other)
 		{
 			return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);

@@ -19,18 +19,6 @@ namespace UnityEngine
 			this.w = w;
 		}
 
-		// Compared approximately, like the other vectors.
-		public static bool operator ==(Vector4 a, Vector4 b)
-		{
-			float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z, dw = a.w - b.w;
-			return dx * dx + dy * dy + dz * dz + dw * dw < 1e-10f;
-		}
-
-		public static bool operator !=(Vector4 a, Vector4 b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Vector4 other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);

@@ -28,14 +28,8 @@ namespace UnityEngine
 			{
 				throw new ArgumentException("ComputeBuffer stride must be a positive multiple of 4.", "stride");
 			}
-			this.count = count;
-			this.stride = stride;
 			contents = new byte[count * stride];
 		}
-
-		public int count { get; private set; }
-
-		public int stride { get; private set; }
 
 		/// <summary>Copies the whole array into the start of the buffer.</summary>
 		public void SetData(Array data)

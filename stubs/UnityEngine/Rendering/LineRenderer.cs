@@ -70,23 +70,6 @@ namespace UnityEngine
 		/// <summary>How many vertices round each end of the line.</summary>
 		public int numCapVertices { get; set; }
 
-		/// <summary>The box around the line's points (given in world space).</summary>
-		internal override Bounds WorldBounds()
-		{
-			if (points.Length == 0)
-			{
-				return base.WorldBounds();
-			}
-			Vector3 min = points[0];
-			Vector3 max = points[0];
-			foreach (Vector3 p in points)
-			{
-				min = Vector3.Min(min, p);
-				max = Vector3.Max(max, p);
-			}
-			return new Bounds((min + max) * 0.5f, max - min);
-		}
-
 		private void CheckIndex(int index)
 		{
 			if (index < 0 || index >= points.Length)

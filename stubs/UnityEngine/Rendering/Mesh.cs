@@ -1,4 +1,4 @@
-// Stand-in for the engine's Mesh: vertex, normal, uv and index data with real normal and bounds calculation; nothing is uploaded or drawn.
+// Stand-in for the engine's Mesh: vertex, normal, uv and index data with real normal calculation; nothing is uploaded or drawn.
 using System;
 using System.Collections.Generic;
 
@@ -11,7 +11,6 @@ namespace UnityEngine
 		private Vector2[] uvArray = new Vector2[0];
 		// One index list per submesh; a new mesh has one empty submesh.
 		private List<int[]> submeshes = new List<int[]> { new int[0] };
-		private Bounds meshBounds;
 
 		/// <summary>The mesh filter whose own instance this is (made by MeshFilter.mesh), or null for a shared mesh.</summary>
 		[NonSerialized] internal MeshFilter instanceOwner;
@@ -32,7 +31,6 @@ namespace UnityEngine
 			{
 				submeshes.Add((int[])indices.Clone());
 			}
-			meshBounds = source.meshBounds;
 		}
 
 		public Vector3[] vertices
@@ -76,7 +74,6 @@ namespace UnityEngine
 					}
 				}
 				submeshes = new List<int[]> { indices };
-				RecalculateBounds();
 			}
 		}
 
@@ -85,18 +82,12 @@ namespace UnityEngine
 			get { return submeshes.Count; }
 		}
 
-		public Bounds bounds
-		{
-			get { return meshBounds; }
-		}
-
 		public void Clear()
 		{
 			vertexArray = new Vector3[0];
 			normalArray = new Vector3[0];
 			uvArray = new Vector2[0];
 			submeshes = new List<int[]> { new int[0] };
-			meshBounds = new Bounds(Vector3.zero, Vector3.zero);
 		}
 
 		public void SetVertices(List<Vector3> inVertices)
@@ -168,22 +159,9 @@ namespace UnityEngine
 			normalArray = sums;
 		}
 
-		/// <summary>The smallest box holding every vertex.</summary>
+		// Bounds serve culling, which does not happen here.
 		public void RecalculateBounds()
 		{
-			if (vertexArray.Length == 0)
-			{
-				meshBounds = new Bounds(Vector3.zero, Vector3.zero);
-				return;
-			}
-			Vector3 min = vertexArray[0];
-			Vector3 max = vertexArray[0];
-			foreach (Vector3 v in vertexArray)
-			{
-				min = Vector3.Min(min, v);
-				max = Vector3.Max(max, v);
-			}
-			meshBounds = new Bounds((min + max) * 0.5f, max - min);
 		}
 
 		private int[] Submesh(int submesh)

@@ -1,21 +1,16 @@
-// Stand-in for the engine's Sprite: a texture region and pivot; nothing is drawn.
+// Stand-in for the engine's Sprite: a region of a texture, checked against its size; nothing is drawn.
 using System;
 
 namespace UnityEngine
 {
 	public class Sprite : Object
 	{
-		// The blank placeholder for missing art: no texture, empty rect.
+		// The blank placeholder for missing art: no texture.
 		private Sprite()
 		{
 		}
 
 		public Texture2D texture { get; private set; }
-
-		public Rect rect { get; private set; }
-
-		/// <summary>The pivot in pixels from the rect's bottom left corner.</summary>
-		public Vector2 pivot { get; private set; }
 
 		/// <summary>A sprite on the given part of the texture; pivot is normalised (0.5, 0.5 is the centre).</summary>
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
@@ -30,8 +25,6 @@ namespace UnityEngine
 			}
 			Sprite sprite = new Sprite();
 			sprite.texture = texture;
-			sprite.rect = rect;
-			sprite.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
 			return sprite;
 		}
 	}

@@ -3,13 +3,11 @@ namespace UnityEngine
 {
 	public enum TextAnchor
 	{
-		UpperLeft = 0,
 		MiddleCenter = 4
 	}
 
 	public enum TextAlignment
 	{
-		Left = 0,
 		Center = 1
 	}
 
