@@ -44,23 +44,5 @@ namespace InControl
 		public abstract override bool Equals(object obj);
 
 		public abstract override int GetHashCode();
-
-		public static bool operator ==(BindingSource a, BindingSource b)
-		{
-			if (ReferenceEquals(a, b))
-			{
-				return true;
-			}
-			if (a is null || b is null)
-			{
-				return false;
-			}
-			return a.Equals(b);
-		}
-
-		public static bool operator !=(BindingSource a, BindingSource b)
-		{
-			return !(a == b);
-		}
 	}
 }

@@ -13,7 +13,7 @@ namespace InControl
 			List<Key> distinct = new List<Key>();
 			foreach (Key key in keys)
 			{
-				if (key != Key.None && !distinct.Contains(key))
+				if (!distinct.Contains(key))
 				{
 					distinct.Add(key);
 				}

@@ -1,7 +1,6 @@
 // Stand-in for InControl's PlayerActionSet: owns its actions and axes, listens for one binding at a time, and saves/loads bindings as text.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Text;
 
 namespace InControl
@@ -13,11 +12,8 @@ namespace InControl
 
 		public PlayerActionSet()
 		{
-			Actions = actions.AsReadOnly();
 			ListenOptions = new BindingListenOptions();
 		}
-
-		public ReadOnlyCollection<PlayerAction> Actions { get; private set; }
 
 		public BindingListenOptions ListenOptions { get; set; }
 
@@ -64,7 +60,7 @@ namespace InControl
 			listeningAction = null;
 		}
 
-		// One line per action: its name, then each binding (e.g. "Key:LeftControl+S", "Mouse:LeftButton"), tab-separated.
+		// One line per action: its name, then each binding (e.g. "Key:Control+S", "Mouse:LeftButton"), tab-separated.
 		public string Save()
 		{
 			StringBuilder text = new StringBuilder();
