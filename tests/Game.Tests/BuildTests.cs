@@ -11,12 +11,7 @@ public class BuildTests
 		int wood = InGame.Held(ItemType.Wood);
 
 		// Opening the build menu logs no error (errors go to standard error).
-		System.IO.TextWriter stderr = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill);
-		System.Console.SetError(stderr);
-		Assert.Equal("", log.ToString());
+		Assert.Equal("", Play.ErrorsLoggedBy(() => InGame.Choose(BuildCategoryType.Building, BuildingType.LumberMill)));
 		GridPos target = InGame.AimAtValid(16, 16);
 		GameObject preview = CustomCursor.Instance.cursorPreview.buildPreview;
 		Assert.True(preview.activeSelf);
@@ -102,39 +97,38 @@ public class BuildTests
 	public void EveryBuildMenuEntryGoesOnTheCursorAndStructuresWithoutAClassOfTheirOwnArePlaced()
 	{
 		Sandbox.Start();
-		System.IO.TextWriter stderr = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		foreach (BuildCategoryType category in new[] { BuildCategoryType.Path, BuildCategoryType.BlockStructural, BuildCategoryType.BlockLogistic,
-			BuildCategoryType.BlockComputational, BuildCategoryType.Decor, BuildCategoryType.Building, BuildCategoryType.Power,
-			BuildCategoryType.Resources, BuildCategoryType.Mana, BuildCategoryType.Tools, BuildCategoryType.Worker, BuildCategoryType.Farming })
+		string errors = Play.ErrorsLoggedBy(() =>
 		{
-			foreach (EntityId id in Crafting.displayCategories[category])
+			foreach (BuildCategoryType category in new[] { BuildCategoryType.Path, BuildCategoryType.BlockStructural, BuildCategoryType.BlockLogistic,
+				BuildCategoryType.BlockComputational, BuildCategoryType.Decor, BuildCategoryType.Building, BuildCategoryType.Power,
+				BuildCategoryType.Resources, BuildCategoryType.Mana, BuildCategoryType.Tools, BuildCategoryType.Worker, BuildCategoryType.Farming })
 			{
-				if (UnlockManager.GetAvailability(id) == BuildObjectAvailability.Available)
+				foreach (EntityId id in Crafting.displayCategories[category])
 				{
-					InGame.Choose(category, id);
-					Play.PointAt(new GridPos(8, 0, 8));
-					CustomCursor.Instance.RevertToSelect();
+					if (UnlockManager.GetAvailability(id) == BuildObjectAvailability.Available)
+					{
+						InGame.Choose(category, id);
+						Play.PointAt(new GridPos(8, 0, 8));
+						CustomCursor.Instance.RevertToSelect();
+					}
 				}
 			}
-		}
+
+			// Bridges are foot paths, the water and omni pipes pipes; the chute loader and the road
+			// ramps are plain structures.
+			Play.Place(StructureType.WoodBridge, new GridPos(-20, 0, -20), 0);
+			Play.Place(StructureType.WaterPipe, new GridPos(-10, 0, -20), 0);
+			Play.Place(StructureType.OmniPipe, new GridPos(0, 0, -20), 0);
+			Play.Place(StructureType.ChuteLoader, new GridPos(10, 0, -20), 0);
+			Play.Place(StructureType.RoadRamp, new GridPos(20, 0, -20), 0);
+			Play.Place(StructureType.SpringStone, new GridPos(-20, 0, 20), 0);
+			EngineLoop.Run(5);
+		});
 
 		// Nothing carries out the camera and paint tools, so the menu does not offer them.
 		Assert.DoesNotContain(Crafting.displayCategories[BuildCategoryType.Tools],
 			id => id.AsCursorTool == CursorTool.CameraLook || id.AsCursorTool == CursorTool.PaintTerrain);
-
-		// Bridges are foot paths, the water and omni pipes pipes; the chute loader and the road
-		// ramps are plain structures.
-		Play.Place(StructureType.WoodBridge, new GridPos(-20, 0, -20), 0);
-		Play.Place(StructureType.WaterPipe, new GridPos(-10, 0, -20), 0);
-		Play.Place(StructureType.OmniPipe, new GridPos(0, 0, -20), 0);
-		Play.Place(StructureType.ChuteLoader, new GridPos(10, 0, -20), 0);
-		Play.Place(StructureType.RoadRamp, new GridPos(20, 0, -20), 0);
-		Play.Place(StructureType.SpringStone, new GridPos(-20, 0, 20), 0);
-		EngineLoop.Run(5);
-		System.Console.SetError(stderr);
-		Assert.Equal("", log.ToString());
+		Assert.Equal("", errors);
 		BuildingManager built = BuildingManager.Instance;
 		Assert.IsType<FootPath>(Assert.Single(built.structures.GetList(StructureType.WoodBridge)));
 		Assert.IsAssignableFrom<PipePath>(Assert.Single(built.structures.GetList(StructureType.WaterPipe)));

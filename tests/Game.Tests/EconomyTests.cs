@@ -84,41 +84,40 @@ public class EconomyTests
 	{
 		NewGame.Create(MenuFunction.CreateSandbox);
 		Play.AcceptNotices();
-		System.IO.TextWriter stderr = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		House house = (House)BuildingSteps.Place(BuildingType.Lodge, BlockManager.Instance.baseOrigin);
-		// Upgraded thrice, the house takes goods of the dearer categories.
-		for (int i = 0; i < 3; i++)
+		string errors = Play.ErrorsLoggedBy(() =>
 		{
-			EventSystem.Click(UpgradeButtonOf(house).gameObject);
-		}
-
-		foreach ((BuildingType type, RecipeType sell, ItemType goods) in new[] {
-			(BuildingType.GeneralGoods, RecipeType.SellGeneralStoreGoods, ItemType.Nails),
-			(BuildingType.Hospital, RecipeType.SellMedicinalGoods, ItemType.Bandage),
-			(BuildingType.SpecialtyGoods, RecipeType.SellSpecialtyGoods, ItemType.EnchantedBook),
-			(BuildingType.FancyFoods, RecipeType.SellSpecialtyGoods, ItemType.Cake) })
-		{
-			Market market = (Market)BuildingSteps.Place(type, house.block.Position, 4);
-			// The fancy food market has no other recipe: it sells from the start.
-			if (type != BuildingType.FancyFoods)
+			House house = (House)BuildingSteps.Place(BuildingType.Lodge, BlockManager.Instance.baseOrigin);
+			// Upgraded thrice, the house takes goods of the dearer categories.
+			for (int i = 0; i < 3; i++)
 			{
-				BuildingSteps.PickRecipe(market, sell);
+				EventSystem.Click(UpgradeButtonOf(house).gameObject);
 			}
-			int gold = Gold;
-			BuildingSteps.Deliver(market, goods, 1);
-			BuildingSteps.RunGameSeconds(8f);
 
-			Assert.Equal(new[] { house }, market.linkedHouses);
-			Assert.Equal(0, market.inventory.Count(goods));
-			Assert.True(Gold > gold);
-		}
-		// A house on the cursor looks for the markets around it.
-		InGame.Choose(BuildCategoryType.Building, BuildingType.Lodge);
-		InGame.AimAt(-8, -8);
-		System.Console.SetError(stderr);
-		Assert.Equal("", log.ToString());
+			foreach ((BuildingType type, RecipeType sell, ItemType goods) in new[] {
+				(BuildingType.GeneralGoods, RecipeType.SellGeneralStoreGoods, ItemType.Nails),
+				(BuildingType.Hospital, RecipeType.SellMedicinalGoods, ItemType.Bandage),
+				(BuildingType.SpecialtyGoods, RecipeType.SellSpecialtyGoods, ItemType.EnchantedBook),
+				(BuildingType.FancyFoods, RecipeType.SellSpecialtyGoods, ItemType.Cake) })
+			{
+				Market market = (Market)BuildingSteps.Place(type, house.block.Position, 4);
+				// The fancy food market has no other recipe: it sells from the start.
+				if (type != BuildingType.FancyFoods)
+				{
+					BuildingSteps.PickRecipe(market, sell);
+				}
+				int gold = Gold;
+				BuildingSteps.Deliver(market, goods, 1);
+				BuildingSteps.RunGameSeconds(8f);
+
+				Assert.Equal(new[] { house }, market.linkedHouses);
+				Assert.Equal(0, market.inventory.Count(goods));
+				Assert.True(Gold > gold);
+			}
+			// A house on the cursor looks for the markets around it.
+			InGame.Choose(BuildCategoryType.Building, BuildingType.Lodge);
+			InGame.AimAt(-8, -8);
+		});
+		Assert.Equal("", errors);
 	}
 
 	[Fact]

@@ -377,6 +377,23 @@ internal static class Play
 		}
 	}
 
+	/// <summary>What the steps log as errors (the engine stand-in writes them to standard error).</summary>
+	public static string ErrorsLoggedBy(System.Action steps)
+	{
+		System.IO.TextWriter stderr = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
+		try
+		{
+			steps();
+		}
+		finally
+		{
+			System.Console.SetError(stderr);
+		}
+		return log.ToString();
+	}
+
 	public static void PointAt(Vector3 world)
 	{
 		CameraManager.Instance.transform.position = world;

@@ -110,13 +110,11 @@ public class MapEditorTests
 		EngineLoop.RunFrame();
 		EventSystem.Click(create.listItemGrid.GetComponentInChildren<EmbeddedButton>().embeddedButtonElement.gameObject);
 		EngineLoop.RunFrame();
-		System.IO.TextWriter stderr = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => CreateGameProperty.Resources.Equals(c.loadedObject)).gameObject);
-		EngineLoop.RunFrame();
-		System.Console.SetError(stderr);
-		Assert.Equal("", log.ToString());
+		Assert.Equal("", Play.ErrorsLoggedBy(() =>
+		{
+			EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => CreateGameProperty.Resources.Equals(c.loadedObject)).gameObject);
+			EngineLoop.RunFrame();
+		}));
 		ListSliderResourceConfig[] rows = create.listItemGrid.GetComponentsInChildren<ListSliderResourceConfig>();
 		Assert.Equal(Crafting.naturalResources.Where(t => t != ItemType.Water), rows.Select(r => (ItemType)r.loadedObject));
 

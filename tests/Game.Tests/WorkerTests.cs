@@ -142,10 +142,7 @@ public class WorkerTests
 		Play.PointAt(basePos);
 		Assert.Equal(PreviewType.ItemDropoff, CustomCursor.Instance.TargetingAction().derivedPreviewType);
 
-		System.IO.TextWriter errorOutput = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		try
+		string errors = Play.ErrorsLoggedBy(() =>
 		{
 			Play.RightClick();
 			UnityEngine.EngineLoop.Run(600);
@@ -155,13 +152,9 @@ public class WorkerTests
 			baseBuilding.OnInventoryChanged(InventoryChangeMode.Remove);
 			Assert.True(Play.RunUntil(() => worker.inventory.Count(ItemType.Wood) == 1, 600));
 			UnityEngine.EngineLoop.Run(60);
-		}
-		finally
-		{
-			System.Console.SetError(errorOutput);
-		}
+		});
 		Assert.Equal(1, worker.inventory.Count(ItemType.Wood));
 		Assert.Equal(0, baseBuilding.inventory.RemainingItemCapacity(ItemType.Wood, SlotFilter.None));
-		Assert.DoesNotContain("Unexpected error", log.ToString());
+		Assert.DoesNotContain("Unexpected error", errors);
 	}
 }

@@ -190,14 +190,7 @@ namespace UnityEngine
 				return null;
 			}
 			Type taken = Placeholders.TypeTakenByCaller(type);
-			GameObject holder = this;
-			if (inChild)
-			{
-				holder = new GameObject(type.Name, isAsset);
-				holder.isPlaceholder = true;
-				holder.placeholderDepth = placeholderDepth + 1;
-				holder.transform.SetParent(transform, false);
-			}
+			GameObject holder = inChild ? Placeholders.Part(this, type.Name, isAsset) : this;
 			return holder.AddComponent(taken != type ? taken : Placeholders.TypeNamedBy(name, type) ?? type);
 		}
 

@@ -341,6 +341,16 @@ namespace UnityEngine
 			return null;
 		}
 
+		// A blank placeholder part below the owner, one level deeper.
+		internal static GameObject Part(GameObject owner, string name, bool asset)
+		{
+			GameObject child = new GameObject(name, asset);
+			child.isPlaceholder = true;
+			child.placeholderDepth = owner.placeholderDepth + 1;
+			child.transform.SetParent(owner.transform, false);
+			return child;
+		}
+
 		// GameObject: a component-less prefab placeholder. Concrete component: a live child carrying it.
 		// Other concrete engine object (Material, Sprite, ...): a blank one. List or array of those:
 		// a few blank parts for components, else empty.
@@ -360,10 +370,7 @@ namespace UnityEngine
 			}
 			if (typeof(Component).IsAssignableFrom(type))
 			{
-				GameObject child = new GameObject(name, false);
-				child.isPlaceholder = true;
-				child.placeholderDepth = depth;
-				child.transform.SetParent(owner.transform, false);
+				GameObject child = Part(owner, name, false);
 				// Once alive, a part that the game shows itself (it has a Show()) is hidden until
 				// the game shows it (see HideIfAwaited); other parts stay shown.
 				child.hiddenWhenAwake = type.GetMethod("Show", Type.EmptyTypes) != null;
