@@ -1498,7 +1498,7 @@ public class Data
 		NewBuilding(BuildingType.ManaGrower, 2, Items(ItemType.StoneSlab, 10, ItemType.Mana, 5), RecipeType.GrowManaSeeds);
 
 		// Production
-		NewBuilding(BuildingType.LumberMill, 2, Items(ItemType.Wood, 10), RecipeType.SawPlank, RecipeType.MakeWoodWheel,
+		NewBuilding(BuildingType.LumberMill, 2, Items(ItemType.Wood, 10, ItemType.Stone, 5), RecipeType.SawPlank, RecipeType.MakeWoodWheel,
 			RecipeType.MakeReinforcedPlank);
 		NewBuilding(BuildingType.StoneMason, 2, Items(ItemType.Wood, 10, ItemType.Stone, 10), RecipeType.CutStone,
 			RecipeType.MakePolishedStone);

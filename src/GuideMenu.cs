@@ -190,7 +190,14 @@ public class GuideMenu : MenuCategoryListPanel
 	protected override void OnSelectedItem(InteractiveMenuElement selectedItem)
 	{
 		base.OnSelectedItem(selectedItem);
-		ShowEntry(((ListButton)selectedItem).loadedObject);
+		object entry = ((ListButton)selectedItem).loadedObject;
+		ShowEntry(entry);
+		if (entry is ProTip tip)
+		{
+			// The tip opens in the tip browser, whose Back to guide shows the guide again.
+			Hide();
+			Menu.Instance.notificationPanel.PlayOrQueueNotification(tip, NotificationPresentationMode.TipBrowser);
+		}
 	}
 
 	/// <summary>

@@ -45,6 +45,11 @@ public class HelpTests
 		build.Show();
 		EventSystem.Click(build.GetComponentsInChildren<ListButton>().First(c => BuildCategoryType.Farming.Equals(c.loadedObject)).gameObject);
 		Assert.DoesNotContain(build.GetComponentsInChildren<ListButton>(), b => b.buttonText.text.Contains("ResourceLabel"));
+
+		// The lumber mill step asks for the stone in the mill's cost.
+		tutorial.AdvanceToState(TutorialState.BuildLumberMill);
+		EngineLoop.Run(120);
+		Assert.Contains("- Gather 5 Stone", panel.instructionText.text);
 	}
 
 	[Fact]
@@ -74,6 +79,23 @@ public class HelpTests
 		EventSystem.Click(guide.categoryItemGrid.GetComponentsInChildren<ListButton>().First(c => GuideCategory.ProTips.Equals(c.loadedObject)).gameObject);
 		EngineLoop.RunFrame();
 		Assert.DoesNotContain(guide.listItemGrid.GetComponentsInChildren<ListButton>(), b => b.buttonText.text.StartsWith("ProTip"));
+
+		// A picked tip opens in the tip browser; Back to guide returns to the Pro Tips tab.
+		NotificationPanel tips = Menu.Instance.notificationPanel;
+		EventSystem.Click(guide.listItemGrid.GetComponentsInChildren<ListButton>().First(b => ProTip.Belts.Equals(b.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		Assert.True(tips.IsVisible() && !guide.IsVisible());
+		Assert.Equal("Belts", tips.headerLabel.text);
+		Assert.Equal(TextDisplay.TextForProTip(ProTip.Belts), tips.basicText.text);
+		Assert.True(tips.backToGuideButton.gameObject.activeSelf && tips.nextButton.gameObject.activeSelf);
+		tips.OnNextPressed();
+		int next = TutorialManager.Instance.proTipsList.IndexOf(ProTip.Belts) + 1;
+		Assert.Equal(TextDisplay.HeaderForProTip(TutorialManager.Instance.proTipsList[next]), tips.headerLabel.text);
+		tips.OnBackToGuidePressed();
+		EngineLoop.RunFrame();
+		Assert.False(tips.IsVisible());
+		Assert.True(guide.IsVisible());
+		Assert.True(guide.categoryItemGrid.GetComponentsInChildren<ListButton>().First(c => GuideCategory.ProTips.Equals(c.loadedObject)).isSelected);
 	}
 
 	[Fact]
