@@ -359,6 +359,7 @@ public class Behavior : ScriptableObject
 
 	public void PerformLoadFromData(BehaviorData d, ItemAgent agent) // do not make virtual, call this to assign agent from loader
 	{
+		itemAgent = agent;
 		LoadFromData(d, agent);
 	}
 
