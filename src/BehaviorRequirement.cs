@@ -44,7 +44,7 @@ public class BehaviorRequirementPlantable : BehaviorRequirement
 			}
         }
 
-        // Returns true even when no target is found.
-        return true;
+        // No target was found for any valid item type.
+        return false;
     }
 }
