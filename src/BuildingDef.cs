@@ -51,10 +51,10 @@ public class BuildingDef
     public void ConfigureBuilding(Building b)
     {
 	    b.inventory.isStorage = isStorage;
-	    // The isMarket read here is the building's previous value, since it is only assigned from
-	    // the definition on the next line.
+	    // The isMarket read here is the definition's value, which is assigned to the building on
+	    // the next line.
 	    b.inventory.forceSlotUniqueness = b.type == BuildingType.Lodge
-	                                      || b.isMarket
+	                                      || isMarket
 	                                      || b.type == BuildingType.OmniTemple
 	                                      || b.type == BuildingType.Packager;
 	    b.isMarket = isMarket;
