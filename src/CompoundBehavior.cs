@@ -38,7 +38,13 @@ public class CompoundBehavior : Behavior
 			return;
         }
 		calculatedBehavior.FinalizeTarget();
-		// The wrapper's invalid state is cleared once the inner behavior has been finalized.
+		if (calculatedBehavior.isInvalid)
+		{
+			// An invalid inner behavior also invalidates the wrapper.
+			Invalidate(calculatedBehavior.invalidReason);
+			return;
+		}
+		// The wrapper's invalid state is cleared once the inner behavior has been finalized with a valid target.
 		invalidReason = InvalidBehaviorReason.None;
 		targetNode = calculatedBehavior.targetNode;
 		navSearchCondition = calculatedBehavior.navSearchCondition;
