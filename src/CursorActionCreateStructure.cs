@@ -192,10 +192,11 @@ public class CursorActionCreateStructure : CursorAction {
             CursorAction.c.structureDragDirection != StructureDragDirection.None
             && CursorAction.c.structureDragDirection != StructureDragDirection.Origin
         ) {
-            // An active drag builds the whole path and always charges the cost, with no
-            // creative-mode check on this branch.
+            // An active drag builds the whole path and charges the cost unless in creative mode.
             CursorAction.bm.CreateStructurePathFromCursor();
-            GameManager.Instance.SubtractFromShared(totalBuildCost);
+            if (!GameManager.Instance.creativeMode) {
+                GameManager.Instance.SubtractFromShared(totalBuildCost);
+            }
             SoundManager.QueueBuildSound(structureType);
             return;
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -68,7 +69,6 @@ public class BuildTests
 	public void StructuresAreBuiltAndPaidAndADraggedPathLaysEveryPiece()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
-		CustomCursor cursor = CustomCursor.Instance;
 		int planks = InGame.Held(ItemType.Plank);
 
 		InGame.Choose(BuildCategoryType.BlockStructural, StructureType.WoodWall);
@@ -78,6 +78,25 @@ public class BuildTests
 		Assert.Equal(planks - 2, InGame.Held(ItemType.Plank));
 
 		InGame.Choose(BuildCategoryType.Path, StructureType.FootPath);
+		DragPathOfFive(StructureType.FootPath);
+	}
+
+	[Fact]
+	public void ADraggedPathIsFreeInTheCreativeSandbox()
+	{
+		Sandbox.Start();
+		BuildingSteps.Deliver(BuildingManager.Instance.buildings.GetList(BuildingType.Base).First(), ItemType.StoneSlab, 10);
+
+		InGame.Choose(BuildCategoryType.Path, StructureType.Road);
+		DragPathOfFive(StructureType.Road);
+
+		Assert.Equal(10, InGame.Held(ItemType.StoneSlab));
+	}
+
+	/// <summary>Presses at the start of a cleared row, drags four blocks along it and releases.</summary>
+	static void DragPathOfFive(StructureType type)
+	{
+		CustomCursor cursor = CustomCursor.Instance;
 		GridPos start = InGame.ClearLevelRow(5);
 		Assert.Equal(start, InGame.AimAt(start.x, start.z));
 		cursor.OnActionDown(cursor.primaryAction);
@@ -89,7 +108,7 @@ public class BuildTests
 
 		for (int x = start.x; x <= start.x + 4; x++)
 		{
-			Assert.Equal(StructureType.FootPath, BlockManager.Instance.GetBlock(x, start.y, start.z).pathStructure.type);
+			Assert.Equal(type, BlockManager.Instance.GetBlock(x, start.y, start.z).pathStructure.type);
 		}
 	}
 
