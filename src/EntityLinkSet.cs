@@ -61,10 +61,10 @@ public class EntityLinkSet<T, U> where T : WorldEntity where U : WorldEntity {
 
 	public void Clear(bool notify)
 	{
-		// Every child is notified whatever the notify flag says.
+		// Every child is notified when the notify flag is set.
 		foreach (U link in childEntities)
 		{
-			if (onChildModified != null)
+			if (notify && onChildModified != null)
 				onChildModified(link, false);
 		}
 
