@@ -239,6 +239,8 @@ public static class FileManager
         string gameFileString = GameSaveFileJson.GameStateAsString(useAutosaveProcess);
         if(gameFileString == null)
         {
+            isSaving = false;
+            Menu.Instance.AssessMenuPauseState();
             return false;
         }
         bool saveSuccess = SaveFileContentsAs(fileName,
@@ -399,7 +401,10 @@ public static class FileManager
                 Menu.Instance.modalMessagePanel.ShowMessage(TextDisplay.Ellipsis("Downloading"));
                 bool success = await steam.SubscribeDownloadAsync(f, null, 60);
                 if (!success)
+                {
+                    Menu.Instance.modalMessagePanel.Hide();
                     return;
+                }
             }
         }
 
@@ -575,13 +580,23 @@ public static class FileManager
             || fileType == FileType.SaveFile)
         {
             // Scenario, StartingMap and SaveFile all deserialize as GameSaveFileJson.
-            serializer.TryDeserialize(parsedData, typeof(GameSaveFileJson), ref deserializedObject);
+            fsResult saveResult = serializer.TryDeserialize(parsedData, typeof(GameSaveFileJson), ref deserializedObject);
+            if (saveResult.Failed || deserializedObject == null)
+            {
+                Debug.LogError("Could not deserialize " + fileType + ": " + saveResult.FormattedMessages);
+                return LoadResultStatus.Error;
+            }
             ((GameSaveFileJson)deserializedObject).PushToGameState(loadFlags);
             return LoadResultStatus.OK;
         }
         else if(fileType == FileType.RuleSet)
         {
-            serializer.TryDeserialize(parsedData, typeof(RuleSet), ref deserializedObject);
+            fsResult ruleSetResult = serializer.TryDeserialize(parsedData, typeof(RuleSet), ref deserializedObject);
+            if (ruleSetResult.Failed || deserializedObject == null)
+            {
+                Debug.LogError("Could not deserialize " + fileType + ": " + ruleSetResult.FormattedMessages);
+                return LoadResultStatus.Error;
+            }
             RuleSet r = (RuleSet)deserializedObject;
             // Copies the data into the existing gm.ruleSet rather than replacing that object.
             gm.ruleSet.LoadFromData(r);
