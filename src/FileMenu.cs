@@ -85,7 +85,7 @@ public class FileMenu : MenuListPanel
 
 	/// <summary>
 	/// Entry point for save mode. A missing file type falls back to SaveFile with a warning. obj is
-	/// stored, but ConfigureForMode then clears objectToSave to null.
+	/// stored in objectToSave for the save action.
 	/// </summary>
 	public void ShowSave(string defaultName, FileType fileType, Menu.OnSelected backFunction, object obj = null)
 	{
@@ -141,9 +141,9 @@ public class FileMenu : MenuListPanel
 	private void ConfigureForMode(FilePanelMode mode)
 	{
 		currentMode = mode;
-		objectToSave = null;
 		if (mode == FilePanelMode.Load)
 		{
+			objectToSave = null;
 			titleText.text = TextDisplay.Text("MenuFunctionLoad");
 			actionButtonText.text = TextDisplay.Text("MenuFunctionLoad");
 			exportButton.gameObject.SetActive(false);

@@ -97,6 +97,20 @@ public class MapEditorTests
 		Assert.All(stone, s => Assert.InRange(s.singleItemInventory.singleItemSlot.itemCapacity, 400, 800));
 	}
 
+	[Fact]
+	public void SaveAsWritesTheResourceConfigurationToItsFile()
+	{
+		ResourceConfig config = OpenMapEditor().currentResourceConfig;
+		// The resource configuration's Save as button, then the name typed into the file menu and its Save button.
+		config.OnSaveAsPressed(null);
+		Menu.Instance.fileMenu.fileNameInputField.text = "Saved resources";
+		Menu.Instance.fileMenu.OnActionButtonPressed();
+
+		string saved = System.IO.Path.Combine(FileManager.GetPersistentLocalDirectory(FileType.ResourceConfig),
+			"Saved resources" + FileManager.ExtensionForType(FileType.ResourceConfig));
+		Assert.Equal(FileManager.AsFileContents(config), System.IO.File.ReadAllText(saved));
+	}
+
 	static ItemSource[] StoneDeposits()
 	{
 		return BlockManager.Instance.blocks.Values.Select(b => b.itemSource).Where(s => s != null && s.item == ItemType.Stone).ToArray();
