@@ -31,6 +31,7 @@ public class GameObjectPool
         {
             Object.Destroy(o);
         }
+        pooledObjects.Clear();
     }
 
     public void Reset()
