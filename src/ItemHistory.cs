@@ -33,7 +33,7 @@ public class ItemHistory
 
     /// <summary>
     /// With 12 entries, count is 10. The nine deltas add up to the last entry minus the entry nine
-    /// before it. That total is divided by 9 and multiplied by 60 / (SnapshotInterval * 10).
+    /// before it. That total is divided by 9 and multiplied by 60 / SnapshotInterval.
     /// </summary>
     public int AveragePerMinute()
     {
@@ -54,7 +54,7 @@ public class ItemHistory
         int oldestRecord = total;
 
         float avg = (float)oldestRecord / ((float)count-1);
-        float multiplier = 60f / (EconomyTracker.SnapshotInterval * count);  // recording period
+        float multiplier = 60f / EconomyTracker.SnapshotInterval;  // snapshot intervals per minute
         return UnityEngine.Mathf.RoundToInt(multiplier * avg);
     }
 }

@@ -171,6 +171,25 @@ public class EconomyTests
 	}
 
 	[Fact]
+	public void TheIncomePanelShowsTheGoldGainedPerMinute()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		Play.AcceptNotices();
+		Menu.Instance.productionChartPanel.Toggle();
+
+		// Ten gold between snapshots, which are four seconds apart, is 150 gold a minute.
+		for (int i = 0; i < 12; i++)
+		{
+			GameManager.Instance.ModifyPlayerResource(0, ItemType.Gold, 10);
+			EconomyTracker.TakeSnapshotAndAdvance();
+		}
+		Menu.Instance.productionChartPanel.UpdateProductionDisplay();
+
+		ItemLabelButton gold = Menu.Instance.productionChartPanel.GetComponentsInChildren<ItemLabelButton>().Single(r => r.loadedItem == ItemType.Gold);
+		Assert.EndsWith("(" + TextDisplay.SignedInt(150) + " / " + TextDisplay.Minutes(1) + ")", gold.label.text);
+	}
+
+	[Fact]
 	public void TheEconomyPanelListsTheSellableGoodsWithTheirPrice()
 	{
 		NewGame.Create(MenuFunction.CreateDefault);
