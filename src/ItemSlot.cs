@@ -433,9 +433,9 @@ public class ItemSlot
 			{
 				var conversionValue = Item.ConvertedFilterValue(type, designatedItemType);
 				var rawRemainder = (rawCapacity - itemCount);
-				// This uses a strict comparison, so a remainder equal to one conversion value
-				// counts as no capacity. RemainingItemCapacity would return 1 in that case.
-				if ((conversionValue > 0) && (rawRemainder > conversionValue))
+				// A remainder equal to one conversion value still counts as capacity, matching
+				// RemainingItemCapacity, which returns 1 in that case.
+				if ((conversionValue > 0) && (rawRemainder >= conversionValue))
 				{
 					return true;
 				}
