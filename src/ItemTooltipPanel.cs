@@ -108,6 +108,7 @@ public class ItemTooltipPanel : MenuPanel
 
       itemIcon.sprite = IconManager.SpriteForItem(displayedItem);
       itemLabel.text = TextDisplay.LabelForItem(displayedItem);
+      itemDescription.enabled = true;
       itemDescription.text = TextDisplay.DescriptionForItem(displayedItem);
 
       // A filter lists every physical item it resolves to, searching recursively. Only items with
