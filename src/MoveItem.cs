@@ -95,10 +95,14 @@ public class MoveItem : Behavior
             return null;
         }
 
-        // The sprite lookups here are discarded, so this always returns null.
+        // The first item type with a sprite supplies the icon.
         foreach(ItemType itemType in validItemTypes)
         {
-            IconManager.SpriteForItem(itemType);
+            Sprite sprite = IconManager.SpriteForItem(itemType);
+            if(sprite != null)
+            {
+                return sprite;
+            }
         }
 
         return null;
