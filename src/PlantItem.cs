@@ -94,9 +94,8 @@ public class PlantItem : DropOffItem
     {
         moveItemTarget.Clear();
         moveItemTarget.Load(BuildingManager.ClosestPlantTargetNode(itemAgent, ItemToPlant(), itemAgent.occupiedNode, 20, true));
-        // Load was given the search result, so this check tests the existing TargetData rather
-        // than whether a tile was found.
-        if(moveItemTarget != null)
+        // Load was given the search result, so this check tests whether a tile was found.
+        if(TargetData.IsAssigned(moveItemTarget))
         {
             OnFoundAlternateTarget();
         }
