@@ -86,7 +86,7 @@ public class PreviewLine : MonoBehaviour {
             } else if (i == switchTime) {
                 newVector = mid;
             } else {
-                float localT = Mathf.InverseLerp(switchTime, arcHighlightPoints, i);
+                float localT = Mathf.InverseLerp(switchTime, arcHighlightPoints - 1, i);
                 newVector = Vector3.Lerp(mid, end, localT);
             }
             // Height uses the overall index, so the lift is one 1-unit sine hump across all 25
