@@ -51,7 +51,7 @@ public class PreviewTile : MonoBehaviour {
             for (int i = 0; i < 4; i++) {
                 // Corners are written through Rotate(i, -facingDir) so that, after the rotation
                 // applied below, each height lands back on its world corner.
-                heightCorners[GridData.Rotate(i, -facingDir)] = worldBaseY + wY;
+                heightCorners[GridData.Rotate(i, -facingDir)] = wY;
             }
         } else {
             GroundFillData fillData = BlockManager.Instance.FoundationDataForPos(p);
