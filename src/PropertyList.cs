@@ -321,7 +321,7 @@ public class PropertyList {
     public List<GridPos> PosListForProperty(string key) {
         List<GridPos> resultPositions = new List<GridPos>();
         string posListString = GetProperty(key);
-        if (posListString == null) {
+        if (string.IsNullOrEmpty(posListString)) {
             return resultPositions;
         }
         // Unreadable entries are logged and dropped, so the result can be shorter than what was
@@ -345,7 +345,7 @@ public class PropertyList {
     public List<ItemType> ItemListForProperty(string key) {
         List<ItemType> resultItems = new List<ItemType>();
         string itemListString = GetProperty(key);
-        if (itemListString == null) {
+        if (string.IsNullOrEmpty(itemListString)) {
             return resultItems;
         }
         // Each ';'-separated piece yields one item, so the count matches what was stored.
