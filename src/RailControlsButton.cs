@@ -32,6 +32,10 @@ public class RailControlsButton : MonoBehaviour
 
     void OnForwardPressStateChanged(InteractiveMenuElement element, bool nextState)
     {
+        if(null == cart)
+        {
+            return;
+        }
         cart.isManuallyPushing = nextState;
         if (nextState)
         {
@@ -59,6 +63,10 @@ public class RailControlsButton : MonoBehaviour
 
     void OnStopPressed(InteractiveMenuElement element)
     {
+        if(null == cart)
+        {
+            return;
+        }
         cart.currentMoveSpeed = 0f;
         cart.moveState = MoveState.Idle;
     }
