@@ -318,6 +318,7 @@ public class RailStop : LogicBlockStructure
             {
                 loadTargetBuilding.minecartLoaderLinks.RemoveChild(this, true);
             }
+            loadTargetBuilding = null;
         }
     }
 
