@@ -52,7 +52,7 @@ public class RuleSet
 		while(true)
 		{
 			EntityId result = new EntityId(index, type);
-			if (!overrides.ContainsKey(result))
+			if (overrides == null || !overrides.ContainsKey(result))
 			{
 				return result;
 			}
@@ -326,7 +326,7 @@ public class RuleSet
 		EntityOverride modification;
 		// An explicit enabled override takes precedence; otherwise the per-type defaults from Data
 		// apply, and unknown types count as enabled.
-		if (overrides.TryGetValue(entityId, out modification) && modification.enabled != null)
+		if (overrides != null && overrides.TryGetValue(entityId, out modification) && modification.enabled != null)
 			return modification.enabled.value;
 
 		switch(entityId.type)
@@ -355,9 +355,9 @@ public class RuleSet
 	public bool DerivedTerraformingState()
 	{
 		object result;
-		// Unlike the other getters this reads globalRules without a null check. A missing or
+		// A missing rule table counts as enabled. A missing or
 		// non-int entry means enabled; only a stored value of 1 counts as on.
-		if (globalRules.TryGetValue(CreateGameProperty.TerraformingMode, out result))
+		if (globalRules != null && globalRules.TryGetValue(CreateGameProperty.TerraformingMode, out result))
 		{
 			var propertyItem = result as PropertyItem<int>;
 			if (propertyItem != null)
@@ -414,7 +414,7 @@ public class RuleSet
 	public float DerivedProductionTime(EntityId entityId)
 	{
 		EntityOverride modification;
-		if (overrides.TryGetValue(entityId, out modification) && modification.productionTime != null)
+		if (overrides != null && overrides.TryGetValue(entityId, out modification) && modification.productionTime != null)
 			return modification.productionTime.value;
 
 		RecipeType recipeType;
@@ -520,7 +520,7 @@ public class RuleSet
 	public ItemList DerivedSellValue(EntityId entityId)
 	{
 		EntityOverride modification;
-		if (overrides.TryGetValue(entityId, out modification) && modification.sellValue != null)
+		if (overrides != null && overrides.TryGetValue(entityId, out modification) && modification.sellValue != null)
 			return modification.sellValue;
 
 		ItemType itemType;
@@ -577,7 +577,7 @@ public class RuleSet
 	public string DerivedNameForEntity(EntityId entityId)
 	{
 		EntityOverride modification;
-		if (overrides.TryGetValue(entityId, out modification) && modification.name != null)
+		if (overrides != null && overrides.TryGetValue(entityId, out modification) && modification.name != null)
 			return modification.name;
 
 		switch(entityId.type)
@@ -612,7 +612,7 @@ public class RuleSet
 		EntityOverride modification;
 		// An override recipe list replaces the defaults entirely rather than adding to them; the
 		// results are appended to targetList without clearing it.
-		if (overrides.TryGetValue(buildingId, out modification) && modification.recipes != null)
+		if (overrides != null && overrides.TryGetValue(buildingId, out modification) && modification.recipes != null)
 		{
 			foreach(int r in modification.recipes)
 			{
@@ -635,7 +635,7 @@ public class RuleSet
 	public EntityOverride GetCurrentOverride(EntityId entityId)
 	{
 		EntityOverride result;
-		if (overrides.TryGetValue(entityId, out result))
+		if (overrides != null && overrides.TryGetValue(entityId, out result))
 			return result;
 		return null;
 	}
@@ -643,6 +643,8 @@ public class RuleSet
 	public EntityOverride GetOrCreateOverride(EntityId entityId)
 	{
 		EntityOverride result;
+		if (overrides == null)
+			overrides = new Dictionary<EntityId, EntityOverride>();
 		if (overrides.TryGetValue(entityId, out result) == false)
 		{
 			result = overrides[entityId] = new EntityOverride(entityId);
