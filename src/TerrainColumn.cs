@@ -211,8 +211,9 @@ public class TerrainColumn {
         }
 
         if (changed) {
+            float oldMax = globalMax;
             CalcColumnMetadata();
-            QueueMetadataForHeightChange(globalMin);
+            QueueMetadataForHeightChange(oldMax);
         }
     }
 
