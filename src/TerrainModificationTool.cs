@@ -160,9 +160,9 @@ public class TerrainModificationTool
 		{
 			finalGridPosSet.Add(tempGridPos2);
 			Coord coord = new Coord(position.x - tempGridPos2.x, position.z - tempGridPos2.z);
-			// Only columns on the outer edge of the square need their neighbours blended; inner
-			// neighbours are already in the set.
-			if (Mathf.Abs(coord.x) != radius && Mathf.Abs(coord.z) != radius)
+			// Only columns on the outer edge of the square, or beside a skipped column, need their
+			// neighbours blended; other inner neighbours are already in the set.
+			if (Mathf.Abs(coord.x) != radius && Mathf.Abs(coord.z) != radius && !HasNeighborOutsideSet(tempGridPos2))
 			{
 				continue;
 			}
@@ -328,6 +328,28 @@ public class TerrainModificationTool
 			Block block = bm.GetBlock(tempClampRangeGridPos);
 			// Footpaths alone do not block terrain changes; every other path structure does.
 			if (block != null && (null != block.obstructingBuilding || null != block.structure || (null != block.pathStructure && block.pathStructure.type != StructureType.FootPath) || null != block.overlayStructure))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private bool HasNeighborOutsideSet(GridPos p)
+	{
+		for (int i = 0; i < 8; i++)
+		{
+			GridPos n = p.Offset(i);
+			bool found = false;
+			foreach (GridPos g in tempGridPosSet)
+			{
+				if (g.x == n.x && g.z == n.z)
+				{
+					found = true;
+					break;
+				}
+			}
+			if (!found)
 			{
 				return true;
 			}
