@@ -141,14 +141,16 @@ public class TileHighlightManager : MonoBehaviour {
     /// structure with dirTowardsLink of -1 has no link and is skipped.
     /// </summary>
     void DisplayPreviewLinks() {
-        // primaryAction is dereferenced here without a null check, unlike the call in
-        // UpdateInterface.
-        foreach (AdditionalStructure structure in cursor.primaryAction.additionalStructures) {
-            if (structure.dirTowardsLink == -1) { continue; }
+        // primaryAction may be null here as in UpdateInterface, and then no additional structures
+        // are checked.
+        if (null != cursor.primaryAction) {
+            foreach (AdditionalStructure structure in cursor.primaryAction.additionalStructures) {
+                if (structure.dirTowardsLink == -1) { continue; }
 
-            Building building = BlockManager.Instance.TryGetBuilding(structure.linkedPosition, false);
-            if (null != building) {
-                ApplySecondaryHighlight(building, SecondaryHighlightType.LinkPreview);
+                Building building = BlockManager.Instance.TryGetBuilding(structure.linkedPosition, false);
+                if (null != building) {
+                    ApplySecondaryHighlight(building, SecondaryHighlightType.LinkPreview);
+                }
             }
         }
 
