@@ -60,9 +60,9 @@ public class TransformData
 
     public override string ToString()
     {
-        // Floats are formatted with the current culture, so a comma decimal separator would break
+        // Floats are formatted with the invariant culture, so no decimal separator can break
         // the split in the string constructor.
-        return string.Format("{0},{1},{2},{3},{4},{5},{6}", pX, pY, pZ, rX, rY, rZ, rW);
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6}", pX, pY, pZ, rX, rY, rZ, rW);
     }
 
 
