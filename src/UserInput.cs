@@ -95,8 +95,6 @@ public class UserInput : MonoBehaviour {
             menu.ShowDataOverlay();
         } else if (gameActionSet.Upgrade.WasPressed) {
             CustomCursor.Instance.TryUpgradeCurrent();
-        } else if (gameActionSet.DataOverlay.WasReleased) {
-            menu.HideDataOverlay();
         } else if (gameActionSet.NextSong.WasPressed) {
             MusicPlayer.Instance.PlayNext();
         } else if (gameActionSet.PreviousSong.WasPressed) {
@@ -570,6 +568,9 @@ public class UserInput : MonoBehaviour {
         }
         if (gameActionSet.SecondaryAction.WasReleased) {
             cursor.OnActionRelease(cursor.secondaryAction);
+        }
+        if (gameActionSet.DataOverlay.WasReleased) {
+            menu.HideDataOverlay();
         }
         if (gameActionSet.CameraLookMode.WasReleased && isInCameraLookMode) {
             isInCameraLookMode = false;
