@@ -264,6 +264,8 @@ public class WaterColumn : MonoBehaviour
 			{
 				outFlow[i] = 0;
 			}
+			frameFlowOut = 0;
+			return;
 		}
 
 		float globalFill = this.GlobalFill();
