@@ -75,7 +75,7 @@ public class WaterManager : MonoBehaviour
 		// find first block that isn't air
 		for (int y = maxCheck; y >= min; y --)
 		{
-			if (GameManager.useSimpleWater && min < 0)
+			if (GameManager.useSimpleWater && y < 0)
 			{
 				// cant make terrain water below sea level
 				return null;
@@ -162,11 +162,15 @@ public class WaterManager : MonoBehaviour
 			// bind it to a terrain
 			GridPos terrainPos = position;
 
-			// Only one terrain column may exist per position; the duplicate returns null, though
-			// its object is already created and listed.
-			if (null != GetWater(terrainPos))
+			// Only one terrain column may exist per position; the duplicate is discarded and
+			// returns null.
+			WaterColumn existingWater = GetWater(terrainPos);
+			if (null != existingWater)
 			{
 				Debug.LogWarning("Creating duplicate water at" + position);
+				waterColumnList.Remove(waterScript);
+				waterScript.block.waterColumn = existingWater;
+				Destroy(newGO);
 				return null;
 			}
 
