@@ -34,6 +34,7 @@ public class WaterSensor : LogicBlockStructure
         if (newValue != lastDisplayedValue)
         {
             logicStructure.floatValue.ChangeValue(newValue);
+            lastDisplayedValue = newValue;
         }
     }
 }

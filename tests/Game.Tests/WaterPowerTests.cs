@@ -21,6 +21,21 @@ public class WaterPowerTests
 	}
 
 	[Fact]
+	public void TheWaterSensorReadsZeroOnceItsWaterIsGone()
+	{
+		Sandbox.Start();
+		WaterSensor sensor = (WaterSensor)Sandbox.Place(StructureType.WaterSensor, 13, 12, GridData.dirN);
+		WaterColumn water = WaterManager.Instance.CreateWaterColumn(new GridPos(13, 0, 12), 0.2f, true);
+		EngineLoop.Run(5);
+		Assert.True(sensor.logicStructure.floatValue.value > 0f);
+
+		water.RemoveFromGame(true);
+		EngineLoop.Run(5);
+		Assert.Null(WaterManager.Instance.GetWater(new GridPos(13, 0, 12)));
+		Assert.Equal(0f, sensor.logicStructure.floatValue.value);
+	}
+
+	[Fact]
 	public void PowerGearTurnsSteamIntoPowerForThePoweredRailsBesideIt()
 	{
 		Sandbox.Start();
