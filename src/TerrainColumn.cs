@@ -368,7 +368,7 @@ public class TerrainColumn {
     #region debug stuff output
     public string DataString()
     {
-        return string.Format("{0},{1},{2},{3}", globalCorners[0], globalCorners[1], globalCorners[2], globalCorners[3]);
+        return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", globalCorners[0], globalCorners[1], globalCorners[2], globalCorners[3]);
     }
 
     public void RemoveFromGame()

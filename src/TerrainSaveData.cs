@@ -45,7 +45,7 @@ public class TerrainSaveData
             {
                 // Unparsable values leave that corner at 0; more than four values would overflow
                 // the array and throw.
-                if (float.TryParse(splitData[i], out var data))
+                if (float.TryParse(splitData[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var data))
                     cornerArray[i] = data;
                     
             }
