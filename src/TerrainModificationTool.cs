@@ -42,7 +42,7 @@ public class TerrainModificationTool
 		tempGridPosSet.Clear();
 		// Converts world height to a block row; floor means a height between rows targets the
 		// lower row.
-		targetY = Mathf.FloorToInt(worldHeight / (float)GridPos.blockHeight);
+		targetY = Mathf.FloorToInt(worldHeight / GridPos.blockHeight);
 		this.clampDirection = clampDirection;
 		totalDiffChange = 0;
 		for (int i = -radius; i <= radius; i++)
@@ -73,8 +73,7 @@ public class TerrainModificationTool
 				}
 				else
 				{
-					int num = terrain.AbsDiffFromGlobalHeight(worldHeight);
-					value = num;
+					value = terrain.AbsDiffFromGlobalHeight(worldHeight);
 				}
 				// Sum of per-column height change; zero means nothing to do and nothing is
 				// charged.
@@ -156,29 +155,29 @@ public class TerrainModificationTool
 			terrain.ApplyHeightsToMesh(true);
 		}
 		finalGridPosSet.Clear();
-		foreach (GridPos tempGridPos2 in tempGridPosSet)
+		foreach (GridPos columnPos in tempGridPosSet)
 		{
-			finalGridPosSet.Add(tempGridPos2);
-			Coord coord = new Coord(position.x - tempGridPos2.x, position.z - tempGridPos2.z);
+			finalGridPosSet.Add(columnPos);
+			Coord coord = new Coord(position.x - columnPos.x, position.z - columnPos.z);
 			// Only columns on the outer edge of the square, or beside a skipped column, need their
 			// neighbours blended; other inner neighbours are already in the set.
-			if (Mathf.Abs(coord.x) != radius && Mathf.Abs(coord.z) != radius && !HasNeighborOutsideSet(tempGridPos2))
+			if (Mathf.Abs(coord.x) != radius && Mathf.Abs(coord.z) != radius && !HasNeighborOutsideSet(columnPos))
 			{
 				continue;
 			}
 			for (int i = 0; i < 8; i++)
 			{
-				GridPos grid2 = tempGridPos2.Offset(i);
-				TerrainColumn terrain2 = bm.GetTerrain(grid2);
-				if (terrain2 == null)
+				GridPos neighborPos = columnPos.Offset(i);
+				TerrainColumn neighborTerrain = bm.GetTerrain(neighborPos);
+				if (neighborTerrain == null)
 				{
 					continue;
 				}
-				int globalMinBlockY2 = terrain2.globalMinBlockY;
-				GridPos item = new GridPos(grid2.x, terrain2.globalMinBlockY, grid2.z);
-				if (!finalGridPosSet.Contains(item))
+				int neighborGlobalMinBlockY = neighborTerrain.globalMinBlockY;
+				GridPos neighborBasePos = new GridPos(neighborPos.x, neighborTerrain.globalMinBlockY, neighborPos.z);
+				if (!finalGridPosSet.Contains(neighborBasePos))
 				{
-					finalGridPosSet.Add(item);
+					finalGridPosSet.Add(neighborBasePos);
 				}
 				// Offsets 0 to 3 share a whole side with this column; 4 to 7 share only one
 				// corner.
@@ -186,35 +185,35 @@ public class TerrainModificationTool
 				{
 					if (clampDirection == 8)
 					{
-						terrain2.RaiseHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
+						neighborTerrain.RaiseHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
 					}
 					else if (clampDirection == 9)
 					{
-						terrain2.LowerHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
+						neighborTerrain.LowerHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
 					}
 					else
 					{
-						terrain2.SetHeightForCornersOnSide(GridData.Inverse(i), worldHeight, true);
+						neighborTerrain.SetHeightForCornersOnSide(GridData.Inverse(i), worldHeight, true);
 					}
-					terrain2.ApplyHeightsToMesh(true);
+					neighborTerrain.ApplyHeightsToMesh(true);
 				}
 				else
 				{
 					if (clampDirection == 8)
 					{
-						terrain2.RaiseCorner(GridData.Inverse(i - 4), worldHeight);
+						neighborTerrain.RaiseCorner(GridData.Inverse(i - 4), worldHeight);
 					}
 					else if (clampDirection == 9)
 					{
-						terrain2.LowerCorner(GridData.Inverse(i - 4), worldHeight);
+						neighborTerrain.LowerCorner(GridData.Inverse(i - 4), worldHeight);
 					}
 					else
 					{
-						terrain2.SetCorner(GridData.Inverse(i - 4), worldHeight, true);
+						neighborTerrain.SetCorner(GridData.Inverse(i - 4), worldHeight, true);
 					}
-					terrain2.ApplyHeightsToMesh(true);
+					neighborTerrain.ApplyHeightsToMesh(true);
 				}
-				AddAgentRemapping(terrain2, globalMinBlockY2);
+				AddAgentRemapping(neighborTerrain, neighborGlobalMinBlockY);
 			}
 		}
 		// Terrain must be applied and metadata flushed before structures are re-tested against the
@@ -227,20 +226,20 @@ public class TerrainModificationTool
 		}
 		// Flushed again so repositioned structures register before conveyors look up their nodes.
 		bm.ProcessMetadataQueue();
-		foreach (KeyValuePair<ItemConveyor, GridPos> item2 in conveyorsToRemap)
+		foreach (KeyValuePair<ItemConveyor, GridPos> conveyorRemap in conveyorsToRemap)
 		{
-			NavData data = NavManager.Instance.GetData(item2.Value);
+			NavData data = NavManager.Instance.GetData(conveyorRemap.Value);
 			if (data != null)
 			{
 				// Still on its own node, so only its transform needs refreshing.
-				if (data.occupyingAgent == item2.Key)
+				if (data.occupyingAgent == conveyorRemap.Key)
 				{
-					item2.Key.MoveToCurrentPositionAndRotation();
+					conveyorRemap.Key.MoveToCurrentPositionAndRotation();
 				}
 				else if (null == data.occupyingAgent)
 				{
-					Debug.Log("REPOSITION " + item2.Key.ToString() + " to " + data.ToString());
-					item2.Key.RepositionToNode(data);
+					Debug.Log("REPOSITION " + conveyorRemap.Key.ToString() + " to " + data.ToString());
+					conveyorRemap.Key.RepositionToNode(data);
 				}
 				else
 				{
@@ -260,28 +259,28 @@ public class TerrainModificationTool
 	private void AddAgentRemapping(TerrainColumn c, int originalY)
 	{
 		int x = c.coord.x;
-		int num = c.coord.z;
+		int z = c.coord.z;
 		int globalMinBlockY = c.globalMinBlockY;
-		GridPos finalPos = new GridPos(x, globalMinBlockY, num);
+		GridPos finalPos = new GridPos(x, globalMinBlockY, z);
 		// Every row crossed by the change is queued, so anything standing anywhere in that span
 		// ends on the new base.
 		if (globalMinBlockY > originalY)
 		{
 			for (int i = originalY; i < globalMinBlockY; i++)
 			{
-				QueueOccupyingAgentsForRemap(new GridPos(x, i, num), finalPos);
+				QueueOccupyingAgentsForRemap(new GridPos(x, i, z), finalPos);
 			}
 		}
 		else if (globalMinBlockY < originalY)
 		{
-			for (int num2 = originalY; num2 > globalMinBlockY; num2--)
+			for (int y = originalY; y > globalMinBlockY; y--)
 			{
-				QueueOccupyingAgentsForRemap(new GridPos(x, num2, num), finalPos);
+				QueueOccupyingAgentsForRemap(new GridPos(x, y, z), finalPos);
 			}
 		}
 		else if (globalMinBlockY == originalY)
 		{
-			QueueOccupyingAgentsForRemap(new GridPos(x, globalMinBlockY, num), finalPos);
+			QueueOccupyingAgentsForRemap(new GridPos(x, globalMinBlockY, z), finalPos);
 		}
 	}
 
@@ -318,9 +317,9 @@ public class TerrainModificationTool
 		}
 		else
 		{
-			for (int num = c.globalMinBlockY; num >= targetY; num--)
+			for (int i = c.globalMinBlockY; i >= targetY; i--)
 			{
-				tempClampRangeGridPosSet.Add(new GridPos(c.coord.x, num, c.coord.z));
+				tempClampRangeGridPosSet.Add(new GridPos(c.coord.x, i, c.coord.z));
 			}
 		}
 		foreach (GridPos tempClampRangeGridPos in tempClampRangeGridPosSet)
@@ -362,8 +361,8 @@ public class TerrainModificationTool
 		Coord coord = new Coord(centerX, centerZ);
 		for (int i = 0; i < 8; i++)
 		{
-			Coord coord2 = coord.Offset(i);
-			TerrainColumn terrain = bm.GetTerrain(coord2.x, coord2.z);
+			Coord neighborCoord = coord.Offset(i);
+			TerrainColumn terrain = bm.GetTerrain(neighborCoord.x, neighborCoord.z);
 			if (terrain != null && IsClampRangeObstructed(terrain, targetY))
 			{
 				return true;
