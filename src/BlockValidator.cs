@@ -505,7 +505,7 @@ public static class BlockValidator
 		//if the building we're trying to place is a building that doesn't
 		//use a block cursor i.e. is a menu-placed structure where we can
 		//ensure all block dirs are always pointed properly.
-		if (offsetDir == 9 && Structure.UsesBlockCursor(type))
+		if (offsetDir == GridData.dirDown && Structure.UsesBlockCursor(type))
 			if (Structure.PathTypeForStructureTop(anchoringStructureType) == NavPathType.None)
 				return false;
 		return true;

@@ -221,8 +221,8 @@ public class CursorActionTool : CursorAction {
         return null != column ? column.globalMax : 0f;
     }
 
-    /// The height the terrain tool works toward and how: raise by a block (8 fills up), lower by a
-    /// block (9 cuts down), or flatten both ways (0) to the top or bottom of the targeted column or
+    /// The height the terrain tool works toward and how: raise by a block (up fills), lower by a
+    /// block (down cuts), or flatten both ways (0) to the top or bottom of the targeted column or
     /// to the height where the press began.
     float TargetHeight (out int clampDirection) {
         TerrainColumn column = CursorAction.bm.GetTerrain(actionPos.x, actionPos.z);
@@ -231,10 +231,10 @@ public class CursorActionTool : CursorAction {
         float min = null != column ? column.globalMin : 0f;
         switch (cursorTool) {
         case CursorTool.BlockUp:
-            clampDirection = 8;
+            clampDirection = GridData.dirUp;
             return (Mathf.FloorToInt(max / blockHeight) + 1) * blockHeight;
         case CursorTool.BlockDown:
-            clampDirection = 9;
+            clampDirection = GridData.dirDown;
             return (Mathf.CeilToInt(min / blockHeight) - 1) * blockHeight;
         case CursorTool.FlattenUp:
             clampDirection = 0;

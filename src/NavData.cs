@@ -1131,13 +1131,13 @@ public class NavData
 
     private NavData CalcAgentPathNeighbor(int dirInt)
     {
-        // Directions 8 and 9 are vertical and bypass all edge-height matching.
-        if (dirInt == 8)
+        // Up and down are vertical and bypass all edge-height matching.
+        if (dirInt == GridData.dirUp)
         {
             return NavManager.Instance.GetData(position.Up);
         }
 
-        if (dirInt == 9)
+        if (dirInt == GridData.dirDown)
         {
             return NavManager.Instance.GetData(position.Down);
         }

@@ -62,12 +62,12 @@ public class TerrainModificationTool
 				// positions.
 				tempGridPosSet.Add(new GridPos(coord.x, terrain.globalMinBlockY, coord.z));
 				int value;
-				// Direction 8 only fills up, 9 only cuts down, anything else flattens both ways.
-				if (clampDirection == 8)
+				// Up only fills, down only cuts, anything else flattens both ways.
+				if (clampDirection == GridData.dirUp)
 				{
 					value = terrain.AmountToFillToGlobalHeight(worldHeight);
 				}
-				else if (clampDirection == 9)
+				else if (clampDirection == GridData.dirDown)
 				{
 					value = terrain.AmountToClampToGlobalHeight(worldHeight);
 				}
@@ -91,11 +91,11 @@ public class TerrainModificationTool
 			return;
 		}
 		ItemList itemList;
-		if (clampDirection == 8)
+		if (clampDirection == GridData.dirUp)
 		{
 			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockUp);
 		}
-		else if (clampDirection == 9)
+		else if (clampDirection == GridData.dirDown)
 		{
 			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockDown);
 		}
@@ -139,11 +139,11 @@ public class TerrainModificationTool
 			}
 			// Captured before the change so agents resting on the old base can be remapped.
 			int globalMinBlockY = terrain.globalMinBlockY;
-			if (clampDirection == 8)
+			if (clampDirection == GridData.dirUp)
 			{
 				terrain.FillToGlobalHeight(worldHeight);
 			}
-			else if (clampDirection == 9)
+			else if (clampDirection == GridData.dirDown)
 			{
 				terrain.ClampToGlobalHeight(worldHeight);
 			}
@@ -183,11 +183,11 @@ public class TerrainModificationTool
 				// corner.
 				if (i < 4)
 				{
-					if (clampDirection == 8)
+					if (clampDirection == GridData.dirUp)
 					{
 						neighborTerrain.RaiseHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
 					}
-					else if (clampDirection == 9)
+					else if (clampDirection == GridData.dirDown)
 					{
 						neighborTerrain.LowerHeightForCornersOnSide(GridData.Inverse(i), worldHeight);
 					}
@@ -199,11 +199,11 @@ public class TerrainModificationTool
 				}
 				else
 				{
-					if (clampDirection == 8)
+					if (clampDirection == GridData.dirUp)
 					{
 						neighborTerrain.RaiseCorner(GridData.Inverse(i - 4), worldHeight);
 					}
-					else if (clampDirection == 9)
+					else if (clampDirection == GridData.dirDown)
 					{
 						neighborTerrain.LowerCorner(GridData.Inverse(i - 4), worldHeight);
 					}
