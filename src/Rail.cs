@@ -43,8 +43,6 @@ public class Rail : MultiPath {
     public override void UpdatePathRenders() {
         base.UpdatePathRenders();
 
-        bool isPowered = false;
-
         foreach (GameObject pr in pathRenders) {
             // Only RailPowered rails reassign chain materials, and only for surfaces with material
             // id 0 or 1.
@@ -53,10 +51,10 @@ public class Rail : MultiPath {
                 if (surfaces != null) {
                     foreach (BeltSurface bs in surfaces) {
                         if (bs.materialId == 0) {
-                            MaterialManager.AssignToPoweredRailChain(bs.r, isPowered, isRotationalPowerSupplied);
+                            MaterialManager.AssignToPoweredRailChain(bs.r, false, isRotationalPowerSupplied);
                         }
                         else if (bs.materialId == 1) {
-                            MaterialManager.AssignToPoweredRailChain(bs.r, isPowered, isRotationalPowerSupplied);
+                            MaterialManager.AssignToPoweredRailChain(bs.r, false, isRotationalPowerSupplied);
                         } 
                     }
                 }
