@@ -34,9 +34,9 @@ public class ResourceRegeneration : MonoBehaviour
     }
 
     // Call before activating.
-    public void LinkSource(ItemSource sourceToLink, float resourcesRegeneratedPerSecond)
+    public void LinkSource(ItemSource sourceToLink, float secondsPerResource)
     {
-        if (null == sourceToLink || resourcesRegeneratedPerSecond <= 0)
+        if (null == sourceToLink || secondsPerResource <= 0)
         {
             Debug.LogWarning("Unable to link source to regen script");
             return;
@@ -46,7 +46,7 @@ public class ResourceRegeneration : MonoBehaviour
         itemToRegen = sourceToLink.item;
         // The rate is the reciprocal of the argument, so 2 gives 0.5 progress per game second, or
         // one item every two seconds.
-        regenRate = 1f / resourcesRegeneratedPerSecond;
+        regenRate = 1f / secondsPerResource;
 
         // Subscribes on every call, so linking twice adds the handler twice.
         linkedItemSource.inventory.onChangedDelegate += OnLinkedInventoryChanged;
