@@ -69,7 +69,7 @@ public readonly struct GridPos : IEquatable<GridPos>
         {
             return overlayWorldHeight;
         }
-        return testY * (float)blockHeight;
+        return testY * blockHeight;
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ public readonly struct GridPos : IEquatable<GridPos>
             {
                 return OverlayWorldVector;
             }
-            return new Vector3(x, y * (float)blockHeight, z);
+            return new Vector3(x, y * blockHeight, z);
         }
     }
 

@@ -844,7 +844,7 @@ public class TerrainContainer
                     GridPos waterPos = new GridPos(x, waterHeightLevel, z);
                     // Water depth is sea level minus the column's lowest point, e.g. sea level 0
                     // over a minimum of -3 gives 3.
-                    WaterColumn wc = WaterManager.Instance.CreateWaterColumn(waterPos, BlockManager.seaLevel-((float)col.globalMin), false);
+                    WaterColumn wc = WaterManager.Instance.CreateWaterColumn(waterPos, BlockManager.seaLevel-col.globalMin, false);
                     WaterManager.Instance.UpdateMeshFromFlatHeight(wc);
                     wc.isSource = true;
                 }

@@ -125,7 +125,7 @@ public class WaterManager : MonoBehaviour
 	public WaterColumn CreateWaterColumn(GridPos position, float fillAmount, bool updateMetadata)
 	{
 
-		GameObject newGO = GameObject.Instantiate(waterColumnPrefab, position.WorldVector, Quaternion.identity) as GameObject;
+		GameObject newGO = GameObject.Instantiate(waterColumnPrefab, position.WorldVector, Quaternion.identity);
 
 		WaterColumn waterScript = newGO.GetComponent<WaterColumn>();
 
