@@ -643,10 +643,10 @@ public class SelectionPanel : MenuPanel
 			TriggerTypeGridItem triggerTypeGridItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup);
 			gridItems.Add(triggerTypeGridItem);
 			triggerTypeGridItem.Load(new ConfigurableMathFunction(l.mathProcessor.mathOperator));
-			StatusGroup statusGroup2 = AddStatusGroup(TextDisplay.Text("MenuSetValue"));
-			TriggerTypeGridItem triggerTypeGridItem2 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup2);
-			gridItems.Add(triggerTypeGridItem2);
-			triggerTypeGridItem2.Load(new ConfigurableFloat(l.mathProcessor.comparatorValue, "MenuSetValue"));
+			StatusGroup valueGroup = AddStatusGroup(TextDisplay.Text("MenuSetValue"));
+			TriggerTypeGridItem valueItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, valueGroup);
+			gridItems.Add(valueItem);
+			valueItem.Load(new ConfigurableFloat(l.mathProcessor.comparatorValue, "MenuSetValue"));
 		}
 		else if (s is LogicFunctionTimer logicFunctionTimer)
 		{
@@ -661,14 +661,14 @@ public class SelectionPanel : MenuPanel
 			TriggerTypeGridItem triggerTypeGridItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup);
 			gridItems.Add(triggerTypeGridItem);
 			triggerTypeGridItem.Load(new ConfigurableFloat(inventorySensor.logicStructure.floatValue, "MenuSetValue"));
-			StatusGroup statusGroup3 = AddStatusGroup(TextDisplay.Text("Offset"));
-			TriggerTypeGridItem triggerTypeGridItem3 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup3);
-			gridItems.Add(triggerTypeGridItem3);
-			triggerTypeGridItem3.Load(new ConfigurableGridPos(inventorySensor.sensorOffset));
-			StatusGroup statusGroup4 = AddStatusGroup(TextDisplay.Text("ItemFilter"));
-			TriggerTypeGridItem triggerTypeGridItem4 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup4);
-			gridItems.Add(triggerTypeGridItem4);
-			triggerTypeGridItem4.Load(new ConfigurableItem(inventorySensor.itemFilter));
+			StatusGroup offsetGroup = AddStatusGroup(TextDisplay.Text("Offset"));
+			TriggerTypeGridItem offsetItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, offsetGroup);
+			gridItems.Add(offsetItem);
+			offsetItem.Load(new ConfigurableGridPos(inventorySensor.sensorOffset));
+			StatusGroup filterGroup = AddStatusGroup(TextDisplay.Text("ItemFilter"));
+			TriggerTypeGridItem filterItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, filterGroup);
+			gridItems.Add(filterItem);
+			filterItem.Load(new ConfigurableItem(inventorySensor.itemFilter));
 		}
 		else if (s is AgentTrigger agentTrigger)
 		{
@@ -676,14 +676,14 @@ public class SelectionPanel : MenuPanel
 			TriggerTypeGridItem triggerTypeGridItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup);
 			gridItems.Add(triggerTypeGridItem);
 			triggerTypeGridItem.Load(new ConfigurableTriggerType(agentTrigger.agentTriggerType));
-			StatusGroup statusGroup2 = AddStatusGroup(TextDisplay.Text("Offset"));
-			TriggerTypeGridItem triggerTypeGridItem2 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup2);
-			gridItems.Add(triggerTypeGridItem2);
-			triggerTypeGridItem2.Load(new ConfigurableGridPos(agentTrigger.sensorOffset));
-			StatusGroup statusGroup3 = AddStatusGroup(TextDisplay.Text("ItemFilter"));
-			TriggerTypeGridItem triggerTypeGridItem3 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup3);
-			gridItems.Add(triggerTypeGridItem3);
-			triggerTypeGridItem3.Load(new ConfigurableItem(agentTrigger.itemFilter));
+			StatusGroup offsetGroup = AddStatusGroup(TextDisplay.Text("Offset"));
+			TriggerTypeGridItem offsetItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, offsetGroup);
+			gridItems.Add(offsetItem);
+			offsetItem.Load(new ConfigurableGridPos(agentTrigger.sensorOffset));
+			StatusGroup filterGroup = AddStatusGroup(TextDisplay.Text("ItemFilter"));
+			TriggerTypeGridItem filterItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, filterGroup);
+			gridItems.Add(filterItem);
+			filterItem.Load(new ConfigurableItem(agentTrigger.itemFilter));
 		}
 		else if (s is PathLogicStructure pathLogicStructure)
 		{
@@ -742,10 +742,10 @@ public class SelectionPanel : MenuPanel
                 // The label follows the access mode at draw time. Changing the access mode keeps
                 // the old label until the panel is redrawn.
                 string holdUntilKey = (railStop.accessType.value == AccessType.In) ? "HoldUntilEmpty" : "HoldUntilFull";
-				StatusGroup statusGroup2 = AddStatusGroup(TextDisplay.Text(holdUntilKey));
-				TriggerTypeGridItem triggerTypeGridItem2 = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, statusGroup2);
-				gridItems.Add(triggerTypeGridItem2);
-				triggerTypeGridItem2.Load(new ConfigurableToggle(railStop.holdUntilComplete));
+				StatusGroup holdGroup = AddStatusGroup(TextDisplay.Text(holdUntilKey));
+				TriggerTypeGridItem holdItem = (TriggerTypeGridItem)Menu.InstantiatedGridItem(triggerTypeGridItemPrefab, holdGroup);
+				gridItems.Add(holdItem);
+				holdItem.Load(new ConfigurableToggle(railStop.holdUntilComplete));
 			}
         }
 
