@@ -51,9 +51,8 @@ public class ItemHistory
             int delta = playerInventoryHistory[entryCount - i] - playerInventoryHistory[entryCount - (i+1)];
             total += delta;
         }
-        int oldestRecord = total;
 
-        float avg = (float)oldestRecord / ((float)count-1);
+        float avg = (float)total / ((float)count-1);
         float multiplier = 60f / EconomyTracker.SnapshotInterval;  // snapshot intervals per minute
         return UnityEngine.Mathf.RoundToInt(multiplier * avg);
     }
