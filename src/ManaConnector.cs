@@ -56,50 +56,46 @@ public class ManaConnector : PipeItemTransmitter
 		}
 		// Counts whole consumed units before the transfer, so a new full unit can wake the
 		// building.
-		int num = Mathf.FloorToInt(linkedProgressValue.currentValue / Data.ChargeUnitsConsumedPerUnit);
-		float num2 = simulationTime * Data.ManaTransferRate;
-		float num3 = num2 * Data.ManaProgressProvidedByPipeItem;
-		float num4 = 1f;
-		float num5 = 1f;
-		if (pipeItem.chargeRemaining < num2)
+		int unitsConsumedBefore = Mathf.FloorToInt(linkedProgressValue.currentValue / Data.ChargeUnitsConsumedPerUnit);
+		float chargeToTransfer = simulationTime * Data.ManaTransferRate;
+		float progressToGive = chargeToTransfer * Data.ManaProgressProvidedByPipeItem;
+		float chargeFraction = 1f;
+		float roomFraction = 1f;
+		if (pipeItem.chargeRemaining < chargeToTransfer)
 		{
-			num4 = pipeItem.chargeRemaining / num2;
+			chargeFraction = pipeItem.chargeRemaining / chargeToTransfer;
 		}
-		float num6 = linkedProgressValue.RemainingCapacity();
-		if (num6 < num3)
+		float remainingCapacity = linkedProgressValue.RemainingCapacity();
+		if (remainingCapacity < progressToGive)
 		{
-			num5 = num6 / num3;
+			roomFraction = remainingCapacity / progressToGive;
 		}
-		if (num4 < 1f || num5 < 1f)
+		if (chargeFraction < 1f || roomFraction < 1f)
 		{
 			// Example: fraction 0.5 for charge and 0.8 for room means the charge runs out first,
 			// so half the time is used and the meter gets half the progress.
-			if (num4 < num5)
+			if (chargeFraction < roomFraction)
 			{
-				simulationTime *= num4;
+				simulationTime *= chargeFraction;
 				pipeItem.chargeRemaining = 0f;
-				float num7 = num3 * num4;
-				linkedProgressValue.ModifyValue(num7);
+				linkedProgressValue.ModifyValue(progressToGive * chargeFraction);
 			}
 			else
 			{
-				simulationTime *= num5;
+				simulationTime *= roomFraction;
 				linkedProgressValue.SetValue(1f);
-				float num8 = num2 * num5;
-				pipeItem.chargeRemaining -= num8;
+				pipeItem.chargeRemaining -= chargeToTransfer * roomFraction;
 			}
 		}
 		else
 		{
 			simulationTime = 0f;
-			float num9 = num2;
-			float num10 = num3;
-			pipeItem.chargeRemaining -= num9;
-			linkedProgressValue.ModifyValue(num10);
+			pipeItem.chargeRemaining -= chargeToTransfer;
+			linkedProgressValue.ModifyValue(progressToGive);
 		}
 		// A crossed unit boundary tells the building to rescan recipes held up by starved external
 		// input.
-		if (Mathf.FloorToInt(linkedProgressValue.currentValue / Data.ChargeUnitsConsumedPerUnit) > num && null != destinationBuilding)
+		if (Mathf.FloorToInt(linkedProgressValue.currentValue / Data.ChargeUnitsConsumedPerUnit) > unitsConsumedBefore && null != destinationBuilding)
 		{
 			destinationBuilding.ScanForRecipeState(ProductionState.ExternalInputStarved);
 		}
