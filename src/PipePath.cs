@@ -67,20 +67,20 @@ public class PipePath : AgentPath
 		// across it.
 		if (block.Position.y >= GridPos.minOverlayLayer && inletDir != MoveDir.None && outletDir != MoveDir.None && inletDir == GridData.InverseMove(outletDir))
 		{
-			MoveDir moveDir = GridData.RotateMoveDir(outletDir, 1);
-			MoveDir moveDir2 = GridData.InverseMove(moveDir);
-			int num = pathDirs[(int)moveDir];
-			int num2 = pathDirs[(int)moveDir2];
+			MoveDir crossDir = GridData.RotateMoveDir(outletDir, 1);
+			MoveDir otherCrossDir = GridData.InverseMove(crossDir);
+			int crossFlags = pathDirs[(int)crossDir];
+			int otherCrossFlags = pathDirs[(int)otherCrossDir];
 			// Non-directional pipes need only both sides in use; directional ones need opposite
 			// flow on the two sides.
 			if (Structure.IsNonDirectionalPipe(type))
 			{
-				if (num != 0 && num2 != 0)
+				if (crossFlags != 0 && otherCrossFlags != 0)
 				{
 					isCrossover = true;
 				}
 			}
-			else if (IsInverse(num, num2))
+			else if (IsInverse(crossFlags, otherCrossFlags))
 			{
 				isCrossover = true;
 			}
@@ -101,19 +101,19 @@ public class PipePath : AgentPath
 	/// </summary>
 	private bool IsStraight()
 	{
-		int num = -1;
-		bool flag = false;
+		int firstFaceDir = -1;
+		bool hasOppositeFace = false;
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
 			if (pathDirs[i] != 0)
 			{
-				if (num == -1)
+				if (firstFaceDir == -1)
 				{
-					num = GridData.faceDirections[i];
+					firstFaceDir = GridData.faceDirections[i];
 				}
-				else if (GridData.faceDirections[i] == GridData.Inverse(num))
+				else if (GridData.faceDirections[i] == GridData.Inverse(firstFaceDir))
 				{
-					flag = true;
+					hasOppositeFace = true;
 				}
 				else
 				{
@@ -121,7 +121,7 @@ public class PipePath : AgentPath
 				}
 			}
 		}
-		return flag;
+		return hasOppositeFace;
 	}
 
 	protected override void ConfigureDisplay()
@@ -135,12 +135,12 @@ public class PipePath : AgentPath
 		base.UpdatePathRenders();
 		// The junction mesh is hidden for straight pipes, crossovers, and under a transmitter
 		// overlay.
-		bool flag = !IsStraight() && !isCrossover;
+		bool showJunction = !IsStraight() && !isCrossover;
 		if (block != null && null != block.overlayStructure && block.overlayStructure is PipeItemTransmitter)
 		{
-			flag = false;
+			showJunction = false;
 		}
-		meshRenderer.enabled = flag;
+		meshRenderer.enabled = showJunction;
 		ClearPathRenders();
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
@@ -154,9 +154,9 @@ public class PipePath : AgentPath
 
 	private void AddPathRender(int dir)
 	{
-		GameObject gameObject = Object.Instantiate(PrefabManager.SubPathPrefab(type, AutoPathType.Straight), base.transform.position, Quaternion.identity);
-		gameObject.transform.SetParent(base.transform, worldPositionStays: true);
-		pathRenders[dir] = gameObject;
+		GameObject pathRender = Object.Instantiate(PrefabManager.SubPathPrefab(type, AutoPathType.Straight), base.transform.position, Quaternion.identity);
+		pathRender.transform.SetParent(base.transform, worldPositionStays: true);
+		pathRenders[dir] = pathRender;
 	}
 
 	public override void RemoveFromGame(bool updateMetadata)
@@ -194,31 +194,30 @@ public class PipePath : AgentPath
 			{
 				continue;
 			}
-			int num = pathDirs[i];
-			GameObject obj = pathRenders[i];
+			int pathDir = pathDirs[i];
+			GameObject pathRender = pathRenders[i];
 			int dirInt = GridData.faceDirections[i];
-			bool overlay = block.isOverlay;
-			MaterialManager.AssignToPipe(obj.GetComponent<MeshRenderer>(), overlay, pathTypeLayer);
-			if (num == 1)
+			MaterialManager.AssignToPipe(pathRender.GetComponent<MeshRenderer>(), block.isOverlay, pathTypeLayer);
+			if (pathDir == 1)
 			{
-				obj.transform.rotation = CylinderRotation(dirInt);
+				pathRender.transform.rotation = CylinderRotation(dirInt);
 			}
 			else
 			{
-				obj.transform.rotation = CylinderRotation(GridData.Inverse(dirInt));
+				pathRender.transform.rotation = CylinderRotation(GridData.Inverse(dirInt));
 			}
 			// Faces 8 and 9 use half-length stubs at half the offset.
 			if (dirInt == 8 || dirInt == 9)
 			{
-				obj.transform.localScale = new Vector3(1f, 0.5f, 1f);
-				obj.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.125f;
+				pathRender.transform.localScale = new Vector3(1f, 0.5f, 1f);
+				pathRender.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.125f;
 			}
 			else
 			{
-				obj.transform.localScale = new Vector3(1f, 1f, 1f);
-				obj.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.25f;
+				pathRender.transform.localScale = new Vector3(1f, 1f, 1f);
+				pathRender.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.25f;
 			}
-			obj.transform.localPosition += new Vector3(0f, 0.25f, 0f);
+			pathRender.transform.localPosition += new Vector3(0f, 0.25f, 0f);
 		}
 	}
 
