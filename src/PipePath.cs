@@ -75,7 +75,7 @@ public class PipePath : AgentPath
 			// flow on the two sides.
 			if (Structure.IsNonDirectionalPipe(type))
 			{
-				if (crossFlags != 0 && otherCrossFlags != 0)
+				if (crossFlags != pathDirNone && otherCrossFlags != pathDirNone)
 				{
 					isCrossover = true;
 				}
@@ -88,11 +88,11 @@ public class PipePath : AgentPath
 		// Written after the check, so the crossing test reads the flags from before this call.
 		if (inletDir != MoveDir.None)
 		{
-			pathDirs[(int)inletDir] = 2;
+			pathDirs[(int)inletDir] = pathDirIn;
 		}
 		if (outletDir != MoveDir.None)
 		{
-			pathDirs[(int)outletDir] = 1;
+			pathDirs[(int)outletDir] = pathDirOut;
 		}
 	}
 
@@ -105,7 +105,7 @@ public class PipePath : AgentPath
 		bool hasOppositeFace = false;
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
-			if (pathDirs[i] != 0)
+			if (pathDirs[i] != pathDirNone)
 			{
 				if (firstFaceDir == -1)
 				{
@@ -144,7 +144,7 @@ public class PipePath : AgentPath
 		ClearPathRenders();
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
-			if (pathDirs[i] != 0)
+			if (pathDirs[i] != pathDirNone)
 			{
 				AddPathRender(i);
 			}
@@ -173,7 +173,7 @@ public class PipePath : AgentPath
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
 			// Bit 1 marks an outlet, so both 1 and 3 match.
-			if ((pathDirs[i] & 1) <= 0)
+			if ((pathDirs[i] & pathDirOut) <= 0)
 			{
 				continue;
 			}
@@ -190,7 +190,7 @@ public class PipePath : AgentPath
 	{
 		for (int i = 0; i < pathDirs.Length; i++)
 		{
-			if (pathDirs[i] == 0 || !(null != pathRenders[i]))
+			if (pathDirs[i] == pathDirNone || !(null != pathRenders[i]))
 			{
 				continue;
 			}
@@ -198,7 +198,7 @@ public class PipePath : AgentPath
 			GameObject pathRender = pathRenders[i];
 			int dirInt = GridData.faceDirections[i];
 			MaterialManager.AssignToPipe(pathRender.GetComponent<MeshRenderer>(), block.isOverlay, pathTypeLayer);
-			if (pathDir == 1)
+			if (pathDir == pathDirOut)
 			{
 				pathRender.transform.rotation = CylinderRotation(dirInt);
 			}
@@ -206,8 +206,8 @@ public class PipePath : AgentPath
 			{
 				pathRender.transform.rotation = CylinderRotation(GridData.Inverse(dirInt));
 			}
-			// Faces 8 and 9 use half-length stubs at half the offset.
-			if (dirInt == 8 || dirInt == 9)
+			// The up and down faces use half-length stubs at half the offset.
+			if (dirInt == GridData.dirUp || dirInt == GridData.dirDown)
 			{
 				pathRender.transform.localScale = new Vector3(1f, 0.5f, 1f);
 				pathRender.transform.localPosition = GridPos.VectorForBlockDir(dirInt) * 0.125f;
@@ -244,17 +244,17 @@ public class PipePath : AgentPath
 
 	public override bool HasPathFacing(MoveDir outletDir)
 	{
-		return pathDirs[(int)outletDir] != 0;
+		return pathDirs[(int)outletDir] != pathDirNone;
 	}
 
 	public override bool HasPathOutletFacing(MoveDir dir)
 	{
-		return (pathDirs[(int)dir] & 1) > 0;
+		return (pathDirs[(int)dir] & pathDirOut) > 0;
 	}
 
 	public override bool HasPathInletFacing(MoveDir inletDir)
 	{
-		return (pathDirs[(int)inletDir] & 2) > 0;
+		return (pathDirs[(int)inletDir] & pathDirIn) > 0;
 	}
 
 	public override bool IsLocalPathOutletForMoveDir(MoveDir moveDir, MoveDir outletDir)
@@ -271,7 +271,7 @@ public class PipePath : AgentPath
 	public override void ClearPipeDir(MoveDir dir)
 	{
 		// Clearing any direction drops the crossover until AddPipeDir runs again.
-		pathDirs[(int)dir] = 0;
+		pathDirs[(int)dir] = pathDirNone;
 		isCrossover = false;
 	}
 
@@ -280,11 +280,11 @@ public class PipePath : AgentPath
 	/// </summary>
 	public static bool IsInverse(int pathDir1, int pathDir2)
 	{
-		if (pathDir1 == 2 && pathDir2 == 1)
+		if (pathDir1 == pathDirIn && pathDir2 == pathDirOut)
 		{
 			return true;
 		}
-		if (pathDir1 == 1 && pathDir2 == 2)
+		if (pathDir1 == pathDirOut && pathDir2 == pathDirIn)
 		{
 			return true;
 		}
