@@ -536,36 +536,36 @@ public class Preferences
 	/// starts from the current screen resolution, so each field that cannot be read falls back to
 	/// the live value, not to zero.
 	/// </summary>
-	public static Resolution ResolutionForString(string str)
+	public static Resolution ResolutionForString(string resolutionString)
 	{
 		Resolution currentResolution = Screen.currentResolution;
-		int result = currentResolution.width;
-		int result2 = currentResolution.height;
-		int result3 = currentResolution.refreshRate;
-		int num = str.IndexOf(" x ");
+		int width = currentResolution.width;
+		int height = currentResolution.height;
+		int refreshRate = currentResolution.refreshRate;
+		int xIndex = resolutionString.IndexOf(" x ");
 		// The " x " token and the width are parsed only when present; otherwise the current
 		// screen's width is kept. Example: "1920 x 1080 @ 60Hz" gives width 1920.
-		if (num >= 0 && int.TryParse(str.Substring(0, num), out result))
+		if (xIndex >= 0 && int.TryParse(resolutionString.Substring(0, xIndex), out width))
 		{
-			currentResolution.width = result;
+			currentResolution.width = width;
 		}
-		// When " x " is missing, num is -1 and becomes 2, so the height substring starts at index
+		// When " x " is missing, xIndex is -1 and becomes 2, so the height substring starts at index
 		// 2; a malformed string may then fail to parse or throw on a negative length.
-		num += 3;
-		int num2 = str.IndexOf(" @ ");
+		xIndex += 3;
+		int atIndex = resolutionString.IndexOf(" @ ");
 		// Height is the text between " x " and " @ ". In "1920 x 1080 @ 60Hz" that is "1080", from
 		// index 7 with length 4.
-		if (num2 >= 0 && int.TryParse(str.Substring(num, num2 - num), out result2))
+		if (atIndex >= 0 && int.TryParse(resolutionString.Substring(xIndex, atIndex - xIndex), out height))
 		{
-			currentResolution.height = result2;
+			currentResolution.height = height;
 		}
-		num2 += 3;
+		atIndex += 3;
 		// The refresh rate is the text between " @ " and "Hz", so "60" in the example. Any field
 		// that fails to parse keeps the value from Screen.currentResolution.
-		int num3 = str.IndexOf("Hz");
-		if (num3 >= 0 && int.TryParse(str.Substring(num2, num3 - num2), out result3))
+		int hzIndex = resolutionString.IndexOf("Hz");
+		if (hzIndex >= 0 && int.TryParse(resolutionString.Substring(atIndex, hzIndex - atIndex), out refreshRate))
 		{
-			currentResolution.refreshRate = result3;
+			currentResolution.refreshRate = refreshRate;
 		}
 		return currentResolution;
 	}
