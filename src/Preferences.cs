@@ -681,15 +681,15 @@ public class Preferences
 			IsShowingObjectLights = GetBoolValue(key);
 			// Lantern lights are toggled only on decorative lanterns that already exist; a null
 			// set means there are none to update.
-			HashSet<Structure> list2 = BuildingManager.Instance.structures.GetList(StructureType.DecorativeLantern);
-			if (list2 != null)
+			HashSet<Structure> lanterns = BuildingManager.Instance.structures.GetList(StructureType.DecorativeLantern);
+			if (lanterns != null)
 			{
 				{
-					foreach (Structure item in list2)
+					foreach (Structure lantern in lanterns)
 					{
-						if (null != item.attachedLight)
+						if (null != lantern.attachedLight)
 						{
-							item.attachedLight.enabled = IsShowingObjectLights;
+							lantern.attachedLight.enabled = IsShowingObjectLights;
 						}
 					}
 					return;
@@ -701,9 +701,9 @@ public class Preferences
 		{
 			IsShowingManaTransmissionEffects = GetBoolValue(key);
 			{
-				foreach (ManaPipeItem item2 in AgentManager.Instance.manaPipeItemPool)
+				foreach (ManaPipeItem pipeItem in AgentManager.Instance.manaPipeItemPool)
 				{
-					item2.UpdateParticleState();
+					pipeItem.UpdateParticleState();
 				}
 				return;
 			}
@@ -899,9 +899,9 @@ public class Preferences
 			{
 				// Inactive alerts are included so that hidden bubbles also pick up the new
 				// setting.
-				foreach (WorldspaceAlert componentsInChild in Menu.Instance.entityAlertRoot.GetComponentsInChildren<WorldspaceAlert>(includeInactive: true))
+				foreach (WorldspaceAlert alert in Menu.Instance.entityAlertRoot.GetComponentsInChildren<WorldspaceAlert>(includeInactive: true))
 				{
-					componentsInChild.UpdateVisibility();
+					alert.UpdateVisibility();
 				}
 				return;
 			}
@@ -911,11 +911,11 @@ public class Preferences
 		if (key == "PrefInterfaceKeyHouseAlerts")
 		{
 			ShouldShowCurrencyGainAlerts = GetBoolValue(key);
-			foreach (TemporaryAlert item3 in Menu.Instance.temporaryAlertPool)
+			foreach (TemporaryAlert alert in Menu.Instance.temporaryAlertPool)
 			{
-				if (item3.gameObject.activeSelf)
+				if (alert.gameObject.activeSelf)
 				{
-					item3.UpdateVisibility();
+					alert.UpdateVisibility();
 				}
 			}
 			return;
