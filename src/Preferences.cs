@@ -829,9 +829,8 @@ public class Preferences
 				Menu.Instance.canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
 				return;
 			}
-			float num = ScalingForVideoOption(value);
 			Menu.Instance.canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ConstantPixelSize;
-			Menu.Instance.canvasScaler.scaleFactor = num;
+			Menu.Instance.canvasScaler.scaleFactor = ScalingForVideoOption(value);
 		}
 		else if (key == "PrefInterfaceKeyLanguage")
 		{
@@ -928,9 +927,8 @@ public class Preferences
 		{
 			// Minutes are converted to seconds, so "10" becomes 600. "Off" maps to 0, which gives
 			// an interval of 0. The timer is reset, so the new interval counts from now.
-			int num2 = IntervalForAutosaveOption(value);
 			TimeManager.timeSinceAutosave = 0f;
-			TimeManager.autosaveIntervalSeconds = (float)num2 * 60f;
+			TimeManager.autosaveIntervalSeconds = IntervalForAutosaveOption(value) * 60f;
 		}
 		else if (key == "PrefInterfaceKeyTutorialMessages")
 		{
