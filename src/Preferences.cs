@@ -598,24 +598,24 @@ public class Preferences
 		// resolution, are left unchanged.
 		if (isSafeMode)
 		{
-			foreach (string item in VideoPreferenceKeys())
+			foreach (string key in VideoPreferenceKeys())
 			{
-				string text = SafeValueForKey(item);
-				if (text != null)
+				string safeValue = SafeValueForKey(key);
+				if (safeValue != null)
 				{
-					SetValueForKey(item, SafeValueForKey(item));
+					SetValueForKey(key, SafeValueForKey(key));
 				}
 			}
 		}
 		// Video keys are applied before interface keys. Keys missing from both lists, such as mana
 		// transmission effects, are not applied here.
-		foreach (string item2 in VideoPreferenceKeys())
+		foreach (string key in VideoPreferenceKeys())
 		{
-			ApplyValueForKey(item2, ValueForKey(item2));
+			ApplyValueForKey(key, ValueForKey(key));
 		}
-		foreach (string item3 in InterfacePreferenceKeys())
+		foreach (string key in InterfacePreferenceKeys())
 		{
-			ApplyValueForKey(item3, ValueForKey(item3));
+			ApplyValueForKey(key, ValueForKey(key));
 		}
 		// Each volume is written back with a default of 100 if it was never stored. This ensures
 		// every volume key exists, and it lets Apply read the raw value with no default of its
