@@ -352,14 +352,13 @@ public class Preferences
 		// StringForResolution stores, so stored values can be matched against them.
 		case "PrefVideoKeyResolution":
 		{
-			List<string> list = new List<string>();
-			Resolution[] array = Screen.resolutions;
-			foreach (Resolution res in array)
+			List<string> resolutionOptions = new List<string>();
+			foreach (Resolution res in Screen.resolutions)
 			{
-				list.Add(StringForResolution(res));
+				resolutionOptions.Add(StringForResolution(res));
 				UnityEngine.Debug.Log("res " + res.ToString() + " = " + ResolutionForString(StringForResolution(res)));
 			}
-			return list;
+			return resolutionOptions;
 		}
 		case "PrefInterfaceKeyTargeting":
 			return new List<string>
@@ -644,12 +643,12 @@ public class Preferences
 	public static void ApplyResolutionAndWindow()
 	{
 		Resolution resolution = ResolutionForString(ValueForKey("PrefVideoKeyResolution"));
-		string text = ValueForKey("PrefVideoKeyWindowMode");
-		if (text == "PrefVideoOptionWindowModeFullscreenExclusive")
+		string windowMode = ValueForKey("PrefVideoKeyWindowMode");
+		if (windowMode == "PrefVideoOptionWindowModeFullscreenExclusive")
 		{
 			Screen.SetResolution(resolution.width, resolution.height, fullscreen: true);
 		}
-		else if (text == "PrefVideoOptionWindowModeFullscreenWindowed")
+		else if (windowMode == "PrefVideoOptionWindowModeFullscreenWindowed")
 		{
 			Screen.SetResolution(resolution.width, resolution.height, fullscreen: true);
 		}
@@ -1081,12 +1080,12 @@ public class Preferences
 	{
 		if (PlayerPrefs.HasKey(key))
 		{
-			string @string = PlayerPrefs.GetString(key);
-			if (Enum.IsDefined(typeof(T), @string))
+			string storedValue = PlayerPrefs.GetString(key);
+			if (Enum.IsDefined(typeof(T), storedValue))
 			{
-				return (T)Enum.Parse(typeof(T), @string);
+				return (T)Enum.Parse(typeof(T), storedValue);
 			}
-			UnityEngine.Debug.LogWarning("Could not parse stored value " + @string + " into type " + typeof(T));
+			UnityEngine.Debug.LogWarning("Could not parse stored value " + storedValue + " into type " + typeof(T));
 			return defaultValue;
 		}
 		return defaultValue;
