@@ -271,16 +271,16 @@ public class SoundManager : MonoBehaviour
 		{
 			return null;
 		}
-		int num = clipList.Count;
-		if (num == 0)
+		int clipCount = clipList.Count;
+		if (clipCount == 0)
 		{
 			return null;
 		}
-		if (num == 1)
+		if (clipCount == 1)
 		{
 			return clipList[0];
 		}
-		return clipList[Random.Range(0, num)];
+		return clipList[Random.Range(0, clipCount)];
 	}
 
 	/// <summary>
