@@ -53,13 +53,12 @@ public class StartupManager : MonoBehaviour
 		Debug.Log("Last version launched: " + PlayerPrefs.GetFloat("LastLaunchedVersion"));
 		Debug.Log("Quality Settings " + QualitySettings.GetQualityLevel());
 		Debug.Log("Quality Name " + QualitySettings.names[QualitySettings.GetQualityLevel()]);
-		string[] commandLineArgs = Environment.GetCommandLineArgs();
-		foreach (string text in commandLineArgs)
+		foreach (string arg in Environment.GetCommandLineArgs())
 		{
-			Debug.Log("Launch arg:'" + text + "'");
+			Debug.Log("Launch arg:'" + arg + "'");
 			// Any argument equal to SAFE, ignoring case, turns on safe mode; the flag is never
 			// cleared here.
-			if (text.ToUpper() == "SAFE")
+			if (arg.ToUpper() == "SAFE")
 			{
 				Preferences.isSafeMode = true;
 			}
@@ -123,32 +122,32 @@ public class StartupManager : MonoBehaviour
 		UnityEngine.Object.Instantiate(musicPlayerPrefab);
 		UnityEngine.Object.Instantiate(timeManagerPrefab);
 		UnityEngine.Object.Instantiate(terrainManagerPrefab);
-		GameObject gameObject = new GameObject();
-		gameObject.AddComponent<BuildingManager>();
-		gameObject.name = "Building Manager";
+		GameObject buildingManagerObject = new GameObject();
+		buildingManagerObject.AddComponent<BuildingManager>();
+		buildingManagerObject.name = "Building Manager";
 		startupPhase = StartupPhase.LoadPlatform;
 		// The presence of steam_appid.txt in the working folder selects the store platform;
 		// otherwise the standalone one is used.
 		string path = Path.Combine(Path.GetFullPath("."), "steam_appid.txt");
-		GameObject obj;
+		GameObject platformObject;
 		if (File.Exists(path))
 		{
-			obj = UnityEngine.Object.Instantiate(platformSteamPrefab);
+			platformObject = UnityEngine.Object.Instantiate(platformSteamPrefab);
 		}
 		else
 		{
-			obj = UnityEngine.Object.Instantiate(platformStandalonePrefab);
+			platformObject = UnityEngine.Object.Instantiate(platformStandalonePrefab);
 		}
 		// If the chosen platform fails to start, it is replaced with the standalone platform and
 		// the game runs offline. The second Init result is not checked.
-		bool flag = Platform.Instance.Init();
-		Debug.Log("Platform init result: " + flag);
-		if (!flag)
+		bool platformInitialized = Platform.Instance.Init();
+		Debug.Log("Platform init result: " + platformInitialized);
+		if (!platformInitialized)
 		{
 			Debug.LogWarning("PLATFORM INIT FAILED!!");
 			Debug.LogWarning("Editor is falling back to standalone platform");
-			UnityEngine.Object.Destroy(obj);
-			obj = UnityEngine.Object.Instantiate(platformStandalonePrefab);
+			UnityEngine.Object.Destroy(platformObject);
+			platformObject = UnityEngine.Object.Instantiate(platformStandalonePrefab);
 			Platform.Instance.Init();
 			Platform.isOfflineMode = true;
 		}
