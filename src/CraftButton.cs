@@ -108,7 +108,7 @@ public class CraftButton : ListItem
 			statusIcon.gameObject.SetActive(false);
 			return;
 		}
-		bool flag = true;
+		bool showHighlight = true;
 		statusIcon.gameObject.SetActive(true);
 		statusIcon.text.enabled = false;
 		if (state == CraftProgressState.InputStarved)
@@ -138,7 +138,7 @@ public class CraftButton : ListItem
 		else if (state == CraftProgressState.LinkableOutputFull)
 		{
 			// Linkable output being full still shows the icon, but without the flashing highlight.
-			flag = false;
+			showHighlight = false;
 			statusIcon.iconImage.sprite = IconManager.Instance.activeStateOn;
 		}
 		else if (state == CraftProgressState.ManaPowerStarved)
@@ -161,7 +161,7 @@ public class CraftButton : ListItem
 		{
 			statusIcon.iconImage.sprite = IconManager.Instance.powerElementalAir;
 		}
-		statusHighlight.enabled = flag;
+		statusHighlight.enabled = showHighlight;
 		// flashProgress wraps in [0,1), one flash cycle per second of menu time; e.g. 0.25 gives
 		// sin = 1, full red, and 0.75 gives half-alpha red.
 		flashProgress += TimeManager.deltaMenuTime;
