@@ -188,10 +188,9 @@ public class CraftButton : ListItem
 		}
 		if (recipeInstance.productionState == ProductionState.SharedInputStarved)
 		{
-			System.Collections.Generic.List<ItemCount> inputs = recipeInstance.inputs;
 			// Only the first currency input the shared pool cannot cover is flagged; if none is
 			// short, flaggedItemType stays None.
-			foreach (ItemCount itemCount in inputs)
+			foreach (ItemCount itemCount in recipeInstance.inputs)
 			{
 				if (Item.IsCurrency(itemCount.itemType) && !GameManager.Instance.HasSharedResource(itemCount.itemType, itemCount.count))
 				{
