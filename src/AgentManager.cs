@@ -212,13 +212,13 @@ public class AgentManager : MonoBehaviour {
    }
 
    public static int NumAgentsOfType(ItemType type) {
-      int num = 0;
+      int agentCount = 0;
       foreach(ItemAgent agent in instance.agents) {
          if(agent.type == type) {
-            num++;
+            agentCount++;
          }
       }
-      return num;
+      return agentCount;
    }
 
 }
