@@ -101,7 +101,7 @@ public class AgentManager : MonoBehaviour {
    }
 
    public ItemAgent CreateAgentWithID(ItemType agentType,GridPos pos,uint targetID) {
-      GameObject newAgentObj = (GameObject)MonoBehaviour.Instantiate(ItemAgent.AgentPrefab(agentType),pos.WorldVector,Quaternion.identity);
+      GameObject newAgentObj = MonoBehaviour.Instantiate(ItemAgent.AgentPrefab(agentType),pos.WorldVector,Quaternion.identity);
       ItemAgent newAgent = newAgentObj.GetComponent<ItemAgent>();
       // Placed first among its siblings. It is hidden in the hierarchy unless debug display is on,
       // and it is always hidden while a trailer is being captured.
@@ -152,14 +152,14 @@ public class AgentManager : MonoBehaviour {
    /// </summary>
    public ItemConveyor CreateItemConveyorWithID(ItemType conveyorType,GridPos pos,uint targetID) {
       if(conveyorType == ItemType.RailCart) {
-         GameObject newRailCartObj = (GameObject)MonoBehaviour.Instantiate(PrefabManager.Instance.railCart,pos.WorldVector,Quaternion.identity);
+         GameObject newRailCartObj = MonoBehaviour.Instantiate(PrefabManager.Instance.railCart,pos.WorldVector,Quaternion.identity);
          RailCart newRailCart = newRailCartObj.GetComponent<RailCart>();
          railCarts.Add(newRailCart);
          newRailCart.ResetState();
          TargetManager.Add(newRailCart,targetID);
          return newRailCart;
       }else if(conveyorType == ItemType.SteamTrainEngine) {
-         GameObject newRailCartObj = (GameObject)MonoBehaviour.Instantiate(PrefabManager.Instance.steamTrainEngine, pos.WorldVector, Quaternion.identity);
+         GameObject newRailCartObj = MonoBehaviour.Instantiate(PrefabManager.Instance.steamTrainEngine, pos.WorldVector, Quaternion.identity);
          RailCart newRailCart = newRailCartObj.GetComponent<RailCart>();
          railCarts.Add(newRailCart);
          newRailCart.ResetState();
