@@ -61,19 +61,19 @@ public class BuildingManager : MonoBehaviour {
 	public static bool isHouseNetworkMetadataStale = false;
 
 	public int NumBuildingsOfType( BuildingType type ) {
-		int num = 0;
+		int hiddenCount = 0;
 		// Buildings still hidden under blocks are counted too, so the total covers placed
 		// buildings plus those waiting in BlockManager's hidden list.
 		foreach( KeyValuePair<Coord,BuildingType> pair in BlockManager.Instance.hiddenBuildings ) {
 			if( pair.Value == type ) {
-				num++;
+				hiddenCount++;
 			}
 		}
-		HashSet<Building> list = buildings.GetList( type );
-		if( null != list ) {
-			return num + list.Count;
+		HashSet<Building> placedBuildings = buildings.GetList( type );
+		if( null != placedBuildings ) {
+			return hiddenCount + placedBuildings.Count;
 		}
-		return num;
+		return hiddenCount;
 	}
 
 	public void RemoveItemSource( ItemSource source ) {
