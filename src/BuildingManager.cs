@@ -201,7 +201,7 @@ public class BuildingManager : MonoBehaviour {
 					// A node that belongs to an item source is returned as that source, so the
 					// agent targets the source object rather than the bare node.
 					if( resultNode.parentBlock != null && null != resultNode.parentBlock.itemSource ) {
-						return new TargetData( (BehaviorTarget)resultNode.parentBlock.itemSource );
+						return new TargetData( resultNode.parentBlock.itemSource );
 					}
 					return new TargetData( resultNode );
 				}
