@@ -312,7 +312,7 @@ public class BuildingManager : MonoBehaviour {
 				// Every probe uses the fixed height 1300 for the shaft lookup, whatever pos.y is;
 				// the shaft check and the top-terrain check cover the 3x3 columns around pos,
 				// including its own column.
-				GridPos testPos = new GridPos( pos.x + offsetX, 1300, pos.z + offsetZ );
+				GridPos testPos = new GridPos( pos.x + offsetX, GridPos.miningLayer, pos.z + offsetZ );
 				Block b = BlockManager.Instance.GetBlock( testPos );
 				if( null != b ) {
 					MineShaft ms = b.pathStructure as MineShaft;
