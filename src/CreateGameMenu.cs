@@ -149,11 +149,11 @@ public class CreateGameMenu : NestedMenu
     /// </summary>
     void OnBaseLevelChanged()
     {
-        var num = 0;
-        if(int.TryParse(baseLevelString.value, out num))
+        var enteredLevel = 0;
+        if(int.TryParse(baseLevelString.value, out enteredLevel))
         {
             // Base level string begins at 1, in data is 0
-            MenuPanel.gm.startConditions.baseLevel = Mathf.Clamp(num - 1, 0, 9);
+            MenuPanel.gm.startConditions.baseLevel = Mathf.Clamp(enteredLevel - 1, 0, 9);
         }
         else
         {
@@ -624,11 +624,11 @@ public class CreateGameMenu : NestedMenu
                 defaultResourceConfigItem.onSelectedDelegate += ShowResourceConfigOptions;
 
                 AddSpacer(TextDisplay.Text("ResourceSpread") + "  /  " + TextDisplay.Text("ResourceCapacity"));
-                foreach (ItemType type2 in Crafting.naturalResources)
+                foreach (ItemType resourceType in Crafting.naturalResources)
                 {
-                    if(type2 != ItemType.Water)
+                    if(resourceType != ItemType.Water)
                     {
-                        AddResourceConfigSlider(type2);
+                        AddResourceConfigSlider(resourceType);
                     }
                 }
                 break;
@@ -1133,7 +1133,7 @@ public class CreateGameMenu : NestedMenu
     }
 
     /// <summary>
-    /// Bad input leaves cap at 0 and shows 0. The resource is removed and re-added, so the count is
+    /// Bad input leaves amount at 0 and shows 0. The resource is removed and re-added, so the count is
     /// replaced rather than added to.
     /// </summary>
     void OnStartingResourceModified(InteractiveMenuElement sender)
@@ -1145,13 +1145,13 @@ public class CreateGameMenu : NestedMenu
             if (te.loadedObject is ItemType)
             {
                 t = (ItemType)te.loadedObject;
-                int cap;
-                if (!int.TryParse(te.inputField.text, out cap))
+                int amount;
+                if (!int.TryParse(te.inputField.text, out amount))
                 {
-                    te.inputField.text = TextDisplay.LocalizedNumber(cap);
+                    te.inputField.text = TextDisplay.LocalizedNumber(amount);
                 }
                 MenuPanel.gm.startConditions.startingResources.RemoveAll(t);
-                MenuPanel.gm.startConditions.startingResources.AddItem(t, cap);
+                MenuPanel.gm.startConditions.startingResources.AddItem(t, amount);
                 MenuPanel.gm.startConditions.SetAsCustom();
             }
         }
@@ -1187,12 +1187,12 @@ public class CreateGameMenu : NestedMenu
 
     TextElement AddTextInput(PropertyItem<string> stringPropertyItem)
     {
-        TextElement randomSeedElement = GetTextElement(Menu.Instance.textInputPrefab);
+        TextElement textElement = GetTextElement(Menu.Instance.textInputPrefab);
         if (stringPropertyItem != null)
         {
-            randomSeedElement.LoadProperty(stringPropertyItem);
+            textElement.LoadProperty(stringPropertyItem);
         }
-        return randomSeedElement;
+        return textElement;
     }
 
     void OnSelectedStartStateItem(InteractiveMenuElement selectedItem)
