@@ -1218,7 +1218,7 @@ public class CreateGameMenu : NestedMenu
             case CreateGameProperty.AutoBase:
                 // Toggle lists hold the strings "On" and "Off"; anything other than "On" counts as
                 // off.
-                autoPositionBase = (bool)listButton.loadedObject.Equals("On");
+                autoPositionBase = listButton.loadedObject.Equals("On");
                 PlayerPrefs.SetInt("autoPositionBase", autoPositionBase ? 1 : 0);
                 isTerrainHeightmapStale = true;
                 isMapReadyForRegeneration = true;
@@ -1261,24 +1261,24 @@ public class CreateGameMenu : NestedMenu
                 isMapReadyForRegeneration = true;
                 break;
             case CreateGameProperty.DecreaseDistantCrops:
-                decreaseDistantCrops = (bool)listButton.loadedObject.Equals("On");
+                decreaseDistantCrops = listButton.loadedObject.Equals("On");
                 PlayerPrefs.SetInt("decreaseDistantCrops", decreaseDistantCrops ? 1 : 0);
                 // Crop and resource-near-base flags change only resource placement, so the
                 // heightmap is kept and only a light regeneration is queued.
                 isMapReadyForRegeneration = true;
                 break;
             case CreateGameProperty.FlattenOrigin:
-                flattenOrigin = (bool)listButton.loadedObject.Equals("On");
+                flattenOrigin = listButton.loadedObject.Equals("On");
                 isTerrainHeightmapStale = true;
                 isMapReadyForRegeneration = true;
                 break;
             case CreateGameProperty.IncreaseResourcesNearBase:
-                increaseResourcesNearBase = (bool)listButton.loadedObject.Equals("On");
+                increaseResourcesNearBase = listButton.loadedObject.Equals("On");
                 PlayerPrefs.SetInt("increaseResourcesNearBase", increaseResourcesNearBase ? 1 : 0);
                 isMapReadyForRegeneration = true;
                 break;
             case CreateGameProperty.IncreaseCottonNearBase:
-                increaseCottonNearBase = (bool)listButton.loadedObject.Equals("On");
+                increaseCottonNearBase = listButton.loadedObject.Equals("On");
                 PlayerPrefs.SetInt("increaseCottonNearBase", increaseCottonNearBase ? 1 : 0);
                 isMapReadyForRegeneration = true;
                 break;
