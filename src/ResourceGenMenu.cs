@@ -72,8 +72,8 @@ public class ResourceGenMenu : MenuCategoryListPanel
     private void OnCapacityChanged(ListSlider listSlider)
     {
         // Capacity changes call UpdateCache rather than Regenerate, unlike the other four sliders.
-        int num = (displayedDef.capacity = ActualCapacityFromSliderCapacity(Mathf.RoundToInt(listSlider.slider.value)));
-        listSlider.valueLabel.text = TextDisplay.LocalizedNumber(num);
+        int capacity = (displayedDef.capacity = ActualCapacityFromSliderCapacity(Mathf.RoundToInt(listSlider.slider.value)));
+        listSlider.valueLabel.text = TextDisplay.LocalizedNumber(capacity);
         Menu.Instance.createGameMenu.UpdateCache();
     }
 
@@ -87,8 +87,8 @@ public class ResourceGenMenu : MenuCategoryListPanel
         // The upper bound of 51 must match the capacity slider range set in DisplayDefForItem.
         for (int i = 0; i <= 51; i++)
         {
-            int num = ActualCapacityFromSliderCapacity(i);
-            if (num >= capacity)
+            int stepCapacity = ActualCapacityFromSliderCapacity(i);
+            if (stepCapacity >= capacity)
             {
                 return i;
             }
