@@ -487,21 +487,21 @@ public class MoveItem : Behavior
             itemTypesToTransfer.Clear();
         }
         // If the source inventory is organized by capacity slots, start by finding the unique item types
-        if(fromTarget.inventory is SlotInventory s)
+        if(fromTarget.inventory is SlotInventory slotInventory)
         {
-            foreach(ItemType i in s.UniqueDesignatedOrAvailableTypes())
+            foreach(ItemType itemType in slotInventory.UniqueDesignatedOrAvailableTypes())
             {
-                if(ShouldTransferItem(i))
+                if(ShouldTransferItem(itemType))
                 {
                     // This records the amount already in the destination; the loop below moves
                     // whole slot counts rather than using it.
-                    int quantity = toTarget.inventory.Count(i);
-                    itemTypesToTransfer.Add(new ItemCount(i, quantity));
+                    int quantity = toTarget.inventory.Count(itemType);
+                    itemTypesToTransfer.Add(new ItemCount(itemType, quantity));
                 }
             }
-        } else if(fromTarget.inventory is SingleItemInventory i1)
+        } else if(fromTarget.inventory is SingleItemInventory singleItemInventory)
         {
-            ItemType singleItem = i1.UniqueDesignatedOrAvailableType();
+            ItemType singleItem = singleItemInventory.UniqueDesignatedOrAvailableType();
             if(ShouldTransferItem(singleItem))
             {
                 int quantity = toTarget.inventory.Count(singleItem);
