@@ -602,7 +602,7 @@ public class Preferences
 				string safeValue = SafeValueForKey(key);
 				if (safeValue != null)
 				{
-					SetValueForKey(key, SafeValueForKey(key));
+					SetValueForKey(key, safeValue);
 				}
 			}
 		}
