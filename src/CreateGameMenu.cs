@@ -33,6 +33,7 @@ public class CreateGameMenu : NestedMenu
     // StartingMap
     StartingMapType startingMapType;
     string specifiedStartingMap;
+    FileMetadata specifiedStartingMapFile;
 
     // Reference to a properly localized scenario
     // Does not have to actually exist for vanilla game
@@ -408,9 +409,7 @@ public class CreateGameMenu : NestedMenu
             }
             else
             {
-                startingMapType = StartingMapType.FromSpecifiedFile;
-                isTerrainHeightmapStale = true;
-                OnRegeneratePressed();
+                OnSelectedFileToLoad(specifiedStartingMapFile);
             }
         }
     }
@@ -436,6 +435,7 @@ public class CreateGameMenu : NestedMenu
     {
         if (file.fileType == FileType.StartingMap)
         {
+            specifiedStartingMapFile = file;
             GameManager.loadState = LoadState.LoadingMap;
             Menu.Instance.ResetToDefaultDisplayState();
             Menu.Instance.modalMessagePanel.ShowMessage(TextDisplay.Ellipsis("Loading"));
@@ -465,10 +465,6 @@ public class CreateGameMenu : NestedMenu
     /// </summary>
     public void OnLoadResult(LoadResult result)
     {
-        // The display name is stored before the status check, so it is set even when the load
-        // fails; a scenario load clears it again below.
-        specifiedStartingMap = result.displayName;
-
         if (result.status != LoadResult.Status.success)
         {
             Menu.Instance.modalMessagePanel.ShowOKMessage(TextDisplay.LabelForLoadResult(result.status), DismissBackToLoadMenu);
@@ -523,6 +519,7 @@ public class CreateGameMenu : NestedMenu
             ApplyTerrainGeneratorParameters();
         } else if(result.fileType == FileType.StartingMap)
         {
+            specifiedStartingMap = result.displayName;
             startingMapType = StartingMapType.FromSpecifiedFile;
         } else if (result.fileType == FileType.RuleSet)
         {

@@ -174,4 +174,45 @@ public class MapEditorTests
 		Assert.Equal(0, BuildingManager.Instance.NumBuildingsOfType(BuildingType.Base));
 		Assert.NotEqual(BuildObjectAvailability.Hidden, UnlockManager.GetBuildingAvailability(BuildingType.Base));
 	}
+
+	static void LoadFromCreateMenu(CreateGameMenu create, CreateGameProperty category, ListButton loadButton, string file)
+	{
+		EventSystem.Click(loadButton.gameObject);
+		EngineLoop.RunFrame();
+		EventSystem.Click(GameFiles.Row(file).gameObject);
+		Menu.Instance.fileMenu.OnActionButtonPressed();
+		Play.RunUntil(() => create.IsVisible() && !Menu.Instance.modalMessagePanel.IsVisible(), 5000);
+		EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => category.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+	}
+
+	[Fact]
+	public void AChosenStartingMapKeepsItsNameThroughARuleSetLoadAndIsLoadedAgainWhenPicked()
+	{
+		NewGame.Create(MenuFunction.CreateDefault);
+		int mapSeed = BlockManager.Instance.randomSeed;
+		FileManager.SaveFileContentsAs("Island", FileType.StartingMap, FileSource.ApplicationPersistentData, GameSaveFileJson.GameStateAsString(false));
+		FileManager.SaveFileContentsAs("Rules", FileType.RuleSet, FileSource.ApplicationPersistentData, FileManager.AsFileContents(GameManager.Instance.ruleSet));
+		CreateGameMenu create = OpenMapEditor();
+		EventSystem.Click(Row<ListButton>(create.categoryItemGrid, c => CreateGameProperty.StartingMap.Equals(c.loadedObject)).gameObject);
+		EngineLoop.RunFrame();
+		EmbeddedButton[] mapItems = create.listItemGrid.GetComponentsInChildren<EmbeddedButton>();
+		LoadFromCreateMenu(create, CreateGameProperty.RuleSet, mapItems[1].embeddedButtonElement, "Island");
+		LoadFromCreateMenu(create, CreateGameProperty.StartingMap, create.listItemGrid.GetComponentsInChildren<EmbeddedButton>().Last().embeddedButtonElement, "Rules");
+		CreateGameCategoryItem startingMap = Row<CreateGameCategoryItem>(create.categoryItemGrid, c => CreateGameProperty.StartingMap.Equals(c.loadedObject));
+		Assert.Equal("Island", startingMap.valueLabel.text);
+
+		// Random, then the Preset map again.
+		EventSystem.Click(startingMap.gameObject);
+		EngineLoop.RunFrame();
+		mapItems = create.listItemGrid.GetComponentsInChildren<EmbeddedButton>();
+		EventSystem.Click(mapItems[0].gameObject);
+		Assert.NotEqual(mapSeed, BlockManager.Instance.randomSeed);
+		Assert.Equal("", Play.ErrorsLoggedBy(() =>
+		{
+			EventSystem.Click(mapItems[1].gameObject);
+			Play.RunUntil(() => create.IsVisible() && !Menu.Instance.modalMessagePanel.IsVisible(), 5000);
+		}));
+		Assert.Equal(mapSeed, BlockManager.Instance.randomSeed);
+	}
 }
