@@ -57,15 +57,14 @@ public class GameSaveFileXml : GameSaveFile
 	/// <summary>
 	/// The root element is taken as it is in the file. ItemCount's and ItemSlot's enum fields are
 	/// left to their text forms (the "itemType" and "filledItemTypeSerialized" elements), which is
-	/// what the file holds; a slot's count has no public setter and a recipe's template and
-	/// listener are set up at run time, so the reader skips them.
+	/// what the file holds; a recipe's template and listener are set up at run time, so the reader
+	/// skips them.
 	/// </summary>
 	private static GameSaveFileXml Read(string path)
 	{
 		XmlAttributeOverrides overrides = new XmlAttributeOverrides();
 		overrides.Add(typeof(ItemCount), "itemType", new XmlAttributes { XmlIgnore = true });
 		overrides.Add(typeof(ItemSlot), "filledItemType", new XmlAttributes { XmlIgnore = true });
-		overrides.Add(typeof(ItemSlot), "itemCount", new XmlAttributes { XmlIgnore = true });
 		overrides.Add(typeof(RecipeInstance), "recipeTemplate", new XmlAttributes { XmlIgnore = true });
 		overrides.Add(typeof(RecipeInstance), "onChangedDelegate", new XmlAttributes { XmlIgnore = true });
 		using (XmlReader reader = XmlReader.Create(path))

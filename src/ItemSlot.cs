@@ -20,7 +20,7 @@ public class ItemSlot
 	[XmlAttribute("d")]
 	public ItemType designatedItemType;
 
-	public int itemCount { get; private set; }
+	public int itemCount { get; set; }
 	public int rawCapacity;
 	public int itemCapacity;
 	public bool active;

@@ -110,7 +110,9 @@ public class LoadTests
 				xml.Append("<TerrainSaveData p=\"" + x + ",0," + z + "\" c=\"1,1,1,1\" />");
 			}
 		}
-		xml.Append("</terrainColumns><playerInventory><ItemCount><itemType>Gold</itemType><count>42</count></ItemCount>");
+		xml.Append("</terrainColumns><blocks><BlockData p=\"3,0,3\"><itemSource id=\"900\" t=\"Stone\"><i><ItemSlot t=\"Storage\" d=\"Stone\">");
+		xml.Append("<filledItemTypeSerialized>Stone</filledItemTypeSerialized><itemCount>5</itemCount><rawCapacity>10</rawCapacity><itemCapacity>10</itemCapacity><active>true</active></ItemSlot></i></itemSource></BlockData></blocks>");
+		xml.Append("<playerInventory><ItemCount><itemType>Gold</itemType><count>42</count></ItemCount>");
 		xml.Append("</playerInventory><randomSeed>7</randomSeed><lastSavedVersion>0.05</lastSavedVersion></GameSaveFileXml>");
 		File.WriteAllText(Path.Combine(GameFiles.SaveFolder, "Ancient.xml"), xml.ToString());
 
@@ -123,5 +125,7 @@ public class LoadTests
 		Assert.Equal(42, gm._playerInventory.Count(ItemType.Gold));
 		Assert.Equal(7, BlockManager.Instance.randomSeed);
 		Assert.Single(TerrainManager.Instance.terrainDictionary);
+		ItemSlot stone = BlockManager.Instance.blocks[new GridPos(3, 0, 3)].itemSource.singleItemInventory.singleItemSlot;
+		Assert.Equal((ItemType.Stone, 5), (stone.filledItemType, stone.itemCount));
 	}
 }
