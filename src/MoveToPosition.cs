@@ -23,10 +23,10 @@ public class MoveToPosition : Behavior
     public override BehaviorData GetData()
     {
         BehaviorData data = base.GetData();
-        if(targetNode != null)
+        if(moveTarget.nodeTarget != null)
         {
             // Only the node position is saved, and LoadFromData rebuilds the target from it.
-            data.AddProperty("targetNode", PositionData.Write(targetNode.position));
+            data.AddProperty("targetNode", PositionData.Write(moveTarget.nodeTarget.position));
         }
 
         data.AddBool("requireItem", requireItem);
