@@ -301,7 +301,7 @@ public class Behavior : ScriptableObject
 	}
 
 	/// <summary>
-	/// CurrentTarget must not be null here, because behaviorTarget is read from it without a check.
+	/// A null CurrentTarget (the base behavior's) leaves the condition without a building to seek.
 	/// </summary>
 	public virtual NavSearchCondition PathSearchCondition()
 	{
@@ -310,7 +310,7 @@ public class Behavior : ScriptableObject
 		t.agentWalkabilityFilter = itemAgent.type;
 		t.excludeOccupied = requireUnobstructedPath;
 		TargetData current = CurrentTarget();
-		if (null != current.behaviorTarget && current.behaviorTarget is Building)
+		if (null != current && null != current.behaviorTarget && current.behaviorTarget is Building)
 		{
 			Building b = (Building)current.behaviorTarget;
 			t.seekBuilding = b;
